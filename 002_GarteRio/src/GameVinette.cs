@@ -1,0 +1,39 @@
+using ExEngine;
+using ExEngine.Graphics;
+using ExEngine.SceneGraph;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace GarteRio
+{
+	/// <summary>
+	/// Full-screen vignette card drawn in the 2D pre-render layer; Init must run before Hide.
+	/// </summary>
+	class GameVinette : ExSingleton<GameVinette>
+	{
+		ExTextureCardNode vinetteNode;
+		public GameVinette() { }
+
+		public void Init()
+		{
+			Texture2D texture = ExSingleton<ExContent>.Instance.Load<Texture2D>(@"Images\UI\MainMenu\vinette");
+
+			vinetteNode = new ExTextureCardNode(texture);
+			// Alpha blended with depth and stencil off so it always overlays the scene.
+			vinetteNode.SetAlphaBlending(ExAlphaBlendingMode.AlphaBlend);
+			vinetteNode.SetRenderState(ExRenderState.DepthBuffer, false);
+			vinetteNode.SetRenderState(ExRenderState.StencilTest, false);
+			vinetteNode.Effect = ExSingleton<ExContent>.Instance.LoadEffect(@"Shaders\Vinette");
+			vinetteNode.Texture = texture;
+
+			ExSingleton<NextGenUtil>.Instance.PreRender2d.AttachChild(vinetteNode);
+			
+			// Starts hidden; callers show it when needed.
+			Hide(true);
+		}
+
+		public void Hide(bool hide)
+		{
+			vinetteNode.Hide = hide;
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace GarteRio
+{
+    /// <summary>
+    /// Pool entries report through IsWaiting whether they are free to reuse.
+    /// </summary>
+    public interface IPoolable
+    {
+        bool IsWaiting();
+    }
+}

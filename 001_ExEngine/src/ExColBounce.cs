@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
 using ExEngine.SceneGraph;
-using ExEngine.Physics;
 using ExEngine.Helper;
 
 namespace ExEngine

@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using ExEngine.SceneGraph;
-using ExEngine.Physics;
 
 namespace ExEngine
 {

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using ExEngine.Helper;
 using ExEngine.SceneGraph;
-using ExEngine.Physics;
 using System.Runtime.CompilerServices;
 
 namespace ExEngine

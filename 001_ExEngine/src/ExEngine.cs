@@ -39,6 +39,14 @@ namespace ExEngine
     }
 
     /// <summary>
+    /// Render list indices of the engine's own lists; ExDefaultSgRenderer draws list 0.
+    /// </summary>
+    public enum RenderListType
+    {
+        Opaque
+    }
+
+    /// <summary>
     /// With None as the first member, it is the value a default-initialized field holds.
     /// </summary>
     public enum ExInterpolationMode
@@ -88,12 +96,13 @@ namespace ExEngine.Graphics
         LinearDodge,
         Darken,
         Lighten,
-        Screen
+        Screen,
+        PremultipliedAlpha
     }
 
     /// <summary>
     /// Each member is a separate power of two, so states can be combined with | and tested with
-    /// &amp;; a new member must take the next unused bit, 128.
+    /// &amp;; a new member must take the next unused bit, 256.
     /// </summary>
     [Flags]
     public enum ExRenderState
@@ -106,6 +115,7 @@ namespace ExEngine.Graphics
         PointSpriteEnable = 16,
         DoubleSided = 32,
         CullCounterClockwiseFace = 64,
+        CullClockwiseFace = 128,
         /// <summary>
         /// Default turns on depth writes, depth testing and counterclockwise culling, so this value
         /// is 2 + 1 + 64 = 67; alpha blending, alpha test and double-sided drawing stay off.
@@ -130,7 +140,9 @@ namespace ExEngine.SceneGraph
         BottomLeft,
         BottomRight,
         TopLeft,
-        TopRight
+        TopRight,
+        Left,
+        Right
     }
 
     public enum ExTextHint

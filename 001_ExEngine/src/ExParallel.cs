@@ -21,7 +21,7 @@ namespace ExEngine
             m_listInterval = new List<ExInterval>();
         }
 
-        public ExParallel(ExInterval[] list)
+        public ExParallel(params ExInterval[] list)
         {
             m_listInterval = new List<ExInterval>();
             // The array is copied, so later changes to it do not affect the group; a null array
@@ -130,23 +130,23 @@ namespace ExEngine
         /// <summary>
         /// Play, Stop and Pause all report Continue; Done is returned only for any other status.
         /// </summary>
-        public override ReturnType Update(GameTime time)
+        public override ExTask.ReturnType Update(GameTime time)
         {
             switch (status)
             {
                 case Status.Play:
                 {
                     CheckStop();
-                    return ReturnType.Continue;
+                    return ExTask.ReturnType.Continue;
                 }
 
                 case Status.Stop:
                 case Status.Pause:
                 {
-                    return ReturnType.Continue;
+                    return ExTask.ReturnType.Continue;
                 }
             }
-            return ReturnType.Done;
+            return ExTask.ReturnType.Done;
         }
     }
 }

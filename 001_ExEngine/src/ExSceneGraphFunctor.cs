@@ -1,15 +1,8 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Logic;
-using ExEngine.Actor;
 using ExEngine.Animation;
-using ExEngine.Collision;
 using ExEngine.Graphics;
-using ExEngine.Graphics.Vertices;
-using ExEngine.Reflection;
-using ExEngine.Script;
 using ExEngine.SceneGraph;
-using ExEngine.Helper.Serialization;
 using ExEngine.Structure;
 using ExEngine.Helper;
 

@@ -40,7 +40,7 @@ namespace ExEngine
             m_listInterval = new List<ExInterval>();
         }
 
-        public ExSequence(ExInterval[] list)
+        public ExSequence(params ExInterval[] list)
         {
             index = 0;
             m_listInterval = new List<ExInterval>();

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using ExEngine.Graphics;
-using ExEngine.Exceptions;
 using ExEngine.Helper;
 
 namespace ExEngine

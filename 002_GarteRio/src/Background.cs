@@ -147,9 +147,9 @@ namespace GarteRio
                 layer[i].Card.ColorScale = layer[i].Color;
                 // Depth testing and writing are off, so the layers draw purely in scene order and
                 // never hide the foreground.
-                layer[i].Card.SetRenderState(ExRenderState.ZBuffer, false);
-                layer[i].Card.SetRenderState(ExRenderState.ZWrite, false);
-                layer[i].Card.SetAlphaBlending(ExAlphaBlendingMode.LINEAR, true);
+                layer[i].Card.SetRenderState(ExRenderState.DepthBufferEnable, false);
+                layer[i].Card.SetRenderState(ExRenderState.DepthBufferWriteEnable, false);
+                layer[i].Card.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
                 bgNode.AttachChild(layer[i].Card);
             }
             // The cards are created while currBgTexture is still null; the real texture is
@@ -219,7 +219,7 @@ namespace GarteRio
             ReqShipPos();
             UpdateLayers();
             
-            return ExTask.ReturnType.CONTINUE;
+            return ExTask.ReturnType.Continue;
         }
         
         void ReqShipPos()

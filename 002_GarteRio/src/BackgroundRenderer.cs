@@ -26,8 +26,8 @@ namespace GarteRio
 			float ratio = (float)boundaryRT.Width / (float)boundaryRT.Height;
 			backgroundCard = new ExTextureCardNode(null, new Vector2(frustrumPoints[0].X * ratio, frustrumPoints[0].Y), new Vector2(frustrumPoints[2].X * ratio, frustrumPoints[2].Y), 0.0f);
 			
-			backgroundCard.SetRenderState(ExRenderState.DEPTH_NONE, false);
-			backgroundCard.SetRenderState(ExRenderState.ALPHABLEND_NONE, false);
+			backgroundCard.SetRenderState(ExRenderState.DepthBufferEnable, false);
+			backgroundCard.SetRenderState(ExRenderState.AlphaBlendEnable, false);
 		}
 
 		public override void Draw(GameTime gameTime)

@@ -67,7 +67,7 @@ namespace GarteRio
             this.m_Model = ExSingleton<ExContent>.Instance.Load<ExActorNode>(Bomb.MODEL_FILE);
             this.m_Model.SetLocalRotate(Bomb.ROTATION);
             this.m_Model.SetLocalScale(Bomb.SCALE);
-            this.m_Model.SetAlphaBlending(ExAlphaBlendingMode.Opaque, true);
+            this.m_Model.SetAlphaBlending(ExAlphaBlendingMode.Overwrite, true);
 
             this.m_Root.AttachChild(this.m_Model);
         }
@@ -241,7 +241,7 @@ namespace GarteRio
                 ps.Origin       = m_listJoints[i];
                 ps.Destination  = m_listJoints[(i + 1) % this.m_listJoints.Count];
             }
-            return ExTask.ReturnType.CONTINUE;
+            return ExTask.ReturnType.Continue;
         }
         #endregion
 

@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using ExEngine;
 using ExEngine.Helper;
 using ExEngine.SceneGraph;
-using ExEngine.SceneGraph.Particle;
 
 namespace GarteRio
 {
@@ -157,7 +156,7 @@ namespace GarteRio
             m_WaitInv.Stop();
 
             // Sent before the item dies so listeners can still read its state.
-            ExSingleton<ExMessenger>.Instance.Send<Item.Type, Item>(MSG_ITEM_EATEN, Item.Type.BOMB, this);
+            ExSingleton<ExMessenger>.Instance.Send<Item.Type, Item>(Config.MSG_ITEM_EATEN, Item.Type.BOMB, this);
 
             BombUpEffect effect = ExSingleton<EffectMan>.Instance.GetEffect(GameEffect.Type.BOMB_UP) as BombUpEffect;
             effect.Play(m_Root.GetLocalTranslate());

@@ -1,8 +1,6 @@
 using ExEngine;
 using ExEngine.Graphics;
-using ExEngine.SceneGraph.Animation;
 using ExEngine.SceneGraph;
-using ExEngine.Support;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using TWrite = GarteRio.BombItemContent;

@@ -2,9 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using ExEngine;
 using ExEngine.SceneGraph;
-using ExEngine.SceneGraph.Node;
-using ExEngine.SceneGraph.Geometry;
-using ExEngine.Avodance;
 
 namespace GarteRio
 {
@@ -166,12 +163,12 @@ namespace GarteRio
         {
             if (enable)
             {
-                m_ColNode.AddFromID(CollisionType.WORLD, m_EnergyShipCallback);
+                m_ColNode.AddFromID((int)Config.COL_ID.ITEM_SHIP, m_EnergyShipCallback);
             }
             else
             {
-                // Removes every WORLD callback on this node, not just the ship one.
-                m_ColNode.RemoveFromID(CollisionType.WORLD);
+                // Removes every ITEM_SHIP callback on this node.
+                m_ColNode.RemoveFromID((int)Config.COL_ID.ITEM_SHIP);
             }
         }
 

@@ -52,7 +52,7 @@ namespace GarteRio
             m_Sprite = new ExPointSpritePS(effectName, setting);
             m_Sprite.Effect.Parameters["startUV"].SetValue(_startUV);
             m_Sprite.Effect.Parameters["dimensionUV"].SetValue(_dimUV);
-            m_Sprite.SetAlphaBlending(ExAlphaBlendingMode.NonPremultiplied, true);
+            m_Sprite.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
             m_Sprite.SetPointSprite(2048, true);
                        
 

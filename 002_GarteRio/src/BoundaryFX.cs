@@ -82,10 +82,10 @@ namespace GarteRio
 
         private void Initialize()
         {
-            SetAlphaBlending(ExAlphaBlendingMode.BLEND_ALPHASRCONLY, true);
-            SetRenderState(ExRenderState.DEPTH_READ  , true);
-            SetRenderState(ExRenderState.DEPTH_WRITE , false);
-            SetRenderState(ExRenderState.CULL        , false);
+            SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
+            SetRenderState(ExRenderState.DepthBufferEnable  , true);
+            SetRenderState(ExRenderState.DepthBufferWriteEnable , false);
+            SetRenderState(ExRenderState.CullCounterClockwiseFace        , false);
             ExSingleton<NextGenUtil>.Instance.TagNode(this, RenderTag.Wall);
 
             // Starts hidden; Start must be called to show it.
@@ -150,7 +150,7 @@ namespace GarteRio
                     End();
                 }
             }
-            return ExTask.ReturnType.CONTINUE;
+            return ExTask.ReturnType.Continue;
         }
 
         public void End()

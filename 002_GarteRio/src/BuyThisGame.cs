@@ -5,7 +5,6 @@ using ExEngine.SceneGraph;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using TrinoSteamWrapper;
 
 
 namespace GarteRio
@@ -38,8 +37,8 @@ namespace GarteRio
         {
             Texture2D tex = ExSingleton<ExContent>.Instance.Load<Texture2D>("Images\\UI\\buyThisGame");
             m_Card = new ExTextureCardNode(tex);
-            m_Card.SetAlphaBlending(ExAlphaBlendingMode.AlphaBlend, true);
-            m_Card.SetRenderState(ExRenderState.Solid, false);
+            m_Card.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
+            m_Card.SetRenderState(ExRenderState.DepthBufferWriteEnable, false);
 
             Vector2 scale = StateUtil.CalculateScale(tex);
             m_Card.SetLocalScaleX(scale.X);
@@ -131,25 +130,25 @@ namespace GarteRio
         private void EnableKeys()
         {
             ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.A,
-                ExInput.HandlerType.DOWN, m_OnAButtonDown);
+                ExInput.HandlerType.Down, m_OnAButtonDown);
 
             ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.B,
-                ExInput.HandlerType.DOWN, m_OnBButtonDown);
+                ExInput.HandlerType.Down, m_OnBButtonDown);
 
             ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.X,
-                ExInput.HandlerType.DOWN, m_OnXButtonDown);
+                ExInput.HandlerType.Down, m_OnXButtonDown);
         }
 
         private void DisableKeys()
         {
             ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.A,
-                ExInput.HandlerType.DOWN, m_OnAButtonDown);
+                ExInput.HandlerType.Down, m_OnAButtonDown);
 
             ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.B,
-                ExInput.HandlerType.DOWN, m_OnBButtonDown);
+                ExInput.HandlerType.Down, m_OnBButtonDown);
 
             ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.X,
-                ExInput.HandlerType.DOWN, m_OnXButtonDown);
+                ExInput.HandlerType.Down, m_OnXButtonDown);
         }
 
         public void Update(GameTime time)

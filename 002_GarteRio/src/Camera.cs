@@ -64,7 +64,7 @@ namespace GarteRio
             {
                 m_Camera           = ExSingleton<ExGraphics>.Instance.RenderCamera as ExPerspectiveCamera;
                 m_OnShipPos        = OnShipPos;
-                m_CameraResetInv    = new ExLerpVector3(m_Camera.SetLocalTranslate, 0.3f);
+                m_CameraResetInv    = new ExLerpVector3(m_Camera.SetLocalTranslate, 0.3f, Vector3.Zero, Vector3.Zero);
             }
 
             public void LoadContent()
@@ -110,7 +110,7 @@ namespace GarteRio
             {
                 // While the reset lerp is still playing it owns the camera translation; panning is
                 // skipped so the two don't fight over X and Y.
-                if (m_CameraResetInv.GetStatus() == ExInterval.Status.PLAY)
+                if (m_CameraResetInv.GetStatus() == ExInterval.Status.Play)
                 {
                     return;
                 }

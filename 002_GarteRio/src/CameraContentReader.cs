@@ -10,13 +10,6 @@ using ExEngine.Graphics;
 
 namespace GarteRio
 {
-    public class CameraContent
-    {
-        public Vector3 TRANSLATE;
-        public Vector3 ROTATE;
-        public float PANNING_SCALE;
-    }
-
     public class CameraContentReader : ContentTypeReader<CameraContent>
     {
         protected override CameraContent Read(ContentReader input, CameraContent existingInstance)

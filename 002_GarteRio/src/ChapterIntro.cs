@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using ExEngine;
-using ExEngine.ExFSM;
-using ExEngine.ExTask;
 using ExEngine.Graphics;
 using ExEngine.SceneGraph;
 using Microsoft.Xna.Framework.GamerServices;
@@ -12,7 +10,7 @@ using Microsoft.Xna.Framework.Input;
 
 namespace GarteRio
 {
-    partial class ChapterIntro : IState
+    partial class ChapterIntro : ExFSM.IState
     {
         private const float WAIT_TIME = 1f;
         private const float SHOW_TIME = 4f;
@@ -53,12 +51,12 @@ namespace GarteRio
 
         private void EnableKeys()
         {
-            ExInput.Instance.Register(User.Index, Buttons.A, ExInput.HandlerType.BUTTON_DOWN, m_OnAButtonDown);
+            ExInput.Instance.Register(User.Index, Buttons.A, ExInput.HandlerType.Down, m_OnAButtonDown);
         }
 
         private void DisableKeys()
         {
-            ExInput.Instance.UnRegister(User.Index, Buttons.A, ExInput.HandlerType.BUTTON_DOWN, m_OnAButtonDown);
+            ExInput.Instance.UnRegister(User.Index, Buttons.A, ExInput.HandlerType.Down, m_OnAButtonDown);
         }  
 
         /// <summary>
@@ -106,8 +104,8 @@ namespace GarteRio
 				{
 					Texture2D texture = ExContent.Instance.Load<Texture2D>(string.Format("Images\\UI\\chapter_intro_{0}", LevelMan.Instance.NextChapter));
 					ExTextureCardNode dollarSign = new ExTextureCardNode(texture);
-					dollarSign.SetAlphaBlending(ExAlphaBlendingMode.Multiplicative);
-					dollarSign.SetRenderState(ExRenderState.DepthBuffer, false);
+					dollarSign.SetAlphaBlending(ExAlphaBlendingMode.Multiply);
+					dollarSign.SetRenderState(ExRenderState.DepthBufferEnable, false);
 
 
 					Vector2 newScale = StateUtil.CalculateScale(texture);

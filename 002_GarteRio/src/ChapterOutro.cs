@@ -4,13 +4,12 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 using ExEngine;
-using ExEngine.ExFSM;
 using ExEngine.Graphics;
 using ExEngine.SceneGraph;
 
 namespace GarteRio
 {
-    partial class ChapterOutro : IState
+    partial class ChapterOutro : ExFSM.IState
     {
         /// <summary>
         /// Shows one full-screen picture at the end of each chapter. The player presses A or clicks
@@ -51,14 +50,14 @@ namespace GarteRio
         }
         private void EnableKeys()
         {
-            ExInput.Instance.Register(User.Index, Microsoft.Xna.Framework.Input.Buttons.A, ExInput.HandlerType.KEY_PRESS, m_OnAButtonDown);
+            ExInput.Instance.Register(User.Index, Microsoft.Xna.Framework.Input.Buttons.A, ExInput.HandlerType.Down, m_OnAButtonDown);
         }
 
 
         
         private void DisableKeys()
         {
-            ExInput.Instance.UnRegister(User.Index, Microsoft.Xna.Framework.Input.Buttons.A, ExInput.HandlerType.KEY_PRESS, m_OnAButtonDown);
+            ExInput.Instance.UnRegister(User.Index, Microsoft.Xna.Framework.Input.Buttons.A, ExInput.HandlerType.Down, m_OnAButtonDown);
         }
 
         /// <summary>
@@ -100,8 +99,8 @@ namespace GarteRio
             {
                 Texture2D texture = ExContent.Instance.Load<Texture2D>(string.Format("Images\\UI\\chapter_outro_{0}", LevelMan.Instance.CurrentChapter));
                 m_ListCard[LevelMan.Instance.CurrentChapter] = new ExTextureCardNode(texture);
-                m_ListCard[LevelMan.Instance.CurrentChapter].SetAlphaBlending(ExAlphaBlendingMode.LERP, true);
-                m_ListCard[LevelMan.Instance.CurrentChapter].SetRenderState(ExRenderState.NONE, false);
+                m_ListCard[LevelMan.Instance.CurrentChapter].SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
+                m_ListCard[LevelMan.Instance.CurrentChapter].SetRenderState(ExRenderState.None, false);
 
                 Vector2 scale = StateUtil.CalculateScale(texture);
                 m_ListCard[LevelMan.Instance.CurrentChapter].SetLocalScaleX(scale.X);

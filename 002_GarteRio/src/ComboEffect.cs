@@ -1,9 +1,6 @@
 using ExEngine;
 using ExEngine.Graphics;
 using ExEngine.Helper;
-using ExEngine.Menu;
-using ExEngine.Physics;
-using ExEngine.Render;
 using ExEngine.SceneGraph;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -25,7 +22,7 @@ namespace GarteRio
         private ExSequence m_PlayInv;
         public override bool IsWaiting()
         {
-            return m_PlayInv.GetStatus() == ExInterval.Status.END;
+            return m_PlayInv.GetStatus() == ExInterval.Status.Stop;
         }
 
         public ComboEffect()
@@ -41,9 +38,9 @@ namespace GarteRio
             // Builds cards "combo_2" through "combo_11", so list index is combo minus 2.
             for (int i = 0; i != MAX_COMBO; ++i)
             {
-                ExAtlasCardNode card = new ExAtlasCardNode(atlas, string.Format("combo_{0}", i + 2), ExTextureCardHint.NORMAL, ExPivotHint.N);
-                card.SetAlphaBlending(ExAlphaBlendingMode.ADD, true);
-                card.SetRenderState(ExRenderState.N, false);
+                ExAtlasCardNode card = new ExAtlasCardNode(atlas, string.Format("combo_{0}", i + 2), ExTextureCardHint.KeepSizeRender2d, ExPivotHint.Center);
+                card.SetAlphaBlending(ExAlphaBlendingMode.AdditiveBlending, true);
+                card.SetRenderState(ExRenderState.DepthBufferWriteEnable, false);
                 card.SetLocalTranslate(new Vector3(0, -0.7f, 0));
                 m_CardList.Add(card);
             }

@@ -30,6 +30,17 @@ namespace GarteRio
             ENEMY18_BOSS
         }
 
+        /// <summary>
+        /// Leaderboard indices; the Scoreboard's page index reads the same boards (0 = total).
+        /// </summary>
+        public enum Leaderboard
+        {
+            TOTAL = 0,
+            CHAPTER1 = 1,
+            CHAPTER2 = 2,
+            CHAPTER3 = 3
+        }
+
         // state name
         public const string STATE_LOGO = "STATE_LOGO";
         public const string STATE_LOADING = "STATE_LOADING";

@@ -1,5 +1,3 @@
-using ExEngine.Core.Effect.ParticleEditorFX;
-using ExEngine.Core.Effect.ParticlesFX;
 using Microsoft.Xna.Framework.Content;
 namespace GarteRio
 {

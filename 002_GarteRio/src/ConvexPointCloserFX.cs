@@ -36,16 +36,16 @@ namespace GarteRio
 
         public ConvexPointCloserFX(string textureName, float rotateSpeed)
             : base("ConvexPointCloserFXNode", PrimitiveType.PointList,
-                    ExContent.Instance.LoadEffect("Shaders\\RotatePointSprite"))
+                    ExContent.Instance.LoadEffect("Shaders\\RotatePointSprite", true))
         {
             m_texKey = textureName;
             m_rotateSpeed = rotateSpeed;
 
             atlas = ExContent.Instance.Load<ExTextureAtlas>("Images\\ParticleImages\\bigTextureAtlas");
-            SetAlphaBlending();
-            SetPointSprite(1024);
-            SetRenderState(ExRenderState.DEPTH, true);
-            SetRenderState(ExRenderState.BACKFACE_CULL, false);
+            SetAlphaBlending(ExAlphaBlendingMode.AdditiveBlending);
+            SetPointSprite(1024, true);
+            SetRenderState(ExRenderState.DepthBufferEnable, true);
+            SetRenderState(ExRenderState.CullCounterClockwiseFace, false);
 
             // The delegate is stored once so End and Start register and unregister the same
             // instance.

@@ -73,7 +73,7 @@ namespace GarteRio
             
             // One ShowWhenNear instance is shared by all states; SetState swaps its textures
             // before changing state.
-            showBehavior = new ShowWhenNear(this, DISTANCE_THRESHOLD);
+            showBehavior = new ShowWhenNear(this, DISTANCE_THRESHOLD, states[0].FarTexture, states[0].NearTexture);
 
             for (int i = 0; i < states.Length; ++i)
             {

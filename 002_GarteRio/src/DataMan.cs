@@ -5,7 +5,6 @@ using System.IO;
 using System.Xml;
 using Microsoft.Xna.Framework;
 using ExEngine;
-using ExEngine.Components;
 using SteamWrapper;
 using System.Threading;
 using Keys = Microsoft.Xna.Framework.Input.Keys;

@@ -39,8 +39,8 @@ namespace GarteRio
             m_Card = new ExAtlasCardNode(atlas, new Vector2(-EvolutionItem.UI_RADIUS,
                     -EvolutionItem.UI_RADIUS), new Vector2(EvolutionItem.UI_RADIUS, EvolutionItem.UI_RADIUS), 0f);
             m_Card.SelectTexture("bubble_brightBlue2D");
-            m_Card.SetRenderState(ExRenderState.RS_ZWRITE, false);
-            m_Card.SetAlphaBlending(ExEngine.Graphics.ExAlphaBlendingMode.Normal, true);
+            m_Card.SetRenderState(ExRenderState.DepthBufferWriteEnable, false);
+            m_Card.SetAlphaBlending(ExEngine.Graphics.ExAlphaBlendingMode.Translucent, true);
 
             // Starts hidden; Show(true) is needed before anything is visible.
             m_Card.Hide = true;

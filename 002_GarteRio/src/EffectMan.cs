@@ -254,7 +254,7 @@ namespace GarteRio
 				case GameEffect.Type.WARNING:			fx = new WarningEffect();break;
 				case GameEffect.Type.COMBO:				fx = new ComboEffect();break;
 				case GameEffect.Type.EVOLUTION:		fx = new EvolutionEffect();break;
-				case GameEffect.Type.TARGET:			fx = new TargetEffect();break;
+				case GameEffect.Type.TARGET:			fx = new EnemyIndicatorEffect("Target", 40f, -2f);break;
 				case GameEffect.Type.EP_FLYING:		fx = new UIEffect_EP();break;
 					
 				case GameEffect.Type.MISSED:			fx = new MissedEffect();break;

@@ -47,7 +47,7 @@ namespace GarteRio
 
         protected Item.Type m_ItemType;
 
-        protected TargetEffect m_TargetEffect;
+        protected EnemyIndicatorEffect m_TargetEffect;
 
         protected EnemyIndicatorEffect m_ItemEffect;
 
@@ -178,7 +178,7 @@ namespace GarteRio
                 m_Model = ExSingleton<ExContent>.Instance.LoadFromFile<ExActorNode>("Test\\" + m_Content.NAME);
             else
                 m_Model = ExSingleton<ExContent>.Instance.Load<ExActorNode>(m_Content.NAME);
-            m_Model.Interpolation = ExInterpolationMode.ExInterpolationMode_Linear;
+            m_Model.Interpolation = ExInterpolationMode.Linear;
             // The first entry of DIRECTIONS is the facing at spawn. Steer later corrects the model
             // facing against the same table.
             m_Model.SetLocalRotate(m_Content.DIRECTIONS[0]);
@@ -557,7 +557,7 @@ namespace GarteRio
 
             ExSingleton<ExMessenger>.Instance.UnRegister("MSG_TRIANGLE_GUIDE", m_OnTriangleGuide);
 
-            m_Model.SetAlphaBlending(ExAlphaBlendingMode.ExAlphaBlendingMode_Alpha, true);
+            m_Model.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
             m_Model.ColorScale = new Vector4(1f, 1f, 1f, 0.5f);
 
             m_Model.Play("death", true);
@@ -573,7 +573,7 @@ namespace GarteRio
 
         protected virtual void LeaveTrapped()
         {
-            m_Model.SetAlphaBlending(ExAlphaBlendingMode.ExAlphaBlendingMode_Alpha, false);
+            m_Model.SetAlphaBlending(ExAlphaBlendingMode.Translucent, false);
             m_Model.ColorScale = new Vector4(1f, 1f, 1f, 1f);
             m_Model.Stop();
         }
@@ -669,7 +669,7 @@ namespace GarteRio
         {
             m_DummyJoint.SetLocalTranslate(m_Model.GetJointNode(m_Content.INNER_COL_JOINT).GetWorldPosition());
 
-            return ExTask.ReturnType.CONTINUE;
+            return ExTask.ReturnType.Continue;
         }
 
         /// <summary>
@@ -727,8 +727,8 @@ namespace GarteRio
 
         protected virtual void PlayTargetEffect()
         {
-            m_TargetEffect = ExSingleton<EffectMan>.Instance.GetEffect(GameEffect.Type.TARGET) as TargetEffect;
-            m_TargetEffect.Play(m_Root, m_Content.INNER_COL_CENTER);
+            m_TargetEffect = ExSingleton<EffectMan>.Instance.GetEffect(GameEffect.Type.TARGET) as EnemyIndicatorEffect;
+            m_TargetEffect.Play(m_Root, m_Content.INNER_COL_CENTER, GetRadius());
         }
 
         /// <summary>

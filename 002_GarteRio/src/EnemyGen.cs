@@ -152,7 +152,7 @@ namespace GarteRio
         {
             m_SpawnStarted = true;
 
-            if (m_SpawnInv.GetStatus() == ExInterval.Status.Idle)
+            if (m_SpawnInv.GetStatus() == ExInterval.Status.Stop)
             {
                 m_SpawnInv.Loop();
             }

@@ -86,19 +86,19 @@ namespace GarteRio {
         }
 
         /// <summary>
-        /// Only PLAYING advances time; READY and STOP keep the task alive, and any other status
+        /// Only Play advances time; Pause and Stop keep the task alive, and any other status
         /// tells the owner to drop it.
         /// </summary>
         public override ExTask.ReturnType Update(GameTime time) {
             switch (status) {
-                case Status.PLAYING:
+                case Status.Play:
                     IntervalUpdate(time);
-                    return ExTask.ReturnType.NORETURN;
-                case Status.READY:
-                case Status.STOP:
-                    return ExTask.ReturnType.NORETURN;
+                    return ExTask.ReturnType.Continue;
+                case Status.Pause:
+                case Status.Stop:
+                    return ExTask.ReturnType.Continue;
                 default:
-                    return ExTask.ReturnType.RETURN;
+                    return ExTask.ReturnType.Done;
             }
         }
     }

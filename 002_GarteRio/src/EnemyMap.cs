@@ -170,7 +170,7 @@ namespace GarteRio
             UpdateOutlineEffect();
             UpdateTriangleInsideEffect();
 
-            return ExTask.ReturnType.CONTINUE;
+            return ExTask.ReturnType.Continue;
         }
 
         void UpdateOutlineEffect()

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using ExEngine;
-using ExEngine.Data;
 
 namespace GarteRio
 {

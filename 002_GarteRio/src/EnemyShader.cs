@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using ExEngine;
-using ExEngine.ExTask;
 using ExEngine.Graphics;
 using ExEngine.SceneGraph;
 
@@ -18,7 +17,7 @@ namespace GarteRio
     {
         #region Variables
         private ExActorNode actor;
-        private TASK m_UpdateShaderData;
+        private ExTask.TASK m_UpdateShaderData;
         
         private Effect customFX;
 
@@ -80,7 +79,7 @@ namespace GarteRio
             m_UpdateLightningLight = UpdateLightningLight;
         }
 
-        private ReturnType UpdateShaderData(GameTime time)
+        private ExTask.ReturnType UpdateShaderData(GameTime time)
         {
             // The eye position is skipped for hidden or detached actors to save the parameter
             // write.
@@ -88,7 +87,7 @@ namespace GarteRio
             {
                 customFX.Parameters["EyePosition"].SetValue(ExSingleton<Camera>.Instance.Cam.GetWorldPosition());
             }
-            return ReturnType.Continue;
+            return ExTask.ReturnType.Continue;
         }
 
         /// <summary>

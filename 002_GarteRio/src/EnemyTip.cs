@@ -61,7 +61,7 @@ namespace GarteRio
         {
             base.Begin();
 
-            if (GetEnemyTutState() == TutorialMan.TutState.ShowEnemy)
+            if (GetEnemyTutState() == TutorialMan.TutState.Show)
             {
                 // Registered only when the hint is actually shown. End unregisters it
                 // unconditionally.

@@ -8,7 +8,6 @@ using ExEngine.Helper;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using ExEngine.ExContentProcessors;
 
 namespace GarteRio
 {

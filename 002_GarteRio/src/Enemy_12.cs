@@ -4,10 +4,6 @@ using ExEngine;
 
 using ExEngine.SceneGraph;
 using ExEngine.Graphics;
-using ExEngine.Math;
-using ExEngine.Fmod;
-using ExEngine.Message;
-using ExEngine.Physics;
 
 namespace GarteRio
 {

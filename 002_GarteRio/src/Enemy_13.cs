@@ -6,7 +6,6 @@ using ExEngine;
 using ExEngine.Graphics;
 using ExEngine.Helper;
 using ExEngine.SceneGraph;
-using GarteRio.Helper.Math;
 
 namespace GarteRio
 {
@@ -217,7 +216,7 @@ namespace GarteRio
                 m_Model = ExSingleton<ExContent>.Instance.Load<ExActorNode>(m_Content.NAME);
             // The actor model stays hidden. Its skeleton bones are still read to place the parts.
             m_Model.Hide = true;
-            m_Model.Interpolation = ExInterpolationMode.SRT;
+            m_Model.Interpolation = ExInterpolationMode.Spherical;
             m_Model.SetLocalScale(m_Content.SCALE);
             m_Root.AttachChild(m_Model);
 
@@ -258,9 +257,9 @@ namespace GarteRio
         protected override void EnableCollision(Boolean enable)
         {
             if (enable)
-                m_OuterColNode.AddFromID((int)Collision.Type.BOMB, m_BombEnemyCallback);
+                m_OuterColNode.AddFromID((int)Config.COL_ID.BOMB_ENEMY, m_BombEnemyCallback);
             else
-                m_OuterColNode.RemoveFromID((int)Collision.Type.BOMB);
+                m_OuterColNode.RemoveFromID((int)Config.COL_ID.BOMB_ENEMY);
         }
 
         // ENEMY UTILITIES
@@ -748,10 +747,10 @@ namespace GarteRio
             // The model is drawn additive at half alpha while trapped. LeaveTrapped restores
             // opaque drawing and stops the death animation.
             ExSingleton<ExMessenger>.Instance.UnRegister<List<Plane>>("MSG_TRIANGLE_GUIDE", OnTriangleGuide);
-            ((ExRenderNode)m_Model).SetAlphaBlending(ExAlphaBlendingMode.ADDCOLOR, true);
+            ((ExRenderNode)m_Model).SetAlphaBlending(ExAlphaBlendingMode.AdditiveBlending, true);
             ((ExModelNode)m_Model).ColorScale = new Vector4(1, 1, 1, 0.5f);
             PlayAnim("death", true);
-            m_Tip.End();
+            m_Tip.End(false);
         }
 
         protected override void UpdateTrapped(GameTime time) 
@@ -761,7 +760,7 @@ namespace GarteRio
 
         protected override void LeaveTrapped() 
         {
-            ((ExRenderNode)m_Model).SetAlphaBlending(ExAlphaBlendingMode.ADDCOLOR, false);
+            ((ExRenderNode)m_Model).SetAlphaBlending(ExAlphaBlendingMode.AdditiveBlending, false);
             ((ExModelNode)m_Model).ColorScale = new Vector4(1, 1, 1, 1);
             StopAnim();
         }

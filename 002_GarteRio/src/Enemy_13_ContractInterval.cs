@@ -165,16 +165,16 @@ namespace GarteRio
         {
             switch (status)
             {
-                case Status.Started:
+                case Status.Play:
                     CheckStop(time);
-                    return ExTask.ReturnType.Success;
+                    return ExTask.ReturnType.Continue;
 
-                case Status.Stopped:
-                case Status.Paused:
-                    return ExTask.ReturnType.Success;
+                case Status.Stop:
+                case Status.Pause:
+                    return ExTask.ReturnType.Continue;
 
                 default:
-                    return ExTask.ReturnType.Failure;
+                    return ExTask.ReturnType.Done;
             }
         }
     }

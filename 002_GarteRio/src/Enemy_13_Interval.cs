@@ -1,7 +1,6 @@
 using System;
 
 using ExEngine;
-using ExEngine.AnimationSystem;
 
 using Microsoft.Xna.Framework;
 
@@ -107,18 +106,18 @@ namespace GarteRio {
 
 		override public ExTask.ReturnType Update(GameTime time) {
 			switch (status) {
-				case Status.UPDATE:
+				case Status.Play:
 					IntervalUpdate(time);
-					return ExTask.ReturnType.RUNNING;
+					return ExTask.ReturnType.Continue;
 
-				case Status.STANDBY:
-				// Reports RUNNING even when stopped, so a parent sequence never sees this interval
+				case Status.Pause:
+				// Reports Continue even when stopped, so a parent sequence never sees this interval
 				// finish on its own.
-				case Status.STOP:
-					return ExTask.ReturnType.RUNNING;
+				case Status.Stop:
+					return ExTask.ReturnType.Continue;
 			}
 
-			return ExTask.ReturnType.FINISHED;
+			return ExTask.ReturnType.Done;
 		} 
 		#endregion
 	}

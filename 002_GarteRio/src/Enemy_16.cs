@@ -110,14 +110,14 @@ namespace GarteRio
 			base.EnableCollision(enable);
 
 			if(enable)
-				m_OuterColNode.AddIntoID(ColID.ENEMY);
+				m_OuterColNode.AddIntoID((int)Config.COL_ID.TRIANGLE_EATER);
 			else
-				m_OuterColNode.RemoveIntoID(ColID.ENEMY);
+				m_OuterColNode.RemoveIntoID((int)Config.COL_ID.TRIANGLE_EATER);
 		}
 
 		void RequestShipPos()
 		{
-			ExSingleton<ExMessenger>.Instance.Send(Messages.MSG_REQ_SHIP_POS, m_OnShipPos);
+			ExSingleton<ExMessenger>.Instance.Send(Config.MSG_REQ_SHIP_POS, m_OnShipPos);
 		}
 
 		public void OnShipPos(Vector3 pos)
@@ -209,8 +209,8 @@ namespace GarteRio
 			m_Model.Speed=1;
 			m_Model.Play("wiggle", true);
 
-			m_OuterColNode.AddIntoID(ColID.ENEMY);
-			m_OuterColNode.AddFromID(ColID.TRIANGLE_SLIDER, m_EnemyTriangleSlider);
+			m_OuterColNode.AddIntoID((int)Config.COL_ID.TRIANGLE_EATER);
+			m_OuterColNode.AddFromID((int)Config.COL_ID.ENEMY_TRIANGLE, m_EnemyTriangleSlider);
 		}
 
 		void UpdateChaseShip(GameTime time)
@@ -271,7 +271,7 @@ namespace GarteRio
 			m_Model.Play("wiggle", true);
 			((ExInterval)m_ChaseStateInv).Play();			
 			// Slider collision is removed while bouncing; chasing the ship adds it back.
-			m_OuterColNode.RemoveFromID(ColID.TRIANGLE_SLIDER);
+			m_OuterColNode.RemoveFromID((int)Config.COL_ID.ENEMY_TRIANGLE);
 
 			m_Effect = ExSingleton<EffectMan>.Instance.GetEffect(GameEffect.Type.TRIANGLE_DODGER_BOUNCE) as ParticleEffect;
 			m_Effect.Play(m_Root, Vector3.Zero);
@@ -303,7 +303,7 @@ namespace GarteRio
 
 			((ExInterval)m_EatInv).Play();
 			// Not in the enemy collision group while eating; chasing the ship adds it back.
-			m_OuterColNode.RemoveIntoID(ColID.ENEMY);
+			m_OuterColNode.RemoveIntoID((int)Config.COL_ID.TRIANGLE_EATER);
 
 			ExSingleton<SoundMan>.Instance.PlaySoundFX(SoundMan.SoundFX_Type.TRIANGLE_EATER);
 		}

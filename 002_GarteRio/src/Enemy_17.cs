@@ -281,17 +281,17 @@ class Enemy_17 : PhysicsEnemy
 	{
 		if (enable)
 		{
-			m_InnerColNode.AddIntoID((int)TrinoCollisionType.ENEMY);
-			m_OuterColNode.AddFromID((int)TrinoCollisionType.TRIANGLE, m_EnemyTriangleSlider);
-			m_OuterColNode.AddFromID((int)TrinoCollisionType.ENEMY_PROPAGATION, m_EnemyTriangleBombSlider);
-			m_OuterColNode.AddFromID((int)TrinoCollisionType.SHIP_PROPAGATION, m_BombEnemyCallback);
+			m_InnerColNode.AddIntoID((int)Config.COL_ID.SHIP_ENEMY);
+			m_OuterColNode.AddFromID((int)Config.COL_ID.ENEMY_TRIANGLE, m_EnemyTriangleSlider);
+			m_OuterColNode.AddFromID((int)Config.COL_ID.TRIANGLEBOMB_ENEMY, m_EnemyTriangleBombSlider);
+			m_OuterColNode.AddFromID((int)Config.COL_ID.BOMB_ENEMY, m_BombEnemyCallback);
 		}
 		else
 		{
-			m_InnerColNode.RemoveIntoID((int)TrinoCollisionType.ENEMY);
-			m_OuterColNode.RemoveFromID((int)TrinoCollisionType.TRIANGLE);
-			m_OuterColNode.RemoveFromID((int)TrinoCollisionType.ENEMY_PROPAGATION);
-			m_OuterColNode.RemoveFromID((int)TrinoCollisionType.SHIP_PROPAGATION);
+			m_InnerColNode.RemoveIntoID((int)Config.COL_ID.SHIP_ENEMY);
+			m_OuterColNode.RemoveFromID((int)Config.COL_ID.ENEMY_TRIANGLE);
+			m_OuterColNode.RemoveFromID((int)Config.COL_ID.TRIANGLEBOMB_ENEMY);
+			m_OuterColNode.RemoveFromID((int)Config.COL_ID.BOMB_ENEMY);
 		}
 	}
 	
@@ -299,11 +299,11 @@ class Enemy_17 : PhysicsEnemy
 	{
 		if (enable)
 		{
-			m_OuterColNode.AddFromID((int)TrinoCollisionType.TRIANGLE, m_EnemyTriangleSlider);
+			m_OuterColNode.AddFromID((int)Config.COL_ID.ENEMY_TRIANGLE, m_EnemyTriangleSlider);
 		}
 		else
 		{
-			m_OuterColNode.RemoveFromID((int)TrinoCollisionType.TRIANGLE);
+			m_OuterColNode.RemoveFromID((int)Config.COL_ID.ENEMY_TRIANGLE);
 		}
 	}
 	
@@ -311,11 +311,11 @@ class Enemy_17 : PhysicsEnemy
 	{
 		if (enable)
 		{
-			m_OuterColNode.AddFromID((int)TrinoCollisionType.TRIANGLE, enemyTriangleStopper);
+			m_OuterColNode.AddFromID((int)Config.COL_ID.ENEMY_TRIANGLE, enemyTriangleStopper);
 		}
 		else
 		{
-			m_OuterColNode.RemoveFromID((int)TrinoCollisionType.TRIANGLE);
+			m_OuterColNode.RemoveFromID((int)Config.COL_ID.ENEMY_TRIANGLE);
 		}
 	}
 	
@@ -335,11 +335,11 @@ class Enemy_17 : PhysicsEnemy
 			for (int i = 0; i < group[groupId].Count; i++)
 				group[groupId].Members[i].EnableEnemyTriCollision(false);
 			
-			groupColNode.AddFromID((int)TrinoCollisionType.TRIANGLE, enemyTriColQueue);
+			groupColNode.AddFromID((int)Config.COL_ID.ENEMY_TRIANGLE, enemyTriColQueue);
 		}
 		else
 		{
-			groupColNode.RemoveFromID((int)TrinoCollisionType.TRIANGLE);
+			groupColNode.RemoveFromID((int)Config.COL_ID.ENEMY_TRIANGLE);
 			
 			for (int i = 0; i < group[groupId].Count; i++)
 				group[groupId].Members[i].EnableEnemyTriCollision(true);

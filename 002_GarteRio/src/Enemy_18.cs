@@ -31,7 +31,7 @@ namespace GarteRio
         ExWaitInterval m_WaitChaseInv;
         ExWaitInterval m_WaitStandbyInv;
         /// <summary>
-        /// Wrapped in a sequence so its COMPLETE status can gate leaving the defense state after a
+        /// Wrapped in a sequence so its Stop status can gate leaving the defense state after a
         /// bomb hit.
         /// </summary>
         ExSequence m_WaitBombInv;
@@ -41,7 +41,7 @@ namespace GarteRio
 
         ExColCallBack m_ColBossCallback;
 
-        SceneGraph.ExNode m_BossLeg = null;
+        ExEngine.SceneGraph.ExNode m_BossLeg = null;
 
         ShellEffect m_Effect;
         public override ScoreData.Source GetScoreType() { return ScoreData.Source.Enemy_18; }
@@ -79,16 +79,16 @@ namespace GarteRio
         /// Attaches this enemy to a boss leg; from here on the chase, standby and defense updates
         /// copy the leg's world position instead of steering.
         /// </summary>
-        public void SetOnBoss(SceneGraph.ExNode leg)
+        public void SetOnBoss(ExEngine.SceneGraph.ExNode leg)
         {
             m_BossLeg = leg;
 
             // Removes the eat-range, shadow and cut collision hooks while riding, so the
             // shadow-triangle trap logic does not run on this enemy.
-            m_OuterColNode.RemoveIntoID((int)CollisionID.ENEMY_18_EAT_RANGE);
-            m_OuterColNode.RemoveFromID((int)CollisionID.ENEMY_18_I_SHADOW);
-            m_OuterColNode.RemoveFromID((int)CollisionID.ENEMY_18_CUT);
-            m_OuterColNode.RemoveFromID((int)CollisionID.ENEMY_18_EAT_RANGE);
+            m_OuterColNode.RemoveIntoID((int)Config.COL_ID.ENEMY_ENEMY);
+            m_OuterColNode.RemoveFromID((int)Config.COL_ID.ENEMY_TRIANGLE);
+            m_OuterColNode.RemoveFromID((int)Config.COL_ID.TRIANGLEBOMB_ENEMY);
+            m_OuterColNode.RemoveFromID((int)Config.COL_ID.ENEMY_ENEMY);
 
             // Snaps to the leg at once so the first frame does not draw the enemy at its old spot.
             m_Root.SetLocalTranslate(m_BossLeg.GetWorldPosition());
@@ -98,18 +98,18 @@ namespace GarteRio
             base.EnableCollision(enable);
 
             if (enable)
-                m_InnerColNode.AddFromID((int)CollisionID.ENEMY_ETCETERA_I_CAN_COL_BOSS, m_ColBossCallback);
+                m_InnerColNode.AddFromID((int)Config.COL_ID.ENEMY18_BOSS, m_ColBossCallback);
             else
-                m_InnerColNode.RemoveFromID((int)CollisionID.ENEMY_ETCETERA_I_CAN_COL_BOSS);
+                m_InnerColNode.RemoveFromID((int)Config.COL_ID.ENEMY18_BOSS);
 
             // The base call may re-add the outer hooks, so they are removed again here for as long
             // as a boss leg is set.
             if (m_BossLeg != null)
             {
-                m_OuterColNode.RemoveIntoID((int)CollisionID.ENEMY_18_EAT_RANGE);
-                m_OuterColNode.RemoveFromID((int)CollisionID.ENEMY_18_I_SHADOW);
-                m_OuterColNode.RemoveFromID((int)CollisionID.ENEMY_18_CUT);
-                m_OuterColNode.RemoveFromID((int)CollisionID.ENEMY_18_EAT_RANGE);
+                m_OuterColNode.RemoveIntoID((int)Config.COL_ID.ENEMY_ENEMY);
+                m_OuterColNode.RemoveFromID((int)Config.COL_ID.ENEMY_TRIANGLE);
+                m_OuterColNode.RemoveFromID((int)Config.COL_ID.TRIANGLEBOMB_ENEMY);
+                m_OuterColNode.RemoveFromID((int)Config.COL_ID.ENEMY_ENEMY);
             }
         }
         public override void Begin(Vector3 pos)
@@ -285,7 +285,7 @@ namespace GarteRio
                 Move(time, m_Content.SPEED);
             }
 
-            if (m_WaitChaseInv.GetStatus() == ExInterval.Status.COMPLETE)
+            if (m_WaitChaseInv.GetStatus() == ExInterval.Status.Stop)
                 m_FSM.SetState(STATE_STANDBY);
         }
         void LeaveChaseShip()
@@ -320,7 +320,7 @@ namespace GarteRio
                 Steer(time, m_Content.ANGULAR_SPEED);
             }
 
-            if (m_WaitStandbyInv.GetStatus() == ExInterval.Status.COMPLETE)
+            if (m_WaitStandbyInv.GetStatus() == ExInterval.Status.Stop)
                 m_FSM.SetState(STATE_CHASE_SHIP);
         }
         void LeaveStandby()
@@ -343,7 +343,7 @@ namespace GarteRio
         {
             // The shell opens only when there is no targeting, no tracked triangle and no bomb
             // wait still running.
-            if (!m_Targeted && m_Triangle == null && m_WaitBombInv.GetStatus() == ExInterval.Status.COMPLETE)  
+            if (!m_Targeted && m_Triangle == null && m_WaitBombInv.GetStatus() == ExInterval.Status.Stop)  
             {
                 m_FSM.SetState(STATE_STANDBY);
                 return;

@@ -146,8 +146,8 @@ namespace GarteRio
             }
 
             // 콜백 핸들러
-            m_ColWorldCallback = OnColWorld;
-            m_BombEnemyCallback = OnColBomb;
+            m_ColWorldCallback = new ExColCallBack(OnColWorld);
+            m_BombEnemyCallback = new ExColCallBack(OnColBomb);
         }
 
         // FSM
@@ -276,7 +276,7 @@ namespace GarteRio
         {
             // This returns CONTINUE without doing anything, so the base dummy-joint update never
             // runs for this boss.
-            return ExTask.ReturnType.CONTINUE;
+            return ExTask.ReturnType.Continue;
         }
 
         // 충돌 받기
@@ -669,7 +669,7 @@ namespace GarteRio
             Steer(time, ATTACK_TRINO_ANG_SPEED);
 
             // 일정 시간 후 공격 대상 재설정
-            if (m_WaitAttackInv.GetStatus() == ExInterval.Status.END)
+            if (m_WaitAttackInv.GetStatus() == ExInterval.Status.Stop)
             {
                 // After 2 seconds, control goes back to aiming, which moves on to the next loaded
                 // leg. Once every loaded leg has fired, EnterAimTrino returns the boss to Move.
@@ -798,7 +798,7 @@ namespace GarteRio
             }
 
             // 일정 시간 후 적 타겟 재설정
-            if (m_WaitCatchInv.GetStatus() == ExInterval.Status.END)
+            if (m_WaitCatchInv.GetStatus() == ExInterval.Status.Stop)
             {
                 m_FSM.SetState(STATE_AIM_ENEMY);
             }
@@ -830,7 +830,7 @@ namespace GarteRio
         private void UpdateStunned(GameTime time)
         {
             // 일정 시간 후 이동
-            if (m_WaitStunnedInv.GetStatus() == ExInterval.Status.END)
+            if (m_WaitStunnedInv.GetStatus() == ExInterval.Status.Stop)
             {
                 m_FSM.SetState(STATE_MOVE);
             }
@@ -960,7 +960,7 @@ namespace GarteRio
             {
                 // 모델
                 m_Model = ExSingleton<ExContent>.Instance.Load<ExActorNode>(m_Content.NAME);
-                m_Model.Interpolation = ExInterpolationMode.ANGLE;
+                m_Model.Interpolation = ExInterpolationMode.Spherical;
                 m_Model.SetLocalRotate(m_Content.DIRECTIONS[0]);
                 m_Model.SetLocalScale(m_Content.SCALE);
                 ExSingleton<NextGenUtil>.Instance.TagNode(m_Model, RenderTag.Glow);
@@ -1112,7 +1112,7 @@ namespace GarteRio
             {
                 // 모델
                 m_Model = ExSingleton<ExContent>.Instance.Load<ExActorNode>(m_Content.NAME);
-                m_Model.Interpolation = ExInterpolationMode.ANGLE;
+                m_Model.Interpolation = ExInterpolationMode.Spherical;
                 m_Model.SetLocalScale(m_Content.SCALE);
                 ExSingleton<NextGenUtil>.Instance.TagNode(m_Model, RenderTag.Glow);
 

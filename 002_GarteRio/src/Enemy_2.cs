@@ -73,11 +73,11 @@ namespace GarteRio
          {
             // Lets this enemy's outer collision node hit points, whose nodes register the callback
             // for the same ID.
-            m_OuterColNode.AddIntoID((int)ColID.ENEMY_VS_POINT);
+            m_OuterColNode.AddIntoID((int)Config.COL_ID.POINT_ENEMY);
          }
          else
          {
-            m_OuterColNode.RemoveIntoID((int)ColID.ENEMY_VS_POINT);
+            m_OuterColNode.RemoveIntoID((int)Config.COL_ID.POINT_ENEMY);
          }
       }
 

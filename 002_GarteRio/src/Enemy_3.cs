@@ -7,7 +7,6 @@ using ExEngine.SceneGraph;
 using ExEngine;
 using ExEngine.Helper;
 using ExEngine.Graphics;
-using ExEngine.Audio;
 
 
 namespace GarteRio
@@ -83,7 +82,7 @@ namespace GarteRio
 
             LoadInterval();
             // Additive blending makes the alpha fade read as a glow.
-            m_Model.SetAlphaBlending(ExAlphaBlendingMode.Additive, true);
+            m_Model.SetAlphaBlending(ExAlphaBlendingMode.AdditiveBlending, true);
         }
 
         protected override void LoadFSM()
@@ -216,27 +215,27 @@ namespace GarteRio
         }
 
         /// <summary>
-        /// While dashing, hits from enemies and triangles reflect the direction. Turning bounce off
+        /// While dashing, hits from walls and triangles reflect the direction. Turning bounce off
         /// puts the triangle slider back.
         /// </summary>
         private void EnableBounce(bool enable)
         {
             if (enable)
             {
-                m_OuterColNode.AddFromID((int)ColNode.Type.ENEMY, bounceWallColHandler);
-                m_OuterColNode.AddIntoID((int)ColNode.Type.ENEMY_ATTACK);
+                m_OuterColNode.AddFromID((int)Config.COL_ID.ENEMY_WALL, bounceWallColHandler);
+                m_OuterColNode.AddIntoID((int)Config.COL_ID.TRIANGLE_BREAKER);
                 // The current TRIANGLE handler is removed first, so the bounce handler replaces
                 // it.
-                m_OuterColNode.RemoveFromID((int)ColNode.Type.TRIANGLE);
-                m_OuterColNode.AddFromID((int)ColNode.Type.TRIANGLE, bounceTriColHandler);
+                m_OuterColNode.RemoveFromID((int)Config.COL_ID.ENEMY_TRIANGLE);
+                m_OuterColNode.AddFromID((int)Config.COL_ID.ENEMY_TRIANGLE, bounceTriColHandler);
             }
             else
             {
-                // This also removes the wall slider, because both use the ENEMY id.
-                m_OuterColNode.RemoveFromID((int)ColNode.Type.ENEMY);
-                m_OuterColNode.RemoveIntoID((int)ColNode.Type.ENEMY_ATTACK);
-                m_OuterColNode.RemoveFromID((int)ColNode.Type.TRIANGLE);
-                m_OuterColNode.AddFromID((int)ColNode.Type.TRIANGLE, m_EnemyTriangleSlider);
+                // This also removes the wall slider, because both use the ENEMY_WALL id.
+                m_OuterColNode.RemoveFromID((int)Config.COL_ID.ENEMY_WALL);
+                m_OuterColNode.RemoveIntoID((int)Config.COL_ID.TRIANGLE_BREAKER);
+                m_OuterColNode.RemoveFromID((int)Config.COL_ID.ENEMY_TRIANGLE);
+                m_OuterColNode.AddFromID((int)Config.COL_ID.ENEMY_TRIANGLE, m_EnemyTriangleSlider);
             }
         }
 
@@ -244,11 +243,11 @@ namespace GarteRio
         {
             if (enable)
             {
-                m_OuterColNode.AddFromID((int)ColNode.Type.ENEMY, wallSlider);
+                m_OuterColNode.AddFromID((int)Config.COL_ID.ENEMY_WALL, wallSlider);
             }
             else
             {
-                m_OuterColNode.RemoveFromID((int)ColNode.Type.ENEMY);
+                m_OuterColNode.RemoveFromID((int)Config.COL_ID.ENEMY_WALL);
             }
         }
 
@@ -354,13 +353,13 @@ namespace GarteRio
         {
             // While appearing, the enemy is invisible and other collision is off. Triangles still
             // push it and bombs still hit it.
-            this.m_Model.SetRenderState(ExRenderState.Visible, false);
+            this.m_Model.Hide = true;
             m_Model.Stop();
             m_Model.Speed = 1f;
 
             this.EnableCollision(false);
-            m_OuterColNode.AddFromID((int)ColNode.Type.TRIANGLE, m_EnemyTriangleSlider);
-            m_OuterColNode.AddFromID((int)ColNode.Type.BOMB, m_BombEnemyCallback);
+            m_OuterColNode.AddFromID((int)Config.COL_ID.ENEMY_TRIANGLE, m_EnemyTriangleSlider);
+            m_OuterColNode.AddFromID((int)Config.COL_ID.BOMB_ENEMY, m_BombEnemyCallback);
 
             this.waitToAppearInv.Play();
 
@@ -376,7 +375,7 @@ namespace GarteRio
 
         private void LeaveWaitToAppear()
         {
-            this.m_Model.SetRenderState(ExRenderState.Visible, true);
+            this.m_Model.Hide = false;
             this.waitToAppearInv.Stop();
             this.m_SignEffect.Stop(m_Root, 0.6f);
         }

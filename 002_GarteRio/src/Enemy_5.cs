@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
 using ExEngine;
 
-using GarteRio.States;
 
 namespace GarteRio
 {

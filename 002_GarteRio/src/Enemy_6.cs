@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework.Input;
 
 using ExEngine;
 using ExEngine.SceneGraph;
-using ExEngine.SceneGraph.Particle;
 
 
 namespace GarteRio
@@ -110,7 +109,7 @@ namespace GarteRio
         //-------------------------------------
         void RequestShipPos()
         {
-            ExSingleton<ExMessenger>.Instance.Send<Action<Vector3>>(MSG_REQ_SHIP_POS, m_OnShipPos);
+            ExSingleton<ExMessenger>.Instance.Send<Action<Vector3>>(Config.MSG_REQ_SHIP_POS, m_OnShipPos);
         }
         /// <summary>
         /// Only sets the heading vector; its length is whatever the distance to the ship is, and

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using ExEngine;
-using ExEngine.AnimationSystem;
 using ExEngine.SceneGraph;
 
 using Microsoft.Xna.Framework;
@@ -108,7 +107,7 @@ namespace GarteRio {
 		}
 
 		protected override ExTask.ReturnType UpdateDummyJoint(GameTime time) {
-			return ExTask.ReturnType.FINISHED;
+			return ExTask.ReturnType.Done;
 		}
 
 		#endregion

@@ -59,7 +59,7 @@ namespace GarteRio {
         public override void Init(string type, bool test) {
             base.Init(type, test);
             LoadInterval();
-            m_Model.SetAlphaBlending(ExAlphaBlendingMode.BLEND, true);
+            m_Model.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
         }
 
         protected override void LoadFSM() {
@@ -145,7 +145,7 @@ namespace GarteRio {
             EnableCollision(false);
             //解除注册
             ExSingleton<ExMessenger>.Instance.UnRegister<List<Plane>>("MSG_TRIANGLE_GUIDE", m_OnTriangleGuide);
-            m_Model.SetAlphaBlending(ExAlphaBlendingMode.BLEND, true);
+            m_Model.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
             m_Model.ColorScale = new Vector4(1, 1, 1, 0.5f);
             // Cast to int is needed for the switch; values other than 0, 1 or 2 play no stun
             // animation.
@@ -241,12 +241,12 @@ namespace GarteRio {
 
         private void EnterWaitToAppear() {
             // Blending is turned off while waiting and back on in LeaveWaitToAppear.
-            m_Model.SetRenderState(ExRenderState.ALPHABLENDENABLE, false);
+            m_Model.SetRenderState(ExRenderState.AlphaBlendEnable, false);
             m_Model.Stop();
             EnableCollision(false);
             //在出现的时候需要检测和三角形的碰撞
-            m_OuterColNode.AddFromID((uint)ColType.PHYSICS, m_EnemyTriangleSlider);
-            m_OuterColNode.AddFromID((uint)ColType.BOMB, m_BombEnemyCallback);
+            m_OuterColNode.AddFromID((int)Config.COL_ID.ENEMY_TRIANGLE, m_EnemyTriangleSlider);
+            m_OuterColNode.AddFromID((int)Config.COL_ID.BOMB_ENEMY, m_BombEnemyCallback);
             m_waitToApprearInv.Play();
             m_SpawnEffect = ExSingleton<EffectMan>.Instance.GetEffect(GameEffect.Type.TRIANGLE_BREAKER_SIGN) as ParticleEffect;
             m_SpawnEffect.Play(m_Root, Vector3.Zero);
@@ -257,7 +257,7 @@ namespace GarteRio {
         }
 
         private void LeaveWaitToAppear() {
-            m_Model.SetRenderState(ExRenderState.ALPHABLENDENABLE, true);
+            m_Model.SetRenderState(ExRenderState.AlphaBlendEnable, true);
             m_waitToApprearInv.Stop();
             m_SpawnEffect.Stop(m_Root, 0.6f);
         }

@@ -46,9 +46,9 @@ namespace GarteRio
                 var listCard = new List<ExAtlasCardNode>(baseCount + 3);
                 for (int count = 0; count != baseCount + 3; count++)
                 {
-                    var card = new ExAtlasCardNode(texAtlas, string.Format("evo_{0}_{1}", baseCount + 2, count));
-                    card.SetAlphaBlending(ExEngine.Graphics.ExAlphaBlendingMode.ADDITIVE, true);
-                    card.SetRenderState(ExEngine.Graphics.ExRenderState.DEPTH_WRITE, false);
+                    var card = new ExAtlasCardNode(texAtlas, string.Format("evo_{0}_{1}", baseCount + 2, count), ExTextureCardHint.KeepSizeRender2d, ExPivotHint.Center);
+                    card.SetAlphaBlending(ExEngine.Graphics.ExAlphaBlendingMode.AdditiveBlending, true);
+                    card.SetRenderState(ExEngine.Graphics.ExRenderState.DepthBufferWriteEnable, false);
                     card.SetLocalTranslate(CARD_POS);
                     listCard.Add(card);
                 }
@@ -134,7 +134,7 @@ namespace GarteRio
         }
         public bool IsStop()
         {
-            return m_listPlayInv[m_nIndex].GetStatus() == ExInterval.Status.COMPLETE;
+            return m_listPlayInv[m_nIndex].GetStatus() == ExInterval.Status.Stop;
         }
     }
 }

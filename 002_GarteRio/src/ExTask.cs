@@ -24,7 +24,7 @@ namespace GarteRio
 		{
 			// Only registers when not already playing, so a repeated Play does not add a second
 			// update.
-			if ( status != ExInterval.Status.PLAYING )
+			if ( status != ExInterval.Status.Play )
 			{
 				ExSingleton<ExTask>.Instance.RegisterInfinite( m_Update );
 			}
@@ -36,7 +36,7 @@ namespace GarteRio
 		{
 			// Unregisters before base.Stop changes the status. Checking after the change would
 			// skip the unregister.
-			if ( status == ExInterval.Status.PLAYING )
+			if ( status == ExInterval.Status.Play )
 			{
 				ExSingleton<ExTask>.Instance.UnRegisterInfinite( m_Update );
 			}
@@ -59,7 +59,7 @@ namespace GarteRio
 
 		public override void Play()
 		{
-			if ( status != ExInterval.Status.PLAYING )
+			if ( status != ExInterval.Status.Play )
 			{
 				ExSingleton<ExTask>.Instance.RegisterInfinite( m_Update );
 			}
@@ -69,7 +69,7 @@ namespace GarteRio
 
 		public override void Stop()
 		{
-			if ( status == ExInterval.Status.PLAYING )
+			if ( status == ExInterval.Status.Play )
 			{
 				ExSingleton<ExTask>.Instance.UnRegisterInfinite( m_Update );
 			}
@@ -86,7 +86,7 @@ namespace GarteRio
 		
 		public override void Play()
 		{
-			if ( status != ExInterval.Status.PLAYING )
+			if ( status != ExInterval.Status.Play )
 			{
 				// Same register-once guard as SequenceInf.
 				ExSingleton<ExTask>.Instance.RegisterInfinite( m_Update );
@@ -97,7 +97,7 @@ namespace GarteRio
 
 		public override void Stop()
 		{
-			if ( status == ExInterval.Status.PLAYING )
+			if ( status == ExInterval.Status.Play )
 			{
 				// Only an instance that is playing holds a registration to remove.
 				ExSingleton<ExTask>.Instance.UnRegisterInfinite( m_Update );
@@ -113,7 +113,7 @@ namespace GarteRio
 		
 		public override void Play()
 		{
-			if ( status != ExInterval.Status.PLAYING )
+			if ( status != ExInterval.Status.Play )
 			{
 				ExSingleton<ExTask>.Instance.RegisterInfinite( m_Update );
 			}
@@ -123,7 +123,7 @@ namespace GarteRio
 
 		public override void Stop()
 		{
-			if ( status == ExInterval.Status.PLAYING )
+			if ( status == ExInterval.Status.Play )
 			{
 				ExSingleton<ExTask>.Instance.UnRegisterInfinite( m_Update );
 			}
@@ -138,7 +138,7 @@ namespace GarteRio
 		
 		public override void Play()
 		{
-			if ( status != ExInterval.Status.PLAYING )
+			if ( status != ExInterval.Status.Play )
 			{
 				ExSingleton<ExTask>.Instance.RegisterInfinite( m_Update );
 			}
@@ -148,7 +148,7 @@ namespace GarteRio
 
 		public override void Stop()
 		{
-			if ( status == ExInterval.Status.PLAYING )
+			if ( status == ExInterval.Status.Play )
 			{
 				ExSingleton<ExTask>.Instance.UnRegisterInfinite( m_Update );
 			}
@@ -163,7 +163,7 @@ namespace GarteRio
 		
 		public override void Play()
 		{
-			if ( status != ExInterval.Status.PLAYING )
+			if ( status != ExInterval.Status.Play )
 			{
 				ExSingleton<ExTask>.Instance.RegisterInfinite( m_Update );
 			}
@@ -173,7 +173,7 @@ namespace GarteRio
 
 		public override void Stop()
 		{
-			if ( status == ExInterval.Status.PLAYING )
+			if ( status == ExInterval.Status.Play )
 			{
 				ExSingleton<ExTask>.Instance.UnRegisterInfinite( m_Update );
 			}
@@ -188,7 +188,7 @@ namespace GarteRio
 		
 		public override void Play()
 		{
-			if ( status != ExInterval.Status.PLAYING )
+			if ( status != ExInterval.Status.Play )
 			{
 				ExSingleton<ExTask>.Instance.RegisterInfinite( m_Update );
 			}
@@ -198,7 +198,7 @@ namespace GarteRio
 
 		public override void Stop()
 		{
-			if ( status == ExInterval.Status.PLAYING )
+			if ( status == ExInterval.Status.Play )
 			{
 				ExSingleton<ExTask>.Instance.UnRegisterInfinite( m_Update );
 			}

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 
 using ExEngine;
-using ExEngine.AnimationSystem;
 using ExEngine.SceneGraph;
 using ExEngine.Graphics;
 
@@ -85,28 +84,28 @@ namespace GarteRio {
 			ExTextureAtlas bg = ExContent.Instance.Load<ExTextureAtlas>("Images\\UI\\gameMenus\\gameMenusAtlas");
 
 			{
-				ExAtlasCardNode texture = new ExAtlasCardNode(bg, questionKey, ExTextureCardHint.Existent, ExPivotHint.None);
-				texture.SetAlphaBlending(ExAlphaBlendingMode.AlphaBlend, true);
-				texture.SetRenderState(ExRenderState.eMipFilterLinear, false);
-				texture.SetRenderState(ExRenderState.eMagFilterLinear, false);
+				ExAtlasCardNode texture = new ExAtlasCardNode(bg, questionKey, ExTextureCardHint.KeepSizeRender2d, ExPivotHint.Center);
+				texture.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
+				texture.SetRenderState(ExRenderState.None, false);
+				texture.SetRenderState(ExRenderState.None, false);
 				m_Root.AttachChild(texture);
 			}
 
 			{
-				ExAtlasCardNode texture = new ExAtlasCardNode(bg, optionKey, ExTextureCardHint.Existent, ExPivotHint.None);
-				texture.SetAlphaBlending(ExAlphaBlendingMode.AlphaBlend, true);
-				texture.SetRenderState(ExRenderState.eMipFilterLinear, false);
-				texture.SetRenderState(ExRenderState.eMagFilterLinear, false);
+				ExAtlasCardNode texture = new ExAtlasCardNode(bg, optionKey, ExTextureCardHint.KeepSizeRender2d, ExPivotHint.Center);
+				texture.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
+				texture.SetRenderState(ExRenderState.None, false);
+				texture.SetRenderState(ExRenderState.None, false);
 				texture.SetLocalTranslate(new Vector3(0, -0.2f, 0));
 				m_Root.AttachChild(texture);
 			}
 
-			menuPointer = new ExAtlasCardNode(bg, pointerKey, ExTextureCardHint.Existent, ExPivotHint.None);
+			menuPointer = new ExAtlasCardNode(bg, pointerKey, ExTextureCardHint.KeepSizeRender2d, ExPivotHint.Center);
 			// Shrinks the pointer to three quarters of its current scale.
 			menuPointer.SetLocalScale(menuPointer.GetLocalScale() * 0.75f);
-			menuPointer.SetAlphaBlending(ExAlphaBlendingMode.AlphaBlend, true);
-			menuPointer.SetRenderState(ExRenderState.eMipFilterLinear, false);
-			menuPointer.SetRenderState(ExRenderState.eMagFilterLinear, false);
+			menuPointer.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
+			menuPointer.SetRenderState(ExRenderState.None, false);
+			menuPointer.SetRenderState(ExRenderState.None, false);
 			m_Root.AttachChild(menuPointer);
 		}
 
@@ -146,7 +145,7 @@ namespace GarteRio {
 			}
 
 			var mouseState = Mouse.GetState();
-			Point mousePos = new Point(mouseState.X, Mouse.GetState().Y);
+			Microsoft.Xna.Framework.Point mousePos = new Microsoft.Xna.Framework.Point(mouseState.X, Mouse.GetState().Y);
 			// Rects are expected in the order Yes, No, Close. Fewer than three entries throws once
 			// a click arrives.
 			var mouseRects = Config.GetMouseRect(typeof(ExitConfirm));
@@ -197,20 +196,20 @@ namespace GarteRio {
 		/// </summary>
 		protected void EnableKeys(bool enable) {
 			if (enable) {
-				ExInput.Instance.Register(User.Index, Buttons.A, ExInput.HandlerType.SINGLE_USER, m_OnAButton);
-				ExInput.Instance.Register(User.Index, Buttons.B, ExInput.HandlerType.SINGLE_USER, m_OnBButton);
-				ExInput.Instance.Register(User.Index, Buttons.DPadDown, ExInput.HandlerType.SINGLE_USER, m_OnDownDpad);
-				ExInput.Instance.Register(User.Index, Buttons.DPadUp, ExInput.HandlerType.SINGLE_USER, m_OnUpDpad);
+				ExInput.Instance.Register(User.Index, Buttons.A, ExInput.HandlerType.Down, m_OnAButton);
+				ExInput.Instance.Register(User.Index, Buttons.B, ExInput.HandlerType.Down, m_OnBButton);
+				ExInput.Instance.Register(User.Index, Buttons.DPadDown, ExInput.HandlerType.Down, m_OnDownDpad);
+				ExInput.Instance.Register(User.Index, Buttons.DPadUp, ExInput.HandlerType.Down, m_OnUpDpad);
 				// The stick is registered as a trigger handler, so it can fire repeatedly. The 300
 				// ms delay in OnLeftStick throttles it.
-				ExInput.Instance.Register(User.Index, Buttons.LeftStick, ExInput.HandlerType.TRIGGER, m_OnLeftStick);
+				ExInput.Instance.Register(User.Index, Buttons.LeftStick, ExInput.HandlerType.Update, m_OnLeftStick);
 			}
 			else {
-				ExInput.Instance.UnRegister(User.Index, Buttons.A, ExInput.HandlerType.SINGLE_USER, m_OnAButton);
-				ExInput.Instance.UnRegister(User.Index, Buttons.B, ExInput.HandlerType.SINGLE_USER, m_OnBButton);
-				ExInput.Instance.UnRegister(User.Index, Buttons.DPadDown, ExInput.HandlerType.SINGLE_USER, m_OnDownDpad);
-				ExInput.Instance.UnRegister(User.Index, Buttons.DPadUp, ExInput.HandlerType.SINGLE_USER, m_OnUpDpad);
-				ExInput.Instance.UnRegister(User.Index, Buttons.LeftStick, ExInput.HandlerType.TRIGGER, m_OnLeftStick);
+				ExInput.Instance.UnRegister(User.Index, Buttons.A, ExInput.HandlerType.Down, m_OnAButton);
+				ExInput.Instance.UnRegister(User.Index, Buttons.B, ExInput.HandlerType.Down, m_OnBButton);
+				ExInput.Instance.UnRegister(User.Index, Buttons.DPadDown, ExInput.HandlerType.Down, m_OnDownDpad);
+				ExInput.Instance.UnRegister(User.Index, Buttons.DPadUp, ExInput.HandlerType.Down, m_OnUpDpad);
+				ExInput.Instance.UnRegister(User.Index, Buttons.LeftStick, ExInput.HandlerType.Update, m_OnLeftStick);
 			}
 			inputEnabled = enable;
 		}

@@ -1,9 +1,7 @@
 using ExEngine;
-using ExEngine.ExFSM;
 using ExEngine.SceneGraph;
 using Microsoft.Xna.Framework;
 using System;
-using TrinoSteamWrapper;
 
 namespace GarteRio
 {
@@ -11,7 +9,7 @@ namespace GarteRio
     /// Menu state showing one textured card that slides down from above on Enter and off the bottom
     /// on Leave.
     /// </summary>
-    class FlyCard : IState
+    class FlyCard : ExFSM.IState
     {
         private MainMenu mainMenu;
         private ExTextureCardNode m_Card;
@@ -36,9 +34,9 @@ namespace GarteRio
             var texture = ExSingleton<ExContent>.Instance.Load<Microsoft.Xna.Framework.Graphics.Texture2D>(textureName);
 
             m_Card = new ExTextureCardNode(texture);
-            m_Card.SetAlphaBlending(ExEngine.Graphics.ExAlphaBlendingMode.ALPHA_ONE, true);
-            m_Card.SetRenderState(ExEngine.Graphics.ExRenderState.CULL, false);
-            m_Card.SetRenderState(ExEngine.Graphics.ExRenderState.ZBUFFER, false);
+            m_Card.SetAlphaBlending(ExEngine.Graphics.ExAlphaBlendingMode.AdditiveBlending, true);
+            m_Card.SetRenderState(ExEngine.Graphics.ExRenderState.CullCounterClockwiseFace, false);
+            m_Card.SetRenderState(ExEngine.Graphics.ExRenderState.DepthBufferEnable, false);
             
             float scaleY = 8.0f;
             // Keeps the texture aspect ratio at a fixed height of 8 units.
@@ -117,12 +115,12 @@ namespace GarteRio
 
         private void EnableKeys()
         {
-            ExSingleton<ExInput>.Instance.Register(User.Index, Microsoft.Xna.Framework.Input.Buttons.B, ExInput.HandlerType.DOWN, m_OnBButtonDown);
+            ExSingleton<ExInput>.Instance.Register(User.Index, Microsoft.Xna.Framework.Input.Buttons.B, ExInput.HandlerType.Down, m_OnBButtonDown);
         }
 
         private void DisableKeys()
         {
-            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Microsoft.Xna.Framework.Input.Buttons.B, ExInput.HandlerType.DOWN, m_OnBButtonDown);
+            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Microsoft.Xna.Framework.Input.Buttons.B, ExInput.HandlerType.Down, m_OnBButtonDown);
         }
         
         private void OnBButtonDown()

@@ -11,8 +11,6 @@ using Microsoft.Xna.Framework.Input;
 using ExEngine;
 using ExEngine.SceneGraph;
 using ExEngine.Graphics;
-using ExEngine.SceneGraph.ScenePaths;
-using ExEngine.SceneGraph.ScenePaths.Path1d;
 
 namespace GarteRio
 {
@@ -329,13 +327,13 @@ namespace GarteRio
         private void EnableKeys()
         {
             // Start and Back both open the pause menu.
-            ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.Start, ExInput.HandlerType.ONCE, m_OnStartButtonDown);
-            ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.Back, ExInput.HandlerType.ONCE, m_OnStartButtonDown);
+            ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.Start, ExInput.HandlerType.Down, m_OnStartButtonDown);
+            ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.Back, ExInput.HandlerType.Down, m_OnStartButtonDown);
         }
         private void DisableKeys()
         {
-            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.Start, ExInput.HandlerType.ONCE, m_OnStartButtonDown);
-            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.Back, ExInput.HandlerType.ONCE, m_OnStartButtonDown);
+            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.Start, ExInput.HandlerType.Down, m_OnStartButtonDown);
+            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.Back, ExInput.HandlerType.Down, m_OnStartButtonDown);
         }
         #region MESSAGE_FUNCTION
         /// <summary>

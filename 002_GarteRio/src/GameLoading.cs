@@ -5,16 +5,13 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 
 using ExEngine;
-using ExEngine.ExContentProcessors;
 using ExEngine.Graphics;
-using ExEngine.Input;
 using ExEngine.SceneGraph;
-using ExEngine.ExFSM;
 using Microsoft.Xna.Framework.Input;
 
 namespace GarteRio
 {
-    partial class GameLoading : IState
+    partial class GameLoading : ExFSM.IState
     {
         /// <summary>
         /// Declared fade time in seconds for the loading screen.
@@ -44,15 +41,15 @@ namespace GarteRio
             Texture2D cardTex = ExSingleton<ExContent>.Instance.Load<Texture2D>("Images\\UI\\loadingHD");
             m_Card = new ExTextureCardNode(cardTex);
             ExTextureCardNode card = m_Card;
-            card.SetAlphaBlending(ExAlphaBlendingMode.Alpha, true);
-            card.SetRenderState(ExRenderState.CullCCW, false);
+            card.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
+            card.SetRenderState(ExRenderState.CullCounterClockwiseFace, false);
 
             Texture2D tipTex = ExSingleton<ExContent>.Instance.Load<Texture2D>("Images\\UI\\loadingTips");
             // Upper-left pivot keeps the tips anchored by its corner instead of its centre.
-            m_Tips = new ExTextureCardNode(tipTex, ExTextureCardHint.None, ExPivotHint.UpperLeft); 
+            m_Tips = new ExTextureCardNode(tipTex, ExTextureCardHint.None, ExPivotHint.TopLeft); 
             ExTextureCardNode tips = m_Tips;
-            tips.SetAlphaBlending(ExAlphaBlendingMode.Alpha, true);
-            tips.SetRenderState(ExRenderState.CullCCW, false);
+            tips.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
+            tips.SetRenderState(ExRenderState.CullCounterClockwiseFace, false);
 
 
             // The scale only goes on the background card; the tips keep their texture size.
@@ -115,6 +112,11 @@ namespace GarteRio
 
         private void StartLoadLevel()
         {
+            // A level given with -level_test takes its chapter and level's place in the pool.
+            if (Config.TEST_LEVEL_FILE != "")
+            {
+                ExSingleton<LevelMan>.Instance.LoadTestLevel(Config.TEST_LEVEL_FILE, Config.TEST_CHAPTER, Config.TEST_LEVEL);
+            }
             ExSingleton<LevelMan>.Instance.SetStartLevelKey(m_StartLevelKey);
         }
 

@@ -8,7 +8,6 @@ using ExEngine;
 using ExEngine.SceneGraph;
 using ExEngine.Graphics;
 
-using GarteRio.States;
 
 namespace GarteRio
 {
@@ -268,8 +267,8 @@ namespace GarteRio
                                                  ExContent.Instance.Load<ExSpriteFont>(@"Fonts\misoBold"), 
                                                  text, 
                                                  mayChange,
-                                                 ExTextHint.WORLD_2D,
-                                                 ExPivotHint.TOP);
+                                                 ExTextHint.Text3D,
+                                                 ExPivotHint.TopLeft);
             
             textNode.SetLocalScale(scale);
             textNode.SetLocalTranslate(pos);
@@ -286,13 +285,13 @@ namespace GarteRio
         {
             ExAtlasCardNode node = new ExAtlasCardNode(m_TextureAtlas,
                                                        name, 
-                                                       ExTextureCardHint.NORMAL,
-                                                       ExPivotHint.TOP);
+                                                       ExTextureCardHint.KeepSizeRender2d,
+                                                       ExPivotHint.TopLeft);
 
             // Translucent blending without lighting, so atlas alpha shows through and colours are
             // not shaded.
-            node.SetAlphaBlending(ExAlphaBlendingMode.TRANSLUCENT, true);
-            node.SetRenderState(ExRenderState.Lighting, false);
+            node.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
+            node.SetRenderState(ExRenderState.None, false);
             
             node.SetLocalTranslate(pos);
             node.Hide = true;

@@ -19,10 +19,10 @@ namespace GarteRio
 
 			vinetteNode = new ExTextureCardNode(texture);
 			// Alpha blended with depth and stencil off so it always overlays the scene.
-			vinetteNode.SetAlphaBlending(ExAlphaBlendingMode.AlphaBlend);
-			vinetteNode.SetRenderState(ExRenderState.DepthBuffer, false);
-			vinetteNode.SetRenderState(ExRenderState.StencilTest, false);
-			vinetteNode.Effect = ExSingleton<ExContent>.Instance.LoadEffect(@"Shaders\Vinette");
+			vinetteNode.SetAlphaBlending(ExAlphaBlendingMode.Translucent);
+			vinetteNode.SetRenderState(ExRenderState.DepthBufferEnable, false);
+			vinetteNode.SetRenderState(ExRenderState.None, false);
+			vinetteNode.Effect = ExSingleton<ExContent>.Instance.LoadEffect(@"Shaders\Vinette", false);
 			vinetteNode.Texture = texture;
 
 			ExSingleton<NextGenUtil>.Instance.PreRender2d.AttachChild(vinetteNode);

@@ -41,7 +41,7 @@ namespace GarteRio
 			// A line strip of Point.MAX+1 vertices: the ship followed by up to Point.MAX points,
 			// with unused vertices folded back onto the ship.
 			m_Lines = new ExPrimitiveNode("GuidLinePrimitiveNode", Point.MAX + 1, PrimitiveType.LineStrip);
-			m_Lines.SetRenderState(ExRenderState.DEPTH_WRITE, false);
+			m_Lines.SetRenderState(ExRenderState.DepthBufferWriteEnable, false);
 
 			for (int count = 0; count != Point.MAX + 1; count++)
 				m_Lines.AddVertex(new VertexPositionColor(new Vector3(0, 0, 0), Color.Yellow));

@@ -1,7 +1,6 @@
 using System;
 
 using ExEngine;
-using ExEngine.ExContentProcessors;
 using ExEngine.Graphics;
 using ExEngine.SceneGraph;
 
@@ -38,10 +37,10 @@ namespace GarteRio
 
             this.m_texName = texName;
 
-            this.SetAlphaBlending(ExAlphaBlendingMode.Alpha, true);
+            this.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
             // The second cull setting follows this one; both are applied in this order.
-            this.SetRenderState(ExRenderState.CullNone, false);
-            this.SetRenderState(ExRenderState.CullCCW, false);
+            this.SetRenderState(ExRenderState.DoubleSided, false);
+            this.SetRenderState(ExRenderState.CullCounterClockwiseFace, false);
 
             //tag to effects
             ExSingleton<NextGenUtil>.Instance.TagNode(this, RenderTag.Effects);

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using ExMap;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
@@ -8,7 +7,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using ExEngine;
-using Microsoft.Xna.Framework.Media;
 using ExEngine.SceneGraph;
 using ExEngine.Graphics;
 
@@ -93,9 +91,9 @@ namespace GarteRio
 
             var texture = ExSingleton<ExContent>.Instance.Load<Texture2D>(currentTextures[0]);
             var textureNode = new ExTextureCardNode(texture);
-            textureNode.SetAlphaBlending(ExAlphaBlendingMode.Linear, true);
-            textureNode.SetRenderState(ExRenderState.CullNone, false);
-            textureNode.SetRenderState(ExRenderState.DepthTest, false);
+            textureNode.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
+            textureNode.SetRenderState(ExRenderState.DoubleSided, false);
+            textureNode.SetRenderState(ExRenderState.DepthBufferEnable, false);
 
             float heightScale = 8f;
             // Width keeps the texture's aspect ratio at a fixed height of 8; for example a
@@ -109,9 +107,9 @@ namespace GarteRio
 
             texture = ExSingleton<ExContent>.Instance.Load<Texture2D>(currentTextures[1]);
             textureNode = new ExTextureCardNode(texture);
-            textureNode.SetAlphaBlending(ExAlphaBlendingMode.Linear, true);
-            textureNode.SetRenderState(ExRenderState.CullNone, false);
-            textureNode.SetRenderState(ExRenderState.DepthTest, false);
+            textureNode.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
+            textureNode.SetRenderState(ExRenderState.DoubleSided, false);
+            textureNode.SetRenderState(ExRenderState.DepthBufferEnable, false);
             textureNode.SetLocalScaleX(widthScale);
             textureNode.SetLocalScaleY(heightScale);
             // Pages sit 40 units apart on X; HandleLeftThumbstick moves the board to currentPage *
@@ -122,9 +120,9 @@ namespace GarteRio
 
             texture = ExSingleton<ExContent>.Instance.Load<Texture2D>(currentTextures[2]);
             textureNode = new ExTextureCardNode(texture);
-            textureNode.SetAlphaBlending(ExAlphaBlendingMode.Linear, true);
-            textureNode.SetRenderState(ExRenderState.CullNone, false);
-            textureNode.SetRenderState(ExRenderState.DepthTest, false);
+            textureNode.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
+            textureNode.SetRenderState(ExRenderState.DoubleSided, false);
+            textureNode.SetRenderState(ExRenderState.DepthBufferEnable, false);
             textureNode.SetLocalScaleX(widthScale);
             textureNode.SetLocalScaleY(heightScale);
             textureNode.SetLocalTranslateX(80f);
@@ -134,24 +132,24 @@ namespace GarteRio
 
             //arrows
             ExTextureAtlas gameMenusAtlasTexture = ExSingleton<ExContent>.Instance.Load<ExTextureAtlas>(@"Images\UI\gameMenus\gameMenusAtlas");
-            ExTextureAtlasCoord arrowLeftCoord = gameMenusAtlasTexture.GetCoord("arrowLeft");
+            ExTextureAtlas.CoordData arrowLeftCoord = gameMenusAtlasTexture.GetCoord("arrowLeft");
             leftArrowNode = new ExAtlasCardNode(gameMenusAtlasTexture);
             leftArrowNode.SelectTexture("arrowLeft");
-            leftArrowNode.SetAlphaBlending(ExAlphaBlendingMode.Linear, true);
-            leftArrowNode.SetRenderState(ExRenderState.CullNone, false);
-            leftArrowNode.SetRenderState(ExRenderState.DepthTest, false);
+            leftArrowNode.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
+            leftArrowNode.SetRenderState(ExRenderState.DoubleSided, false);
+            leftArrowNode.SetRenderState(ExRenderState.DepthBufferEnable, false);
             leftArrowNode.SetLocalTranslateX(-15);
             // Arrows start fully transparent; the enter sequence fades them in.
             leftArrowNode.ColorScale = new Vector4(1, 1, 1, 0);
 
             m_Root.AttachChild(leftArrowNode);
 
-            ExTextureAtlasCoord arrowRightCoord = gameMenusAtlasTexture.GetCoord("arrowRight");
+            ExTextureAtlas.CoordData arrowRightCoord = gameMenusAtlasTexture.GetCoord("arrowRight");
             rightArrowNode = new ExAtlasCardNode(gameMenusAtlasTexture);
             rightArrowNode.SelectTexture("arrowRight");
-            rightArrowNode.SetAlphaBlending(ExAlphaBlendingMode.Linear, true);
-            rightArrowNode.SetRenderState(ExRenderState.CullNone, false);
-            rightArrowNode.SetRenderState(ExRenderState.DepthTest, false);
+            rightArrowNode.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
+            rightArrowNode.SetRenderState(ExRenderState.DoubleSided, false);
+            rightArrowNode.SetRenderState(ExRenderState.DepthBufferEnable, false);
             rightArrowNode.SetLocalTranslateX(15);
             rightArrowNode.ColorScale = new Vector4(1, 1, 1, 0);
 
@@ -315,7 +313,7 @@ namespace GarteRio
                 m_TimeDelay -= time.ElapsedGameTime;
             }
 
-            Point mousePosition = new Point(Mouse.GetState().X, 
+            Microsoft.Xna.Framework.Point mousePosition = new Microsoft.Xna.Framework.Point(Mouse.GetState().X, 
                                             Mouse.GetState().Y);
 
             // Index 0 is the left button, 1 the right and 2 back; the array must have at least
@@ -386,20 +384,20 @@ namespace GarteRio
 
         protected void EnableKeys()
         {
-            ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.B, ExInput.HandlerType.KeyDown, m_OnBButtonDown);
-            // Only the stick's left direction is registered as a hold; the handler also checks X >
-            // 0, so it acts on any direction it is given.
-            ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.LeftThumbstickLeft, ExInput.HandlerType.KeyHold, m_HandleLeftThumbstick);
-            ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.DPadLeft, ExInput.HandlerType.KeyDown, m_OnLeftDpad);
-            ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.DPadRight, ExInput.HandlerType.KeyDown, m_OnRightDpad);
+            ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.B, ExInput.HandlerType.Down, m_OnBButtonDown);
+            // The whole left stick is registered as a hold; the handler checks the sign of X, so it
+            // acts on either direction it is given.
+            ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.LeftStick, ExInput.HandlerType.Update, m_HandleLeftThumbstick);
+            ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.DPadLeft, ExInput.HandlerType.Down, m_OnLeftDpad);
+            ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.DPadRight, ExInput.HandlerType.Down, m_OnRightDpad);
         }
 
         protected void DisableKeys()
         {
-            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.B, ExInput.HandlerType.KeyDown, m_OnBButtonDown);
-            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.LeftThumbstickLeft, ExInput.HandlerType.KeyHold, m_HandleLeftThumbstick);
-            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.DPadLeft, ExInput.HandlerType.KeyDown, m_OnLeftDpad);
-            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.DPadRight, ExInput.HandlerType.KeyDown, m_OnRightDpad);
+            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.B, ExInput.HandlerType.Down, m_OnBButtonDown);
+            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.LeftStick, ExInput.HandlerType.Update, m_HandleLeftThumbstick);
+            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.DPadLeft, ExInput.HandlerType.Down, m_OnLeftDpad);
+            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.DPadRight, ExInput.HandlerType.Down, m_OnRightDpad);
         }
 
         protected virtual void OnBButtonDown()

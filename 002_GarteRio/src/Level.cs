@@ -451,7 +451,7 @@ namespace GarteRio
 				}
 			}
 			// This always continues; only End unregisters the task.
-			return ExTask.ReturnType.CONTINUE;
+			return ExTask.ReturnType.Continue;
 		}
 	}
 }

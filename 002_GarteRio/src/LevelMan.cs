@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework;
 
 using ExEngine;
 using ExEngine.SceneGraph;
-using ExEngine.SceneGraph.Shader;
 
 namespace GarteRio
 {

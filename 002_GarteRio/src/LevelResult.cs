@@ -114,9 +114,9 @@ namespace GarteRio
 		{
 			/// BG
 			Texture2D tex = ExSingleton<ExContent>.Instance.Load<Texture2D>(@"Images\UI\inGame\resultsBG");
-			m_BG = new ExTextureCardNode(tex, ExTextureCardHint.Default, ExPivotHint.Center);
-			m_BG.SetAlphaBlending(ExAlphaBlendingMode.Alpha, true);
-			m_BG.SetRenderState(ExRenderState.CullCounter, false);
+			m_BG = new ExTextureCardNode(tex, ExTextureCardHint.KeepSizeRender2d, ExPivotHint.Center);
+			m_BG.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
+			m_BG.SetRenderState(ExRenderState.CullCounterClockwiseFace, false);
 			ExScene.Render2d.AttachChild(m_BG);
 
 			ExTextureAtlas atlas = ExSingleton<ExContent>.Instance.Load<ExTextureAtlas>(@"Images\UI\inGame\inGameAtlas");
@@ -144,8 +144,8 @@ namespace GarteRio
 
 		private ExAtlasCardNode LoadTexture(ExTextureAtlas atlas, string name)
 		{
-			ExAtlasCardNode cardNode = new ExAtlasCardNode(atlas, name, ExTextureCardHint.Default, ExPivotHint.Center);
-			cardNode.SetAlphaBlending(ExAlphaBlendingMode.Alpha, true);
+			ExAtlasCardNode cardNode = new ExAtlasCardNode(atlas, name, ExTextureCardHint.KeepSizeRender2d, ExPivotHint.Center);
+			cardNode.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
 			ExScene.Render2d.AttachChild(cardNode);
 			return cardNode;
 		}
@@ -175,7 +175,7 @@ namespace GarteRio
 		{
 			ExTextNode textNode = new ExTextNode("LevelResultTextNode",
 																ExSingleton<ExContent>.Instance.Load<ExSpriteFont>(@"Fonts\misoBold"),
-																text, change, ExTextHint.Default,
+																text, change, ExTextHint.Text3D,
 																ExPivotHint.Center);
 			textNode.SetLocalScale(scale);
 			ExScene.Render2d.AttachChild(textNode);
@@ -270,7 +270,7 @@ namespace GarteRio
 		{
 			m_Game.UpdateGameInfo();
 			/// show complete state
-			if (ExSingleton<DataMan>.Instance.IsComplete && m_ResultInv.GetStatus() == ExEngine.ExInterval.Status.Done && m_AContinue.Hide)
+			if (ExSingleton<DataMan>.Instance.IsComplete && m_ResultInv.GetStatus() == ExEngine.ExInterval.Status.Stop && m_AContinue.Hide)
 			{
 				EnableInput(true);
 
@@ -281,7 +281,7 @@ namespace GarteRio
 			MouseState mouseState = Mouse.GetState();
 			// The click path calls OnPressA directly. It does not depend on EnableInput or on the
 			// result sequence having finished.
-			Point mousePoint = new Point(mouseState.X, Mouse.GetState().Y);
+			Microsoft.Xna.Framework.Point mousePoint = new Microsoft.Xna.Framework.Point(mouseState.X, Mouse.GetState().Y);
 			Rectangle screenRect = Config.GetMouseRect(typeof(LevelResult))[0];
 			if (screenRect.Contains(mousePoint))
 			{
@@ -297,11 +297,11 @@ namespace GarteRio
 		{
 			if (enable)
 			{
-				ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.A, ExInput.HandlerType.Pressed, m_OnPressA);
+				ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.A, ExInput.HandlerType.Down, m_OnPressA);
 			}
 			else
 			{
-				ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.A, ExInput.HandlerType.Pressed, m_OnPressA);
+				ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.A, ExInput.HandlerType.Down, m_OnPressA);
 			}
 		}
 

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using ExEngine;
-using ExEngine.ExFSM;
 using ExEngine.SceneGraph;
 using ExEngine.Graphics;
 
@@ -16,7 +15,7 @@ namespace GarteRio
     /// Navigation changes lastChapter and lastLevel, and the A button starts the level they point
     /// to.
     /// </summary>
-    class LevelSelect : IState
+    class LevelSelect : ExFSM.IState
     {
         #region Constant
         private const int MAX_CHAPTER = 3;
@@ -126,9 +125,9 @@ namespace GarteRio
             ExTextureAtlas atlas = ExSingleton<ExContent>.Instance.Load<ExTextureAtlas>("Images\\UI\\gameMenus\\gameMenusAtlas");
             upArrowNode = new ExAtlasCardNode(atlas);
             upArrowNode.SelectTexture("arrowLeft");
-            upArrowNode.SetAlphaBlending(ExAlphaBlendingMode.NonPremultiplied, true);
-            upArrowNode.SetRenderState(ExRenderState.DepthTest, false);
-            upArrowNode.SetRenderState(ExRenderState.DepthWrite, false);
+            upArrowNode.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
+            upArrowNode.SetRenderState(ExRenderState.DepthBufferEnable, false);
+            upArrowNode.SetRenderState(ExRenderState.DepthBufferWriteEnable, false);
             upArrowNode.SetLocalTranslateX(4);
             // The -90 degree turn about Z makes the left and right arrow textures point up and
             // down, which marks the previous and next chapter.
@@ -139,9 +138,9 @@ namespace GarteRio
 
             downArrowNode = new ExAtlasCardNode(atlas);
             downArrowNode.SelectTexture("arrowRight");
-            downArrowNode.SetAlphaBlending(ExAlphaBlendingMode.NonPremultiplied, true);
-            downArrowNode.SetRenderState(ExRenderState.DepthTest, false);
-            downArrowNode.SetRenderState(ExRenderState.DepthWrite, false);
+            downArrowNode.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
+            downArrowNode.SetRenderState(ExRenderState.DepthBufferEnable, false);
+            downArrowNode.SetRenderState(ExRenderState.DepthBufferWriteEnable, false);
             downArrowNode.SetLocalTranslateX(4.2f);
             downArrowNode.SetLocalTranslateY(-8);
             downArrowNode.SetLocalRotate(new Vector3(0, 0, -90));
@@ -390,28 +389,28 @@ namespace GarteRio
             if (enable == true)
             {
                 // Register the Action(s) with Input manager
-                ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.A, ExInput.HandlerType.TRIGGERED, m_OnAButton);
-                ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.B, ExInput.HandlerType.TRIGGERED, m_OnBButton);
+                ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.A, ExInput.HandlerType.Down, m_OnAButton);
+                ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.B, ExInput.HandlerType.Down, m_OnBButton);
                 ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.LeftStick,
-                                                                   ExInput.HandlerType.CONTINUOUS,
+                                                                   ExInput.HandlerType.Update,
                                                                    m_HandleLeftThumbstick);
-                ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.DPadLeft, ExInput.HandlerType.TRIGGERED, m_OnLeftDpad);
-                ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.DPadRight, ExInput.HandlerType.TRIGGERED, m_OnRightDpad);
-                ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.DPadUp, ExInput.HandlerType.TRIGGERED, m_OnUpDpad);
-                ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.DPadDown, ExInput.HandlerType.TRIGGERED, m_OnDownDpad);
+                ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.DPadLeft, ExInput.HandlerType.Down, m_OnLeftDpad);
+                ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.DPadRight, ExInput.HandlerType.Down, m_OnRightDpad);
+                ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.DPadUp, ExInput.HandlerType.Down, m_OnUpDpad);
+                ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.DPadDown, ExInput.HandlerType.Down, m_OnDownDpad);
             }
             else
             {
                 // UnRegister the Action(s) with Input manager
-                ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.A, ExInput.HandlerType.TRIGGERED, m_OnAButton);
-                ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.B, ExInput.HandlerType.TRIGGERED, m_OnBButton);
+                ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.A, ExInput.HandlerType.Down, m_OnAButton);
+                ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.B, ExInput.HandlerType.Down, m_OnBButton);
                 ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.LeftStick,
-                                                                     ExInput.HandlerType.CONTINUOUS,
+                                                                     ExInput.HandlerType.Update,
                                                                      m_HandleLeftThumbstick);
-                ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.DPadLeft, ExInput.HandlerType.TRIGGERED, m_OnLeftDpad);
-                ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.DPadRight, ExInput.HandlerType.TRIGGERED, m_OnRightDpad);
-                ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.DPadUp, ExInput.HandlerType.TRIGGERED, m_OnUpDpad);
-                ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.DPadDown, ExInput.HandlerType.TRIGGERED, m_OnDownDpad);
+                ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.DPadLeft, ExInput.HandlerType.Down, m_OnLeftDpad);
+                ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.DPadRight, ExInput.HandlerType.Down, m_OnRightDpad);
+                ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.DPadUp, ExInput.HandlerType.Down, m_OnUpDpad);
+                ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.DPadDown, ExInput.HandlerType.Down, m_OnDownDpad);
             }
         }
         #endregion
@@ -591,7 +590,7 @@ namespace GarteRio
             // click handling below reads areas[0] to areas[7].
             Rectangle[] areas = Config.GetMouseRect(typeof(LevelSelect));
             MouseState cur = Mouse.GetState();
-            Point now = new Point(cur.X, Mouse.GetState().Y);
+            Microsoft.Xna.Framework.Point now = new Microsoft.Xna.Framework.Point(cur.X, Mouse.GetState().Y);
 
             foreach (Rectangle r in areas)
             {
@@ -680,7 +679,7 @@ namespace GarteRio
                                                data.StartUV + data.DimUV,
                                                sliceHeight,
                                                2);
-            bg.Node.SetRenderState(ExRenderState.DepthTest, false);
+            bg.Node.SetRenderState(ExRenderState.DepthBufferEnable, false);
             // Each level item gets an equal share of the height left after one unit of space per
             // item. For example, (113.097336 - 16) / 16 is about 6.0686, and 16 × (6.0686 + 1)
             // adds back up to 113.097336.

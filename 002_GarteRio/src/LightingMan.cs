@@ -42,26 +42,26 @@ namespace GarteRio
 		/// </summary>
 		public void RegisterMessages()
 		{
-			ExSingleton<ExMessenger>.Instance.Register(Messages.MSG_TRIANGLE_CREATE, m_OnTriangleCreate);
-			ExSingleton<ExMessenger>.Instance.Register(Messages.MSG_TRIANGLE_SHRINK, m_OnTriangleDestroy);
-			ExSingleton<ExMessenger>.Instance.Register(Messages.MSG_TRIANGLE_BROKEN, m_OnTriangleDestroy);
-			ExSingleton<ExMessenger>.Instance.Register(Messages.MSG_TRIANGLE_EATEN, m_OnTriangleEaten);
+			ExSingleton<ExMessenger>.Instance.Register(Config.MSG_TRIANGLE_CREATE, m_OnTriangleCreate);
+			ExSingleton<ExMessenger>.Instance.Register(Config.MSG_TRIANGLE_SHRINK, m_OnTriangleDestroy);
+			ExSingleton<ExMessenger>.Instance.Register(Config.MSG_TRIANGLE_BROKEN, m_OnTriangleDestroy);
+			ExSingleton<ExMessenger>.Instance.Register(Config.MSG_TRIANGLE_EATEN, m_OnTriangleEaten);
 
-			ExSingleton<ExMessenger>.Instance.Register(Messages.MSG_LEVEL_START, m_ResetInt);
-			ExSingleton<ExMessenger>.Instance.Register(Messages.MSG_LEVEL_CLEAR, m_Reset);
-			ExSingleton<ExMessenger>.Instance.Register(Messages.MSG_SHIP_DIE, m_Reset);
+			ExSingleton<ExMessenger>.Instance.Register(Config.MSG_LEVEL_START, m_ResetInt);
+			ExSingleton<ExMessenger>.Instance.Register(Config.MSG_LEVEL_CLEAR, m_Reset);
+			ExSingleton<ExMessenger>.Instance.Register(Config.MSG_SHIP_DIE, m_Reset);
 		}
 
 		public void UnregisterMessages()
 		{
-			ExSingleton<ExMessenger>.Instance.UnRegister(Messages.MSG_TRIANGLE_CREATE, m_OnTriangleCreate);
-			ExSingleton<ExMessenger>.Instance.UnRegister(Messages.MSG_TRIANGLE_SHRINK, m_OnTriangleDestroy);
-			ExSingleton<ExMessenger>.Instance.UnRegister(Messages.MSG_TRIANGLE_BROKEN, m_OnTriangleDestroy);
-			ExSingleton<ExMessenger>.Instance.UnRegister(Messages.MSG_TRIANGLE_EATEN, m_OnTriangleEaten);
+			ExSingleton<ExMessenger>.Instance.UnRegister(Config.MSG_TRIANGLE_CREATE, m_OnTriangleCreate);
+			ExSingleton<ExMessenger>.Instance.UnRegister(Config.MSG_TRIANGLE_SHRINK, m_OnTriangleDestroy);
+			ExSingleton<ExMessenger>.Instance.UnRegister(Config.MSG_TRIANGLE_BROKEN, m_OnTriangleDestroy);
+			ExSingleton<ExMessenger>.Instance.UnRegister(Config.MSG_TRIANGLE_EATEN, m_OnTriangleEaten);
 
-			ExSingleton<ExMessenger>.Instance.UnRegister(Messages.MSG_LEVEL_START, m_ResetInt);
-			ExSingleton<ExMessenger>.Instance.UnRegister(Messages.MSG_LEVEL_CLEAR, m_Reset);
-			ExSingleton<ExMessenger>.Instance.UnRegister(Messages.MSG_SHIP_DIE, m_Reset);
+			ExSingleton<ExMessenger>.Instance.UnRegister(Config.MSG_LEVEL_START, m_ResetInt);
+			ExSingleton<ExMessenger>.Instance.UnRegister(Config.MSG_LEVEL_CLEAR, m_Reset);
+			ExSingleton<ExMessenger>.Instance.UnRegister(Config.MSG_SHIP_DIE, m_Reset);
 		}
 
 		private void UpdateLightPos()
@@ -96,7 +96,7 @@ namespace GarteRio
 			activeTriangles.Add(triangle);
 			UpdateLightPos();
 			// Enemies are told to refresh lighting after every change to the set.
-			ExSingleton<ExMessenger>.Instance.Send(Messages.MSG_ENEMY_UPDATELIGHTING);
+			ExSingleton<ExMessenger>.Instance.Send(Config.MSG_ENEMY_UPDATELIGHTING);
 		}
 
 		System.Action<Triangle> m_OnTriangleDestroy;
@@ -105,7 +105,7 @@ namespace GarteRio
 			// Shrink, break and eat all remove the triangle; removing an unknown one is harmless.
 			activeTriangles.Remove(triangle);
 			UpdateLightPos();
-			ExSingleton<ExMessenger>.Instance.Send(Messages.MSG_ENEMY_UPDATELIGHTING);
+			ExSingleton<ExMessenger>.Instance.Send(Config.MSG_ENEMY_UPDATELIGHTING);
 		}
 		
 		System.Action<Triangle, ExColNode> m_OnTriangleEaten;
@@ -120,7 +120,7 @@ namespace GarteRio
 		{
 			activeTriangles.Clear();
 			lightPos = Vector3.Zero;
-			ExSingleton<ExMessenger>.Instance.Send(Messages.MSG_ENEMY_UPDATELIGHTING);
+			ExSingleton<ExMessenger>.Instance.Send(Config.MSG_ENEMY_UPDATELIGHTING);
 		}
 		/// <summary>
 		/// Adapts the level start message, whose int argument is unused, to Reset.

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using ExEngine.SceneGraph;
 using Microsoft.Xna.Framework.Graphics;
 using ExEngine;
-using ExEngine.CollisionSystem;
 
 namespace GarteRio {
   /// <summary>
@@ -20,9 +19,9 @@ namespace GarteRio {
       // frame.
       frameLength = 800f / frameRate;
       m_texName = texName;
-      SetAlphaBlending( Graphics.ExAlphaBlendingMode.AdditiveAA2, true );
-      SetRenderState( Graphics.ExRenderState.CullClockwise, true );
-      SetRenderState( Graphics.ExRenderState.DepthBufferDisable, false );
+      SetAlphaBlending( ExEngine.Graphics.ExAlphaBlendingMode.AdditiveBlending, true );
+      SetRenderState( ExEngine.Graphics.ExRenderState.CullClockwiseFace, true );
+      SetRenderState( ExEngine.Graphics.ExRenderState.DepthBufferEnable, false );
       Initialize( );
     }
     const int NUMBER_FRAMES = 8;

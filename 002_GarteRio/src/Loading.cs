@@ -32,13 +32,13 @@ namespace GarteRio
 
             Texture2D loadTex = ExSingleton<ExContent>.Instance.Load<Texture2D>("Images\\UI\\loadingHD");
             m_Card = new ExTextureCardNode(loadTex);
-            m_Card.SetAlphaBlending(ExAlphaBlendingMode.NORMAL, true);
-            m_Card.SetRenderState(ExRenderState.ADDITIVE, false);
+            m_Card.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
+            m_Card.SetRenderState(ExRenderState.DepthBufferEnable, false);
 
             Texture2D loadingTipTex = ExSingleton<ExContent>.Instance.Load<Texture2D>("Images\\UI\\loadingTips");
-            m_Tips = new ExTextureCardNode(loadingTipTex, ExTextureCardHint.COLOR_SPACE_SRGB, ExPivotHint.CENTER);
-            m_Tips.SetAlphaBlending(ExAlphaBlendingMode.NORMAL, true);
-            m_Tips.SetRenderState(ExRenderState.ADDITIVE, false);
+            m_Tips = new ExTextureCardNode(loadingTipTex, ExTextureCardHint.None, ExPivotHint.Center);
+            m_Tips.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
+            m_Tips.SetRenderState(ExRenderState.DepthBufferEnable, false);
 
             Vector2 scale = StateUtil.CalculateScale(loadTex);
             m_Card.SetLocalScaleX(scale.X);
@@ -77,10 +77,10 @@ namespace GarteRio
         }
         public void Update(GameTime time)
         {
-            // The fade-out sequence must already report COMPLETE before SendLoad plays it. Once it
+            // The fade-out sequence must already report Stop before SendLoad plays it. Once it
             // is playing, this condition stops holding, so SendLoad is not repeated every frame.
-            if (m_FadeInInv.GetStatus() == ExInterval.Status.COMPLETE && ExSingleton<DataMan>.Instance.IsComplete
-                && m_FadeOutInv.GetStatus() == ExInterval.Status.COMPLETE)
+            if (m_FadeInInv.GetStatus() == ExInterval.Status.Stop && ExSingleton<DataMan>.Instance.IsComplete
+                && m_FadeOutInv.GetStatus() == ExInterval.Status.Stop)
             {
                 SendLoad();
             }

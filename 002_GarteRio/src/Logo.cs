@@ -2,15 +2,13 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 using ExEngine;
 using ExEngine.Graphics;
 using ExEngine.SceneGraph;
-using ExEngine.ExFSM;
 
 namespace GarteRio
 {
-    partial class Logo : IState
+    partial class Logo : ExFSM.IState
     {
         ExTextureCardNode m_Card;
         ExSequence m_FadeInInv, m_FadeOutInv;
@@ -26,10 +24,10 @@ namespace GarteRio
 
             // setting
             m_Card = new ExTextureCardNode(texture);
-            m_Card.SetAlphaBlending(ExAlphaBlendingMode.ALPHA, true);
+            m_Card.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
             // The card's render state is set to ENABLE first and then to DEFAULT.
-            m_Card.SetRenderState(ExRenderState.ENABLE, false);
-            m_Card.SetRenderState(ExRenderState.DEFAULT, false);
+            m_Card.SetRenderState(ExRenderState.DepthBufferEnable, false);
+            m_Card.SetRenderState(ExRenderState.Default, false);
 
             // The scale comes from StateUtil and is applied to the X and Y axes separately.
             Vector2 adjustScale = StateUtil.CalculateScale(texture);
@@ -66,18 +64,18 @@ namespace GarteRio
 
         public void EnableKeys()
         {
-            ExSingleton<ExInput>.Instance.Register(PlayerIndex.One, Buttons.A, ExInput.HandlerType.ONDOWN, m_OnAButtonDown1);
-            ExSingleton<ExInput>.Instance.Register(PlayerIndex.Two, Buttons.A, ExInput.HandlerType.ONDOWN, m_OnAButtonDown2);
-            ExSingleton<ExInput>.Instance.Register(PlayerIndex.Three, Buttons.A, ExInput.HandlerType.ONDOWN, m_OnAButtonDown3);
-            ExSingleton<ExInput>.Instance.Register(PlayerIndex.Four, Buttons.A, ExInput.HandlerType.ONDOWN, m_OnAButtonDown4);
+            ExSingleton<ExInput>.Instance.Register(PlayerIndex.One, Buttons.A, ExInput.HandlerType.Down, m_OnAButtonDown1);
+            ExSingleton<ExInput>.Instance.Register(PlayerIndex.Two, Buttons.A, ExInput.HandlerType.Down, m_OnAButtonDown2);
+            ExSingleton<ExInput>.Instance.Register(PlayerIndex.Three, Buttons.A, ExInput.HandlerType.Down, m_OnAButtonDown3);
+            ExSingleton<ExInput>.Instance.Register(PlayerIndex.Four, Buttons.A, ExInput.HandlerType.Down, m_OnAButtonDown4);
         }
 
         public void DisableKeys()
         {
-            ExSingleton<ExInput>.Instance.UnRegister(PlayerIndex.One, Buttons.A, ExInput.HandlerType.ONDOWN, m_OnAButtonDown1);
-            ExSingleton<ExInput>.Instance.UnRegister(PlayerIndex.Two, Buttons.A, ExInput.HandlerType.ONDOWN, m_OnAButtonDown2);
-            ExSingleton<ExInput>.Instance.UnRegister(PlayerIndex.Three, Buttons.A, ExInput.HandlerType.ONDOWN, m_OnAButtonDown3);
-            ExSingleton<ExInput>.Instance.UnRegister(PlayerIndex.Four, Buttons.A, ExInput.HandlerType.ONDOWN, m_OnAButtonDown4);
+            ExSingleton<ExInput>.Instance.UnRegister(PlayerIndex.One, Buttons.A, ExInput.HandlerType.Down, m_OnAButtonDown1);
+            ExSingleton<ExInput>.Instance.UnRegister(PlayerIndex.Two, Buttons.A, ExInput.HandlerType.Down, m_OnAButtonDown2);
+            ExSingleton<ExInput>.Instance.UnRegister(PlayerIndex.Three, Buttons.A, ExInput.HandlerType.Down, m_OnAButtonDown3);
+            ExSingleton<ExInput>.Instance.UnRegister(PlayerIndex.Four, Buttons.A, ExInput.HandlerType.Down, m_OnAButtonDown4);
         }
 
         private void AttachCard(bool attach)

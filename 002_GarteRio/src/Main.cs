@@ -5,12 +5,9 @@ using System.Diagnostics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
 
 using ExEngine;
 using ExEngine.Graphics;
-using ExEngine.Graphics.Vertex;
-using ExEngine.Renderer;
 using ExEngine.SceneGraph;
 using SteamWrapper;
 
@@ -119,7 +116,7 @@ namespace GarteRio
 			ExSingleton<DataMan>.Instance.LoadOptions();
 			// Without a connected pad a saved Gamepad choice would leave the player with no
 			// working input, so it falls back to Mouse for this session.
-			if(GamePad.GetState(PlayerIndex.One).IsConnected == false && ExSingleton<DataMan>.Instance.ControlConfig == DataMan.ControlOption.Gamepad)
+			if(GamePad.GetState(PlayerIndex.One).IsConnected == false && ExSingleton<DataMan>.Instance.ControlConfig == DataMan.ControlOption.GamePad)
 			{
 				ExSingleton<DataMan>.Instance.ControlConfig = DataMan.ControlOption.Mouse;
 			}
@@ -154,9 +151,9 @@ namespace GarteRio
 			
 			cursor_normal = ExSingleton<ExContent>.Instance.Load<Texture2D>("Images\\UI\\cursor\\trino_cursor_pointer");
 			cursor_glow = ExSingleton<ExContent>.Instance.Load<Texture2D>("Images\\UI\\cursor\\trino_cursor_glow");
-			cursor = new ExTextureCardNode(cursor_normal, ExTextureCardHint.kFull, ExPivotHint.kTopLeft);
-			cursor.SetAlphaBlending(ExAlphaBlendingMode.Alpha, true);
-			cursor.SetRenderState(ExRenderState.ZEnable, false);
+			cursor = new ExTextureCardNode(cursor_normal, ExTextureCardHint.KeepSizeRenderPx, ExPivotHint.TopLeft);
+			cursor.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
+			cursor.SetRenderState(ExRenderState.DepthBufferEnable, false);
 			cursor.SetLocalTranslate(new Vector3(Config.WINDOW_WIDTH / 2f, Config.WINDOW_HEIGHT / 2f, 0));
 		}
 		
@@ -315,11 +312,11 @@ namespace GarteRio
 		[Conditional("TRACE")]
 		private void SetHotKeys()
 		{
-			ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.Y, ExInput.HandlerType.PRESSED, LogGameInfo);
-			ExSingleton<ExInput>.Instance.Register(User.Index, new Buttons[]{Buttons.A, Buttons.B}, ExInput.HandlerType.PRESSED, ExSingleton<ExLogger>.Instance.Toggle);
-			ExSingleton<ExInput>.Instance.Register(User.Index, new Buttons[]{Buttons.A, Buttons.X}, ExInput.HandlerType.PRESSED, ToggleFPS);
-			ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.RightShoulder, ExInput.HandlerType.PRESSED, m_Game.GoNextLevel);
-			ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.LeftShoulder, ExInput.HandlerType.PRESSED, m_Game.HotEvolve);
+			ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.Y, ExInput.HandlerType.Down, LogGameInfo);
+			ExSingleton<ExInput>.Instance.Register(User.Index, new Buttons[]{Buttons.A, Buttons.B}, ExInput.HandlerType.Down, ExSingleton<ExLogger>.Instance.Toggle);
+			ExSingleton<ExInput>.Instance.Register(User.Index, new Buttons[]{Buttons.A, Buttons.X}, ExInput.HandlerType.Down, ToggleFPS);
+			ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.RightShoulder, ExInput.HandlerType.Down, m_Game.GoNextLevel);
+			ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.LeftShoulder, ExInput.HandlerType.Down, m_Game.HotEvolve);
 		}
 		
 		private void LogGameInfo()
@@ -435,20 +432,20 @@ namespace GarteRio
 			
 			isKeyboardRegistered = true;
 			
-			ExSingleton<ExInput>.Instance.Register (Keys.A, ExInput.HandlerType.PRESSED, OnAKeyDown);
-			ExSingleton<ExInput>.Instance.Register (Keys.B, ExInput.HandlerType.PRESSED, OnBKeyDown);
+			ExSingleton<ExInput>.Instance.Register (Keys.A, ExInput.HandlerType.Down, OnAKeyDown);
+			ExSingleton<ExInput>.Instance.Register (Keys.B, ExInput.HandlerType.Down, OnBKeyDown);
 			// Z raises the same command as B, so both keys act as the B button.
-			ExSingleton<ExInput>.Instance.Register (Keys.Z, ExInput.HandlerType.PRESSED, OnBKeyDown);
-			ExSingleton<ExInput>.Instance.Register (Keys.Up, ExInput.HandlerType.UPDATED, OnUpKeyUpdate);
-			ExSingleton<ExInput>.Instance.Register (Keys.Left, ExInput.HandlerType.UPDATED, OnLeftKeyUpdate);
-			ExSingleton<ExInput>.Instance.Register (Keys.Right, ExInput.HandlerType.UPDATED, OnRightKeyUpdate);
-			ExSingleton<ExInput>.Instance.Register (Keys.Down, ExInput.HandlerType.UPDATED, OnDownKeyUpdate);
+			ExSingleton<ExInput>.Instance.Register (Keys.Z, ExInput.HandlerType.Down, OnBKeyDown);
+			ExSingleton<ExInput>.Instance.Register (Keys.Up, ExInput.HandlerType.Update, OnUpKeyUpdate);
+			ExSingleton<ExInput>.Instance.Register (Keys.Left, ExInput.HandlerType.Update, OnLeftKeyUpdate);
+			ExSingleton<ExInput>.Instance.Register (Keys.Right, ExInput.HandlerType.Update, OnRightKeyUpdate);
+			ExSingleton<ExInput>.Instance.Register (Keys.Down, ExInput.HandlerType.Update, OnDownKeyUpdate);
 			// Diagonal chords are registered on top of the single-arrow handlers, so while two
 			// arrows are held the single-direction messages for each key are still sent.
-			ExSingleton<ExInput>.Instance.Register (new Keys[]{Keys.Up, Keys.Left}, ExInput.HandlerType.UPDATED, OnUpLeftKeyUpdate);
-			ExSingleton<ExInput>.Instance.Register (new Keys[]{Keys.Up, Keys.Right}, ExInput.HandlerType.UPDATED, OnUpRightKeyUpdate);
-			ExSingleton<ExInput>.Instance.Register (new Keys[]{Keys.Down, Keys.Left}, ExInput.HandlerType.UPDATED, OnDownLeftKeyUpdate);
-			ExSingleton<ExInput>.Instance.Register (new Keys[]{Keys.Down, Keys.Right}, ExInput.HandlerType.UPDATED, OnDownRightKeyUpdate);
+			ExSingleton<ExInput>.Instance.Register (new Keys[]{Keys.Up, Keys.Left}, ExInput.HandlerType.Update, OnUpLeftKeyUpdate);
+			ExSingleton<ExInput>.Instance.Register (new Keys[]{Keys.Up, Keys.Right}, ExInput.HandlerType.Update, OnUpRightKeyUpdate);
+			ExSingleton<ExInput>.Instance.Register (new Keys[]{Keys.Down, Keys.Left}, ExInput.HandlerType.Update, OnDownLeftKeyUpdate);
+			ExSingleton<ExInput>.Instance.Register (new Keys[]{Keys.Down, Keys.Right}, ExInput.HandlerType.Update, OnDownRightKeyUpdate);
 		}
 		
 		private void DisableKeyboardKeys()
@@ -460,17 +457,17 @@ namespace GarteRio
 			
 			isKeyboardRegistered = false;
 			
-			ExSingleton<ExInput>.Instance.UnRegister (Keys.A, ExInput.HandlerType.PRESSED, OnAKeyDown);
-			ExSingleton<ExInput>.Instance.UnRegister (Keys.B, ExInput.HandlerType.PRESSED, OnBKeyDown);
-			ExSingleton<ExInput>.Instance.UnRegister (Keys.Z, ExInput.HandlerType.PRESSED, OnBKeyDown);
-			ExSingleton<ExInput>.Instance.UnRegister (Keys.Up, ExInput.HandlerType.UPDATED, OnUpKeyUpdate);
-			ExSingleton<ExInput>.Instance.UnRegister (Keys.Left, ExInput.HandlerType.UPDATED, OnLeftKeyUpdate);
-			ExSingleton<ExInput>.Instance.UnRegister (Keys.Right, ExInput.HandlerType.UPDATED, OnRightKeyUpdate);
-			ExSingleton<ExInput>.Instance.UnRegister (Keys.Down, ExInput.HandlerType.UPDATED, OnDownKeyUpdate);
-			ExSingleton<ExInput>.Instance.UnRegister (new Keys[]{Keys.Up, Keys.Left}, ExInput.HandlerType.UPDATED, OnUpLeftKeyUpdate);
-			ExSingleton<ExInput>.Instance.UnRegister (new Keys[]{Keys.Up, Keys.Right}, ExInput.HandlerType.UPDATED, OnUpRightKeyUpdate);
-			ExSingleton<ExInput>.Instance.UnRegister (new Keys[]{Keys.Down, Keys.Left}, ExInput.HandlerType.UPDATED, OnDownLeftKeyUpdate);
-			ExSingleton<ExInput>.Instance.UnRegister (new Keys[]{Keys.Down, Keys.Right}, ExInput.HandlerType.UPDATED, OnDownRightKeyUpdate);
+			ExSingleton<ExInput>.Instance.UnRegister (Keys.A, ExInput.HandlerType.Down, OnAKeyDown);
+			ExSingleton<ExInput>.Instance.UnRegister (Keys.B, ExInput.HandlerType.Down, OnBKeyDown);
+			ExSingleton<ExInput>.Instance.UnRegister (Keys.Z, ExInput.HandlerType.Down, OnBKeyDown);
+			ExSingleton<ExInput>.Instance.UnRegister (Keys.Up, ExInput.HandlerType.Update, OnUpKeyUpdate);
+			ExSingleton<ExInput>.Instance.UnRegister (Keys.Left, ExInput.HandlerType.Update, OnLeftKeyUpdate);
+			ExSingleton<ExInput>.Instance.UnRegister (Keys.Right, ExInput.HandlerType.Update, OnRightKeyUpdate);
+			ExSingleton<ExInput>.Instance.UnRegister (Keys.Down, ExInput.HandlerType.Update, OnDownKeyUpdate);
+			ExSingleton<ExInput>.Instance.UnRegister (new Keys[]{Keys.Up, Keys.Left}, ExInput.HandlerType.Update, OnUpLeftKeyUpdate);
+			ExSingleton<ExInput>.Instance.UnRegister (new Keys[]{Keys.Up, Keys.Right}, ExInput.HandlerType.Update, OnUpRightKeyUpdate);
+			ExSingleton<ExInput>.Instance.UnRegister (new Keys[]{Keys.Down, Keys.Left}, ExInput.HandlerType.Update, OnDownLeftKeyUpdate);
+			ExSingleton<ExInput>.Instance.UnRegister (new Keys[]{Keys.Down, Keys.Right}, ExInput.HandlerType.Update, OnDownRightKeyUpdate);
 		}
 		
 		/// <summary>
@@ -480,22 +477,22 @@ namespace GarteRio
 		[Conditional("WINDOWS")]
 		private void SetKeyboardKeys()
 		{
-			ExSingleton<ExInput>.Instance.Register (Keys.Escape, ExInput.HandlerType.PRESSED, OnEscapeKeyDown);
-			ExSingleton<ExInput>.Instance.Register (Keys.RightShift, ExInput.HandlerType.PRESSED, OnRightShiftKeyDown);
-			ExSingleton<ExInput>.Instance.Register (Keys.LeftShift, ExInput.HandlerType.PRESSED, OnLeftShiftKeyDown);
+			ExSingleton<ExInput>.Instance.Register (Keys.Escape, ExInput.HandlerType.Down, OnEscapeKeyDown);
+			ExSingleton<ExInput>.Instance.Register (Keys.RightShift, ExInput.HandlerType.Down, OnRightShiftKeyDown);
+			ExSingleton<ExInput>.Instance.Register (Keys.LeftShift, ExInput.HandlerType.Down, OnLeftShiftKeyDown);
 			// Space raises the same left-trigger command as LeftShift, and S raises the same
 			// right-trigger command as RightShift.
-			ExSingleton<ExInput>.Instance.Register (Keys.Space, ExInput.HandlerType.PRESSED, OnLeftShiftKeyDown);
-			ExSingleton<ExInput>.Instance.Register (Keys.S, ExInput.HandlerType.PRESSED, OnRightShiftKeyDown);
+			ExSingleton<ExInput>.Instance.Register (Keys.Space, ExInput.HandlerType.Down, OnLeftShiftKeyDown);
+			ExSingleton<ExInput>.Instance.Register (Keys.S, ExInput.HandlerType.Down, OnRightShiftKeyDown);
 		}
 		
 		[Conditional("DEBUG")]
 		private void SetKeyboardCheatKeys()
 		{
-			ExSingleton<ExInput>.Instance.Register (Keys.F1, ExInput.HandlerType.PRESSED, ExSingleton<ExLogger>.Instance.Toggle);
-			ExSingleton<ExInput>.Instance.Register (Keys.F2, ExInput.HandlerType.PRESSED, ToggleFPS);
-			ExSingleton<ExInput>.Instance.Register (Keys.Z, ExInput.HandlerType.PRESSED, m_Game.GoNextLevel);
-			ExSingleton<ExInput>.Instance.Register (Keys.X, ExInput.HandlerType.PRESSED, m_Game.HotEvolve);
+			ExSingleton<ExInput>.Instance.Register (Keys.F1, ExInput.HandlerType.Down, ExSingleton<ExLogger>.Instance.Toggle);
+			ExSingleton<ExInput>.Instance.Register (Keys.F2, ExInput.HandlerType.Down, ToggleFPS);
+			ExSingleton<ExInput>.Instance.Register (Keys.Z, ExInput.HandlerType.Down, m_Game.GoNextLevel);
+			ExSingleton<ExInput>.Instance.Register (Keys.X, ExInput.HandlerType.Down, m_Game.HotEvolve);
 		}
 
 		private void OnEscapeKeyDown()

@@ -298,7 +298,7 @@ namespace GarteRio
             ExActorNode actor = ExContent.Instance.Load<ExActorNode>(@"Models\ev_0\ev_0swim");
             // Every character is loaded hidden. Only SetCurrentCharacter makes one visible, and at
             // most one is current at a time.
-            actor.SetAlphaBlending(ExAlphaBlendingMode.Alpha, true);
+            actor.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
             actor.Interpolation = ExInterpolationMode.Linear;
             actor.Hide = true;
             character.Actor = actor;
@@ -309,7 +309,7 @@ namespace GarteRio
             this.charDict[MainMenu.TRINO_CHAPTER_0] = character;
 
             actor = ExContent.Instance.Load<ExActorNode>(@"Models\ev_1\ev_1swim");
-            actor.SetAlphaBlending(ExAlphaBlendingMode.Alpha, true);
+            actor.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
             actor.Interpolation = ExInterpolationMode.Linear;
             actor.Hide = true;
             character.Actor = actor;
@@ -320,7 +320,7 @@ namespace GarteRio
             this.charDict[MainMenu.TRINO_CHAPTER_1] = character;
 
             actor = ExContent.Instance.Load<ExActorNode>(@"Models\ev_2\ev_2swim");
-            actor.SetAlphaBlending(ExAlphaBlendingMode.Alpha, true);
+            actor.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
             actor.Interpolation = ExInterpolationMode.Linear;
             actor.Hide = true;
             character.Actor = actor;
@@ -331,7 +331,7 @@ namespace GarteRio
             this.charDict[MainMenu.TRINO_CHAPTER_2] = character;
 
             actor = ExContent.Instance.Load<ExActorNode>(@"Models\ev_3\ev_3swim");
-            actor.SetAlphaBlending(ExAlphaBlendingMode.Alpha, true);
+            actor.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
             actor.Interpolation = ExInterpolationMode.Linear;
             actor.Hide = true;
             character.Actor = actor;
@@ -346,7 +346,7 @@ namespace GarteRio
             // The question mark reuses the Character struct with a texture card as its Actor. That
             // card is why the fade code branches on ExActorNode.
             var card = new ExAtlasCardNode(this.atlas);
-            card.SetAlphaBlending(ExAlphaBlendingMode.Alpha, true);
+            card.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
             card.Hide = true;
             card.SelectTexture("mainMenu_question");
             character.Actor = card;
@@ -429,8 +429,8 @@ namespace GarteRio
 
         private void EnableDepthBuffer(ExRenderNode actor, bool enable)
         {
-            actor.SetRenderState(ExRenderState.ZBuffer, enable);
-            actor.SetRenderState(ExRenderState.DepthBuffer, enable);
+            actor.SetRenderState(ExRenderState.DepthBufferWriteEnable, enable);
+            actor.SetRenderState(ExRenderState.DepthBufferEnable, enable);
         }
 
         private void HideCharacter(ExRenderNode actor, bool hide)
@@ -458,29 +458,29 @@ namespace GarteRio
         {
             // A button
             this.buttonANode = new ExAtlasCardNode(atlas, "mainMenu_Abutton",
-                ExTextureCardHint.FromScreen, ExPivotHint.TopLeft);
-            this.buttonANode.SetAlphaBlending(ExAlphaBlendingMode.Alpha, true);
+                ExTextureCardHint.KeepSizeRender2d, ExPivotHint.TopLeft);
+            this.buttonANode.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
             this.buttonANode.SetLocalTranslate(new Vector3(0.6f, -0.85f, 0));
             this.buttonANode.Hide = true;
 
             // B button
             this.buttonBNode = new ExAtlasCardNode(atlas, "mainMenu_Bbutton",
-                ExTextureCardHint.FromScreen, ExPivotHint.TopLeft);
+                ExTextureCardHint.KeepSizeRender2d, ExPivotHint.TopLeft);
             this.buttonBNode.SelectTexture("mainMenu_Bbutton");
-            this.buttonBNode.SetAlphaBlending(ExAlphaBlendingMode.Alpha, true);
+            this.buttonBNode.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
             this.buttonBNode.SetLocalTranslate(new Vector3(0.8f, -0.85f, 0));
 
             // A/D PC keys
             m_prevmenu = new ExTextureCardNode(ExContent.Instance.Load<Texture2D>
-                ("Images/UI/MainMenu/ui_mainmenu_arrow_l"), ExTextureCardHint.FromPixel, ExPivotHint.Center);
-            m_prevmenu.SetAlphaBlending(ExAlphaBlendingMode.Alpha, true);
+                ("Images/UI/MainMenu/ui_mainmenu_arrow_l"), ExTextureCardHint.KeepSizeRenderPx, ExPivotHint.Center);
+            m_prevmenu.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
             // The arrow positions are in pixels (FromPixel). The mouse hit areas come separately
             // from Config, so the two must be kept in line when moving the arrows.
             m_prevmenu.SetLocalTranslate(new Vector3(640, 280, 0));
 
             m_nextmenu = new ExTextureCardNode(ExContent.Instance.Load<Texture2D>
-                ("Images/UI/MainMenu/ui_mainmenu_arrow_r"), ExTextureCardHint.FromPixel, ExPivotHint.Center);
-            m_nextmenu.SetAlphaBlending(ExAlphaBlendingMode.Alpha, true);
+                ("Images/UI/MainMenu/ui_mainmenu_arrow_r"), ExTextureCardHint.KeepSizeRenderPx, ExPivotHint.Center);
+            m_nextmenu.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
             m_nextmenu.SetLocalTranslate(new Vector3(840, 285, 0));
 
             m_updown = new ExTextureCardNode(ExContent.Instance.Load<Texture2D>
@@ -492,10 +492,10 @@ namespace GarteRio
 
         public void ShowButtonA(bool show)
         {
-            // The show branch applies when the hide sequence has finished or the button is already
+            // The show branch applies while the hide sequence is playing or the button is already
             // hidden. The hide branch applies while the button is visible. A repeated request in
             // the same direction does nothing.
-            if (this.m_ButtonAInv.GetStatus() == ExInterval.Status.End || this.buttonANode.Hide)
+            if (this.m_ButtonAInv.GetStatus() == ExInterval.Status.Play || this.buttonANode.Hide)
             {
                 if (show)
                 {
@@ -509,7 +509,7 @@ namespace GarteRio
                     this.m_FadeButtonAInv.Play();
                 }
             }
-            else if (this.m_FadeButtonAInv.GetStatus() == ExInterval.Status.End || !this.buttonANode.Hide)
+            else if (this.m_FadeButtonAInv.GetStatus() == ExInterval.Status.Play || !this.buttonANode.Hide)
             {
                 if (!show)
                 {
@@ -526,7 +526,7 @@ namespace GarteRio
 
         public void ShowButtonB(bool show)
         {
-            if (this.m_ButtonBInv.GetStatus() == ExInterval.Status.End || this.buttonBNode.Hide)
+            if (this.m_ButtonBInv.GetStatus() == ExInterval.Status.Play || this.buttonBNode.Hide)
             {
                 if (show)
                 {
@@ -538,7 +538,7 @@ namespace GarteRio
                     this.m_FadeButtonBInv.Play();
                 }
             }
-            else if (this.m_FadeButtonBInv.GetStatus() == ExInterval.Status.End || !this.buttonBNode.Hide)
+            else if (this.m_FadeButtonBInv.GetStatus() == ExInterval.Status.Play || !this.buttonBNode.Hide)
             {
                 if (!show)
                 {
@@ -572,29 +572,29 @@ namespace GarteRio
             this.titleRootNode.SetLocalScale(0.8f);
 
             var card = new ExAtlasCardNode(this.atlas, "mainMenu_trino",
-               ExTextureCardHint.FromScreen, ExPivotHint.TopLeft);
-            card.SetAlphaBlending(ExAlphaBlendingMode.Alpha, true);
+               ExTextureCardHint.KeepSizeRender2d, ExPivotHint.TopLeft);
+            card.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
             card.Hide = true;
             this.titleRootNode.AttachChild(card);
             this.titleDict[MainMenu.TITLE_MAINMENU] = card;
 
             card = new ExAtlasCardNode(this.atlas, "mainMenu_chapter1",
-               ExTextureCardHint.FromScreen, ExPivotHint.TopLeft);
-            card.SetAlphaBlending(ExAlphaBlendingMode.Alpha, true);
+               ExTextureCardHint.KeepSizeRender2d, ExPivotHint.TopLeft);
+            card.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
             card.Hide = true;
             this.titleRootNode.AttachChild(card);
             this.titleDict[MainMenu.TITLE_LEVELSELECT_CHAPTER1] = card;
 
             card = new ExAtlasCardNode(this.atlas, "mainMenu_chapter2",
-               ExTextureCardHint.FromScreen, ExPivotHint.TopLeft);
-            card.SetAlphaBlending(ExAlphaBlendingMode.Alpha, true);
+               ExTextureCardHint.KeepSizeRender2d, ExPivotHint.TopLeft);
+            card.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
             card.Hide = true;
             this.titleRootNode.AttachChild(card);
             this.titleDict[MainMenu.TITLE_LEVELSELECT_CHAPTER2] = card;
 
             card = new ExAtlasCardNode(this.atlas, "mainMenu_chapter3",
-               ExTextureCardHint.FromScreen, ExPivotHint.TopLeft);
-            card.SetAlphaBlending(ExAlphaBlendingMode.Alpha, true);
+               ExTextureCardHint.KeepSizeRender2d, ExPivotHint.TopLeft);
+            card.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
             card.Hide = true;
             this.titleRootNode.AttachChild(card);
             this.titleDict[MainMenu.TITLE_LEVELSELECT_CHAPTER3] = card;
@@ -661,8 +661,8 @@ namespace GarteRio
             this.backgroundNode = new ExTextureCardNode(bgNode);
             // Depth testing is off so the background never hides geometry drawn after it, whatever
             // its Z.
-            this.backgroundNode.SetRenderState(ExRenderState.DepthBuffer, false);
-            this.backgroundNode.SetRenderState(ExRenderState.ZBuffer, false);
+            this.backgroundNode.SetRenderState(ExRenderState.DepthBufferEnable, false);
+            this.backgroundNode.SetRenderState(ExRenderState.DepthBufferWriteEnable, false);
             this.backgroundNode.SetLocalScaleX(corners[2].X);
             this.backgroundNode.SetLocalScaleY(corners[2].Y);
             this.mainMenuScene.AttachChild(backgroundNode);
@@ -675,8 +675,8 @@ namespace GarteRio
             // The vignette multiplies with what is already drawn, so it must be attached after the
             // scene and menu slice to darken them.
             this.vinetteNode.SetAlphaBlending(ExAlphaBlendingMode.Multiply, true);
-            this.vinetteNode.SetRenderState(ExRenderState.DepthBuffer, false);
-            this.vinetteNode.SetRenderState(ExRenderState.ZBuffer, false);
+            this.vinetteNode.SetRenderState(ExRenderState.DepthBufferEnable, false);
+            this.vinetteNode.SetRenderState(ExRenderState.DepthBufferWriteEnable, false);
             this.vinetteNode.SetLocalScaleX(corners[2].X);
             this.vinetteNode.SetLocalScaleY(corners[2].Y);
 
@@ -695,7 +695,7 @@ namespace GarteRio
 
             // instructions
             this.textNode = new ExTextNode(ExSpriteFont.DefaultFont, "",
-                true, ExTextHint.FromPixel, ExPivotHint.BottomLeft);
+                true, ExTextHint.Text2D, ExPivotHint.BottomLeft);
             this.textNode.SetLocalTranslate(new Vector3(-0.95f, -0.95f, 0f));
 
             // full game
@@ -727,7 +727,7 @@ namespace GarteRio
                 113.097336f, 2f);
             // The label background is drawn without depth testing so it never hides the item
             // labels over it.
-            item.Node.SetRenderState(ExRenderState.DepthBuffer, false);
+            item.Node.SetRenderState(ExRenderState.DepthBufferEnable, false);
 
             // The order of the AddMenuItem calls sets the order that MoveLeft and MoveRight step
             // through. Each item is 3 wide, with 1 unit of empty space between items.
@@ -1042,7 +1042,7 @@ namespace GarteRio
 
             //Let's get the location of the mouse on the pc
             MouseState mouseState = Mouse.GetState();
-            Point mousePosition = new Point(mouseState.X, Mouse.GetState().Y);
+            Microsoft.Xna.Framework.Point mousePosition = new Microsoft.Xna.Framework.Point(mouseState.X, Mouse.GetState().Y);
             // The handling below expects at least four rectangles in this order: start game, left
             // arrow, right arrow, buy. Fewer makes the indexing throw.
             Rectangle[] mouseRects = Config.GetMouseRect(typeof(MainMenu));
@@ -1150,22 +1150,22 @@ namespace GarteRio
         /// </summary>
         public void EnableKeys()
 		{
-            ExInput.Instance.Register(User.Index, Buttons.A, ExInput.HandlerType.DownEvent, this.m_OnAButton);
-            ExInput.Instance.Register(Keys.Escape, ExInput.HandlerType.DownEvent, this.m_OnEscButton);
+            ExInput.Instance.Register(User.Index, Buttons.A, ExInput.HandlerType.Down, this.m_OnAButton);
+            ExInput.Instance.Register(Keys.Escape, ExInput.HandlerType.Down, this.m_OnEscButton);
 
-            ExInput.Instance.Register(User.Index, Buttons.LeftThumbstickAxis, ExInput.HandlerType.Continuous, this.m_HandleLeftThumbstick);
-            ExInput.Instance.Register(User.Index, Buttons.DPadLeft, ExInput.HandlerType.DownEvent, this.m_OnLeftDpad);
-            ExInput.Instance.Register(User.Index, Buttons.DPadRight, ExInput.HandlerType.DownEvent, this.m_OnRightDpad);
+            ExInput.Instance.Register(User.Index, Buttons.LeftStick, ExInput.HandlerType.Update, this.m_HandleLeftThumbstick);
+            ExInput.Instance.Register(User.Index, Buttons.DPadLeft, ExInput.HandlerType.Down, this.m_OnLeftDpad);
+            ExInput.Instance.Register(User.Index, Buttons.DPadRight, ExInput.HandlerType.Down, this.m_OnRightDpad);
         }		
 		
 		public void DisableKeys()
 		{
-            ExInput.Instance.UnRegister(User.Index, Buttons.A, ExInput.HandlerType.DownEvent, this.m_OnAButton);
-            ExInput.Instance.UnRegister(Keys.Escape, ExInput.HandlerType.DownEvent, this.m_OnEscButton);
+            ExInput.Instance.UnRegister(User.Index, Buttons.A, ExInput.HandlerType.Down, this.m_OnAButton);
+            ExInput.Instance.UnRegister(Keys.Escape, ExInput.HandlerType.Down, this.m_OnEscButton);
 
-            ExInput.Instance.UnRegister(User.Index, Buttons.LeftThumbstickAxis, ExInput.HandlerType.Continuous, this.m_HandleLeftThumbstick);
-            ExInput.Instance.UnRegister(User.Index, Buttons.DPadLeft, ExInput.HandlerType.DownEvent, this.m_OnLeftDpad);
-            ExInput.Instance.UnRegister(User.Index, Buttons.DPadRight, ExInput.HandlerType.DownEvent, this.m_OnRightDpad);
+            ExInput.Instance.UnRegister(User.Index, Buttons.LeftStick, ExInput.HandlerType.Update, this.m_HandleLeftThumbstick);
+            ExInput.Instance.UnRegister(User.Index, Buttons.DPadLeft, ExInput.HandlerType.Down, this.m_OnLeftDpad);
+            ExInput.Instance.UnRegister(User.Index, Buttons.DPadRight, ExInput.HandlerType.Down, this.m_OnRightDpad);
         }
 
 

@@ -335,7 +335,7 @@ namespace GarteRio
                 if (triangle.IsClearMap)
                 {
                     // The close sequence is started only once, even if more shrink events arrive.
-                    if (m_CloseInv.GetStatus() == ExInterval.Status.NONE)
+                    if (m_CloseInv.GetStatus() == ExInterval.Status.Stop)
                     {
                         m_CloseInv.Play();
                     }
@@ -371,7 +371,7 @@ namespace GarteRio
         {
             UpdateBoundaryEffect();
 
-            return ExTask.ReturnType.CONTINUE;
+            return ExTask.ReturnType.Continue;
         }
 
         protected void UpdateBoundaryEffect()

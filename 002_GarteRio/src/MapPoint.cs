@@ -7,6 +7,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 using ExEngine;
 using ExEngine.SceneGraph;
+using ExEngine.Graphics;
 
 namespace GarteRio
 {
@@ -134,7 +135,7 @@ namespace GarteRio
             actor.SetLocalTranslate(m_Content.TRANSLATION);
             actor.SetLocalRotate(m_Content.ROTATION);
             actor.SetLocalScale(m_Content.SCALE);
-            actor.SetAlphaBlending(ExAlphaBlendingMode.Additive, true);
+            actor.SetAlphaBlending(ExAlphaBlendingMode.AdditiveBlending, true);
             // Every actor starts hidden; the actor for the current state is shown only when that
             // state is entered.
             actor.Hide = true;

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework.Graphics;
 using ExEngine;
 using ExEngine.SceneGraph;
 using ExEngine.Graphics;
-using ExEngine.Effect;
 
 namespace GarteRio {
     /// <summary>
@@ -100,8 +99,8 @@ namespace GarteRio {
         }
 
         private void SetRenderStates() {
-            SetAlphaBlending(ExAlphaBlendingMode.BLEND, true);
-            SetRenderState(ExRenderState.COLORWRITEENABLE, true);
+            SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
+            SetRenderState(ExRenderState.None, true);
         }
 
         /// <summary>

@@ -13,13 +13,13 @@ namespace GarteRio
 		/// <summary>
 		/// Waiting means the play sequence has finished, so the effect can be reused.
 		/// </summary>
-		public override bool IsWaiting() {	return m_PlayInv.GetStatus()==ExInterval.Status.END; }
+		public override bool IsWaiting() {	return m_PlayInv.GetStatus()==ExInterval.Status.Stop; }
 
 		public MissedEffect()
 		{
 			m_Text = new ExTextNode("MissedEffect", 
-				ExSingleton<ExContent>.Instance.Load<ExSpriteFont>(@"Fonts\misoRegular"), "MISSED", false);
-			m_Text.SetRenderState(ExEngine.Graphics.ExRenderState.DepthBuffer, false);
+				ExSingleton<ExContent>.Instance.Load<ExSpriteFont>(@"Fonts\misoRegular"), "MISSED", false, ExTextHint.Text3D, ExPivotHint.Center);
+			m_Text.SetRenderState(ExEngine.Graphics.ExRenderState.DepthBufferEnable, false);
 			// Scaled 50 times so the text reads at scene scale.
 			m_Text.SetLocalScale(50);
 
@@ -52,7 +52,7 @@ namespace GarteRio
 
 		public bool IsStop()
 		{
-			return m_PlayInv.GetStatus()==ExInterval.Status.END;
+			return m_PlayInv.GetStatus()==ExInterval.Status.Stop;
 		}
 	}
 }

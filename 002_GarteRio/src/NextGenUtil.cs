@@ -3,22 +3,11 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using ExEngine;
-using ExEngine.Audio;
 using ExEngine.Graphics;
-using ExEngine.Helpers;
-using ExEngine.ImageManipulator;
-using ExEngine.Interface;
-using ExEngine.IO;
-using ExEngine.Math;
 using ExEngine.SceneGraph;
-using ExEngine.SceneGraph.Serializing;
 using XnaQuaternion = Microsoft.Xna.Framework.Quaternion;
 using XnaVector3 = Microsoft.Xna.Framework.Vector3;
 using XnaMatrix = Microsoft.Xna.Framework.Matrix;
-using VertexPositionTexture = ExEngine.VertexPositionTexture;
-using VertexPositionColor = ExEngine.VertexPositionColor;
-using VertexPositionNormalColor = ExEngine.VertexPositionNormalColor;
-using VertexPositionNormalTexture = ExEngine.VertexPositionNormalTexture;
 using ExEngine.PostProcessor;
 
 namespace GarteRio
@@ -68,7 +57,7 @@ namespace GarteRio
             // Effects nodes are drawn unlit and without alpha blending whenever they are tagged.
             if (tag == RenderTag.Effects)
             {
-                renderNode.SetRenderState(ExRenderState.LightingEnabled, false);
+                renderNode.SetRenderState(ExRenderState.None, false);
                 renderNode.SetRenderState(ExRenderState.AlphaBlendEnable, false);
             }
 

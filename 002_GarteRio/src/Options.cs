@@ -94,9 +94,9 @@ namespace GarteRio
             ExTextureAtlas.CoordData coord = sharedAtlas.GetCoord("ui_option_bg");
             ExAtlasCardNode background = new ExAtlasCardNode(sharedAtlas);
             background.SelectTexture("ui_option_bg");
-            background.SetAlphaBlending(ExAlphaBlendingMode.None, true);
+            background.SetAlphaBlending(ExAlphaBlendingMode.Overwrite, true);
             background.SetRenderState(ExRenderState.CullClockwiseFace, false);
-            background.SetRenderState(ExRenderState.CullCounterclockwiseFace, false);
+            background.SetRenderState(ExRenderState.CullCounterClockwiseFace, false);
             // Height of the background in scene units. Width is derived so the atlas region keeps
             // its pixel aspect ratio. For example, a 400x200 px region gives x = 10 * 400 / 200 =
             // 20.
@@ -114,26 +114,26 @@ namespace GarteRio
             this.SetVolumeBarScale(Options.BarOption.SoundFx, ExSingleton<DataMan>.Instance.VolumeFX);
             Options.m_pad = new ExAtlasCardNode(sharedAtlas);
             Options.m_pad.SelectTexture("ui_option_check");
-            Options.m_pad.SetAlphaBlending(ExAlphaBlendingMode.None, true);
+            Options.m_pad.SetAlphaBlending(ExAlphaBlendingMode.Overwrite, true);
             Options.m_pad.SetRenderState(ExRenderState.CullClockwiseFace, false);
-            Options.m_pad.SetRenderState(ExRenderState.CullCounterclockwiseFace, false);
+            Options.m_pad.SetRenderState(ExRenderState.CullCounterClockwiseFace, false);
             Options.m_pad.SetLocalScale(1f);
             Options.m_fullscreen = new ExAtlasCardNode(sharedAtlas);
             Options.m_fullscreen.SelectTexture("ui_option_check");
-            Options.m_fullscreen.SetAlphaBlending(ExAlphaBlendingMode.None, true);
+            Options.m_fullscreen.SetAlphaBlending(ExAlphaBlendingMode.Overwrite, true);
             Options.m_fullscreen.SetRenderState(ExRenderState.CullClockwiseFace, false);
-            Options.m_fullscreen.SetRenderState(ExRenderState.CullCounterclockwiseFace, false);
+            Options.m_fullscreen.SetRenderState(ExRenderState.CullCounterClockwiseFace, false);
             Options.m_fullscreen.SetLocalScale(1f);
             Options.m_selected = new ExAtlasCardNode(sharedAtlas);
             Options.m_selected.SelectTexture("ui_option_selected");
-            Options.m_selected.SetAlphaBlending(ExAlphaBlendingMode.None, true);
+            Options.m_selected.SetAlphaBlending(ExAlphaBlendingMode.Overwrite, true);
             Options.m_selected.SetRenderState(ExRenderState.CullClockwiseFace, false);
-            Options.m_selected.SetRenderState(ExRenderState.CullCounterclockwiseFace, false);
+            Options.m_selected.SetRenderState(ExRenderState.CullCounterClockwiseFace, false);
             Options.m_fullscreen_on = new ExAtlasCardNode(sharedAtlas);
             Options.m_fullscreen_on.SelectTexture("ui_fullscreen_on");
-            Options.m_fullscreen_on.SetAlphaBlending(ExAlphaBlendingMode.None, true);
+            Options.m_fullscreen_on.SetAlphaBlending(ExAlphaBlendingMode.Overwrite, true);
             Options.m_fullscreen_on.SetRenderState(ExRenderState.CullClockwiseFace, false);
-            Options.m_fullscreen_on.SetRenderState(ExRenderState.CullCounterclockwiseFace, false);
+            Options.m_fullscreen_on.SetRenderState(ExRenderState.CullCounterClockwiseFace, false);
             // The on and off cards share one position and size. Update hides whichever one does
             // not apply.
             Options.m_fullscreen_on.SetLocalScaleY(0.63f);
@@ -141,9 +141,9 @@ namespace GarteRio
             Options.m_fullscreen_on.SetLocalTranslate(new Vector3(-1.68f, -5.75f, 0f));
             Options.m_fullscreen_off = new ExAtlasCardNode(sharedAtlas);
             Options.m_fullscreen_off.SelectTexture("ui_fullscreen_off");
-            Options.m_fullscreen_off.SetAlphaBlending(ExAlphaBlendingMode.None, true);
+            Options.m_fullscreen_off.SetAlphaBlending(ExAlphaBlendingMode.Overwrite, true);
             Options.m_fullscreen_off.SetRenderState(ExRenderState.CullClockwiseFace, false);
-            Options.m_fullscreen_off.SetRenderState(ExRenderState.CullCounterclockwiseFace, false);
+            Options.m_fullscreen_off.SetRenderState(ExRenderState.CullCounterClockwiseFace, false);
             Options.m_fullscreen_off.SetLocalScaleY(0.63f);
             Options.m_fullscreen_off.SetLocalScaleX(3.5f);
             Options.m_fullscreen_off.SetLocalTranslate(new Vector3(-1.68f, -5.75f, 0f));
@@ -357,7 +357,7 @@ namespace GarteRio
                 mouseRect[7]
             };
             MouseState currentMouseState = Mouse.GetState();
-            Point point = new Point(currentMouseState.X, Mouse.GetState().Y);
+            Microsoft.Xna.Framework.Point point = new Microsoft.Xna.Framework.Point(currentMouseState.X, Mouse.GetState().Y);
             Rectangle[] array = locations;
             for (int i = 0; i < array.Length; i++)
             {
@@ -456,24 +456,24 @@ namespace GarteRio
         /// </summary>
         protected void EnableKeys()
         {
-            ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.A, ExInput.HandlerType.Press, this.m_OnAButtonDown);
-            ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.B, ExInput.HandlerType.Press, this.m_OnBButtonDown);
-            ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.LeftStick, ExInput.HandlerType.Down, this.m_HandleLeftThumbstick);
-            ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.DPadLeft, ExInput.HandlerType.Press, this.m_OnLeftDpad);
-            ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.DPadRight, ExInput.HandlerType.Press, this.m_OnRightDpad);
-            ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.DPadUp, ExInput.HandlerType.Press, this.m_OnUpDpad);
-            ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.DPadDown, ExInput.HandlerType.Press, this.m_OnDownDpad);
+            ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.A, ExInput.HandlerType.Down, this.m_OnAButtonDown);
+            ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.B, ExInput.HandlerType.Down, this.m_OnBButtonDown);
+            ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.LeftStick, ExInput.HandlerType.Update, this.m_HandleLeftThumbstick);
+            ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.DPadLeft, ExInput.HandlerType.Down, this.m_OnLeftDpad);
+            ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.DPadRight, ExInput.HandlerType.Down, this.m_OnRightDpad);
+            ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.DPadUp, ExInput.HandlerType.Down, this.m_OnUpDpad);
+            ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.DPadDown, ExInput.HandlerType.Down, this.m_OnDownDpad);
             this.inputEnabled = true;
         }
         protected void DisableKeys()
         {
-            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.A, ExInput.HandlerType.Press, this.m_OnAButtonDown);
-            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.B, ExInput.HandlerType.Press, this.m_OnBButtonDown);
-            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.LeftStick, ExInput.HandlerType.Down, this.m_HandleLeftThumbstick);
-            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.DPadLeft, ExInput.HandlerType.Press, this.m_OnLeftDpad);
-            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.DPadRight, ExInput.HandlerType.Press, this.m_OnRightDpad);
-            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.DPadUp, ExInput.HandlerType.Press, this.m_OnUpDpad);
-            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.DPadDown, ExInput.HandlerType.Press, this.m_OnDownDpad);
+            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.A, ExInput.HandlerType.Down, this.m_OnAButtonDown);
+            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.B, ExInput.HandlerType.Down, this.m_OnBButtonDown);
+            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.LeftStick, ExInput.HandlerType.Update, this.m_HandleLeftThumbstick);
+            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.DPadLeft, ExInput.HandlerType.Down, this.m_OnLeftDpad);
+            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.DPadRight, ExInput.HandlerType.Down, this.m_OnRightDpad);
+            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.DPadUp, ExInput.HandlerType.Down, this.m_OnUpDpad);
+            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.DPadDown, ExInput.HandlerType.Down, this.m_OnDownDpad);
             this.inputEnabled = false;
         }
         /// <summary>
@@ -543,7 +543,7 @@ namespace GarteRio
             this.HandleLeftThumbstick(new Vector2(0f, -1f));
         }
         /// <summary>
-        /// The stick is registered as Down, so this runs every frame it is held. Moving up or down
+        /// The stick is registered as Update, so this runs every frame it is held. Moving up or down
         /// changes the selection at most once per 400 ms. Moving left or right changes the selected
         /// volume by up to 0.01 per call, with no cooldown. A direction counts only when the other
         /// axis is below 0.3 after normalizing.
@@ -728,9 +728,9 @@ namespace GarteRio
             {
                 this.barCard = new ExAtlasCardNode(atlas);
                 this.barCard.SelectTexture(barKey);
-                this.barCard.SetAlphaBlending(ExAlphaBlendingMode.None, true);
+                this.barCard.SetAlphaBlending(ExAlphaBlendingMode.Overwrite, true);
                 this.barCard.SetRenderState(ExRenderState.CullClockwiseFace, false);
-                this.barCard.SetRenderState(ExRenderState.CullCounterclockwiseFace, false);
+                this.barCard.SetRenderState(ExRenderState.CullCounterClockwiseFace, false);
                 // The track is shifted by half its length, so knob positions from 0 to maxLength
                 // line up with it.
                 this.barCard.SetLocalTranslateX(maxLength / 2f);
@@ -743,9 +743,9 @@ namespace GarteRio
                 this.barCard.SetLocalScaleY(barScale);
                 this.knobCard = new ExAtlasCardNode(atlas);
                 this.knobCard.SelectTexture("ui_volumeNob");
-                this.knobCard.SetAlphaBlending(ExAlphaBlendingMode.None, true);
+                this.knobCard.SetAlphaBlending(ExAlphaBlendingMode.Overwrite, true);
                 this.knobCard.SetRenderState(ExRenderState.CullClockwiseFace, false);
-                this.knobCard.SetRenderState(ExRenderState.CullCounterclockwiseFace, false);
+                this.knobCard.SetRenderState(ExRenderState.CullCounterClockwiseFace, false);
                 coord = atlas.GetCoord("ui_volumeNob");
                 barScale = 0.8f;
                 x = barScale * ((float)atlas.Texture.Width * coord.DimUV.X) / ((float)atlas.Texture.Height * coord.DimUV.Y);

@@ -106,8 +106,8 @@ internal class Over : ExFSM.IState {
   }
   ExTextNode LoadText( float scale, Vector3 pos, ExPivotHint hint ) {
     ExTextNode text;
-    text = new ExTextNode( "GameOverHiScore", ExSingleton<ExContent>.Instance.Load<ExSpriteFont>( "Fonts\\misoRegular" ), "", true, ExTextHint.SetOnce, hint );
-    text.SetRenderState( ExRenderState.DepthBufferDisable, false );
+    text = new ExTextNode( "GameOverHiScore", ExSingleton<ExContent>.Instance.Load<ExSpriteFont>( "Fonts\\misoRegular" ), "", true, ExTextHint.Text3D, hint );
+    text.SetRenderState( ExRenderState.DepthBufferEnable, false );
     text.SetLocalScale( scale );
     text.SetLocalTranslate( pos );
     return text;
@@ -117,8 +117,8 @@ internal class Over : ExFSM.IState {
   void CheckImages( ) {
     if ( m_CardList[ ExSingleton<LevelMan>.Instance.CurrentChapter ] == null ) {
       Texture2D img = ExSingleton<ExContent>.Instance.Load<Texture2D>( "Images\\UI\\gameOverScreen" + ExSingleton<LevelMan>.Instance.CurrentChapter );
-      ExTextureCardNode card = new ExTextureCardNode( "GameOverTC", img, ExTextureCardHint.Static, ExPivotHint.Left );
-      card.SetRenderState( ExRenderState.DepthBufferDisable, false );
+      ExTextureCardNode card = new ExTextureCardNode( "GameOverTC", img, ExTextureCardHint.FullscreenRender2d, ExPivotHint.Center );
+      card.SetRenderState( ExRenderState.DepthBufferEnable, false );
       Vector2 scale = StateUtil.CalculateScale( img );
       card.SetLocalScaleX( scale.X );
       card.SetLocalScaleY( scale.Y );
@@ -200,7 +200,7 @@ internal class Over : ExFSM.IState {
   }
   public void Update( GameTime time ) {
     MouseState currentMouseState = Mouse.GetState( );
-    Point mousePoint = new Point( currentMouseState.X, Mouse.GetState( ).Y );
+    Microsoft.Xna.Framework.Point mousePoint = new Microsoft.Xna.Framework.Point( currentMouseState.X, Mouse.GetState( ).Y );
     // Handle mouse signal
     Rectangle[] mouseRect = Config.GetMouseRect( typeof( Over ));
     foreach ( Rectangle rect in mouseRect ) {
@@ -226,15 +226,15 @@ internal class Over : ExFSM.IState {
   bool inputEnabled = false;
   void EnableKeys( ) {
     inputEnabled = true;
-    ExSingleton<ExInput>.Instance.Register( User.Index, Buttons.A, ExInput.HandlerType.OnButtonDown, m_OnAButtonDown );
-    ExSingleton<ExInput>.Instance.Register( User.Index, Buttons.B, ExInput.HandlerType.OnButtonDown, m_OnBButtonDown );
-    ExSingleton<ExInput>.Instance.Register( Keys.Enter, ExInput.HandlerType.OnButtonDown, m_OnBButtonDown );
+    ExSingleton<ExInput>.Instance.Register( User.Index, Buttons.A, ExInput.HandlerType.Down, m_OnAButtonDown );
+    ExSingleton<ExInput>.Instance.Register( User.Index, Buttons.B, ExInput.HandlerType.Down, m_OnBButtonDown );
+    ExSingleton<ExInput>.Instance.Register( Keys.Enter, ExInput.HandlerType.Down, m_OnBButtonDown );
   }
   void DisableKeys( ) {
     inputEnabled = false;
-    ExSingleton<ExInput>.Instance.UnRegister( User.Index, Buttons.A, ExInput.HandlerType.OnButtonDown, m_OnAButtonDown );
-    ExSingleton<ExInput>.Instance.UnRegister( User.Index, Buttons.B, ExInput.HandlerType.OnButtonDown, m_OnBButtonDown );
-    ExSingleton<ExInput>.Instance.UnRegister( Keys.Enter, ExInput.HandlerType.OnButtonDown, m_OnBButtonDown );
+    ExSingleton<ExInput>.Instance.UnRegister( User.Index, Buttons.A, ExInput.HandlerType.Down, m_OnAButtonDown );
+    ExSingleton<ExInput>.Instance.UnRegister( User.Index, Buttons.B, ExInput.HandlerType.Down, m_OnBButtonDown );
+    ExSingleton<ExInput>.Instance.UnRegister( Keys.Enter, ExInput.HandlerType.Down, m_OnBButtonDown );
   }
   void OnAButtonDown( ) {
     // This replaces the final step of the fade-out so that it ends in the game state (retry).

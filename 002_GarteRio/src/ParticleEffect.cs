@@ -29,7 +29,7 @@ namespace GarteRio
 		{
 			// Waiting means the delayed-start sequence has not begun and the sprite is not
 			// playing, so a pending delayed play does not count as waiting once its sequence runs.
-			return m_EffectDelayPlay.GetStatus() == ExInterval.Status.NOT_STARTED && m_Sprite.IsStopped;
+			return m_EffectDelayPlay.GetStatus() == ExInterval.Status.Stop && m_Sprite.IsStopped;
 		}
 
 		/// <summary>
@@ -177,7 +177,7 @@ namespace GarteRio
 			// Entries 15 and 13 in the table are switched to additive blending.
 			if (type == 15 || type == 13)
 			{
-				m_Sprite.SetAlphaBlending(ExEngine.Graphics.ExAlphaBlendingMode.ADD, true);
+				m_Sprite.SetAlphaBlending(ExEngine.Graphics.ExAlphaBlendingMode.AdditiveBlending, true);
 			}
 
 		}

@@ -244,19 +244,19 @@ namespace GarteRio
 			inputEnabled = enable;
 			if (enable)
 			{
-				ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.A, ExInput.HandlerType.POLLING, m_OnAButtonDown);
-				ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.B, ExInput.HandlerType.POLLING, m_OnBButtonDown);
-				ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.LeftThumbstickUp, ExInput.HandlerType.VALUE, m_HandleLeftThumbstick);
-				ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.DPadUp, ExInput.HandlerType.POLLING, m_OnDpadUp);
-				ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.DPadDown, ExInput.HandlerType.POLLING, m_OnDpadDown);
+				ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.A, ExInput.HandlerType.Down, m_OnAButtonDown);
+				ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.B, ExInput.HandlerType.Down, m_OnBButtonDown);
+				ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.LeftStick, ExInput.HandlerType.Update, m_HandleLeftThumbstick);
+				ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.DPadUp, ExInput.HandlerType.Down, m_OnDpadUp);
+				ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.DPadDown, ExInput.HandlerType.Down, m_OnDpadDown);
 			}
 			else
 			{
-				ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.A, ExInput.HandlerType.POLLING, m_OnAButtonDown);
-				ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.B, ExInput.HandlerType.POLLING, m_OnBButtonDown);
-				ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.LeftThumbstickUp, ExInput.HandlerType.VALUE, m_HandleLeftThumbstick);
-				ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.DPadUp, ExInput.HandlerType.POLLING, m_OnDpadUp);
-				ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.DPadDown, ExInput.HandlerType.POLLING, m_OnDpadDown);
+				ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.A, ExInput.HandlerType.Down, m_OnAButtonDown);
+				ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.B, ExInput.HandlerType.Down, m_OnBButtonDown);
+				ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.LeftStick, ExInput.HandlerType.Update, m_HandleLeftThumbstick);
+				ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.DPadUp, ExInput.HandlerType.Down, m_OnDpadUp);
+				ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.DPadDown, ExInput.HandlerType.Down, m_OnDpadDown);
 			}
 		}
 		public void Enter()
@@ -294,7 +294,7 @@ namespace GarteRio
 				timeDelay -= time.ElapsedGameTime;
 			}
 			MouseState mouseState = Mouse.GetState();
-			Point mousePoint = new Point(mouseState.X, Mouse.GetState().Y);
+			Microsoft.Xna.Framework.Point mousePoint = new Microsoft.Xna.Framework.Point(mouseState.X, Mouse.GetState().Y);
 			
 			// GetMouseRect for Pause is indexed as resume, how-to-play, options, scoreboard, exit,
 			// back. It must return at least six rectangles.
@@ -450,10 +450,10 @@ namespace GarteRio
 		ExAtlasCardNode LoadAtlasNode(ExTextureAtlas atlas, string textureKey)
 		{
 			ExAtlasCardNode node;
-			node = new ExAtlasCardNode(atlas, textureKey, ExTextureCardHint.NONE, ExPivotHint.NONE);
-			node.SetAlphaBlending(ExAlphaBlendingMode.PREMULTIPLIED_ALPHABLENDED, true);
-			node.SetRenderState(ExRenderState.DEPTH_BUFFER_ENABLE, false);
-			node.SetRenderState(ExRenderState.CULL_MODE, false);
+			node = new ExAtlasCardNode(atlas, textureKey, ExTextureCardHint.KeepSizeRender2d, ExPivotHint.Center);
+			node.SetAlphaBlending(ExAlphaBlendingMode.PremultipliedAlpha, true);
+			node.SetRenderState(ExRenderState.DepthBufferEnable, false);
+			node.SetRenderState(ExRenderState.CullCounterClockwiseFace, false);
 			return node;
         } 
 
@@ -477,9 +477,9 @@ namespace GarteRio
 			menuPointer.SetLocalScale(menuPointer.GetLocalScale() * 0.6f);
 
             atlas = ExSingleton<ExContent>.Instance.Load<ExTextureAtlas>("Images\\UI\\MainMenu\\mainMenuAtlas");
-            buttonBNode = new ExAtlasCardNode(atlas, "mainMenu_Bbutton", ExTextureCardHint.NONE, ExPivotHint.NONE);
+            buttonBNode = new ExAtlasCardNode(atlas, "mainMenu_Bbutton", ExTextureCardHint.KeepSizeRender2d, ExPivotHint.Center);
             buttonBNode.SelectTexture("mainMenu_Bbutton");
-            buttonBNode.SetAlphaBlending(ExAlphaBlendingMode.PREMULTIPLIED_ALPHABLENDED, true);
+            buttonBNode.SetAlphaBlending(ExAlphaBlendingMode.PremultipliedAlpha, true);
             buttonBNode.SetLocalTranslate(new Vector3(0.8f, -0.85f, 0));
             // Starts hidden. ShowButtonB unhides it and fades it in.
             buttonBNode.Hide = true;
@@ -528,9 +528,9 @@ namespace GarteRio
 
 		public void ShowButtonB(bool show)
 		{
-			// A show request is honoured only when the card is hidden or the hide sequence has
-			// finished. Each fade starts from the current alpha so a reversal does not jump.
-			if (m_ButtonBInv.GetStatus() == ExInterval.Status.Completed || buttonBNode.Hide)
+			// A show request is honoured only when the card is hidden or the hide sequence is
+			// still playing. Each fade starts from the current alpha so a reversal does not jump.
+			if (m_ButtonBInv.GetStatus() == ExInterval.Status.Play || buttonBNode.Hide)
 			{
 				if (show)
 				{
@@ -541,7 +541,7 @@ namespace GarteRio
 					m_FadeButtonBInv.Play();
 				}
 			}
-			else if (m_FadeButtonBInv.GetStatus() == ExInterval.Status.Completed || !buttonBNode.Hide)
+			else if (m_FadeButtonBInv.GetStatus() == ExInterval.Status.Play || !buttonBNode.Hide)
 			{
 				if (!show)
 				{ 

@@ -110,8 +110,8 @@ namespace GarteRio
         public override void Leave()
         {
             // Bar scales are stored directly as the volumes; the base Leave is not called here.
-            ExSingleton<DataMan>.Instance.VolumeBG = controlBar[(int)BarIndex.MUSIC].Scale;
-            ExSingleton<DataMan>.Instance.VolumeFX = controlBar[(int)BarIndex.SFX].Scale;
+            ExSingleton<DataMan>.Instance.VolumeBG = controlBar[(int)BarOption.Music].Scale;
+            ExSingleton<DataMan>.Instance.VolumeFX = controlBar[(int)BarOption.SoundFx].Scale;
         }
     }
 

@@ -1,14 +1,7 @@
 using System;
 using ExEngine;
-using ExEngine.Collision.Physics;
-using ExEngine.Entities;
-using ExEngine.Entities.Components;
-using ExEngine.PathFind;
-using ExEngine.Utility;
-using ExEngine.Utility.Interpolation;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using ExEngine.IO;
 
 namespace GarteRio
 {

@@ -18,7 +18,7 @@ namespace GarteRio
 		/// Shared by every point, so LoadConfig must run before the first Point is built or MAX is
 		/// read.
 		/// </summary>
-		static PointContent m_Content = null;
+		static PointContent m_Content;
 
       // The index in the pool.
       int m_Handle;
@@ -183,11 +183,11 @@ namespace GarteRio
       {
          if (enable)
          {
-            m_ColNode.AddFromID((int)ColID.ENEMY_VS_POINT, m_PointEnemyCallback);
+            m_ColNode.AddFromID((int)Config.COL_ID.POINT_ENEMY, m_PointEnemyCallback);
          }
          else
          {
-            m_ColNode.RemoveFromID((int)ColID.ENEMY_VS_POINT);
+            m_ColNode.RemoveFromID((int)Config.COL_ID.POINT_ENEMY);
          }
       }
 

@@ -15,11 +15,11 @@ namespace GarteRio
         protected ExSequence m_PlayInv;
 
         /// <summary>
-        /// True only while the pop sequence is playing.
+        /// True once the pop sequence has stopped, so the pool may hand the effect out again.
         /// </summary>
         public override bool IsWaiting()
         {
-            return m_PlayInv.GetStatus() == ExInterval.Status.Playing;
+            return m_PlayInv.GetStatus() == ExInterval.Status.Stop;
         }
 
         public PopEffect(string atlasXML, string keyTexture, float time)
@@ -31,9 +31,9 @@ namespace GarteRio
         private void LoadImage(string atlasXML, string keyTexture)
         {
             var atlas = ExContent.Instance.Load<ExTextureAtlas>(atlasXML);
-            m_Card = new ExAtlasCardNode(atlas, keyTexture);
-            m_Card.SetAlphaBlending();
-            m_Card.SetRenderState(ExRenderState.BACKFACE_CULL, false);
+            m_Card = new ExAtlasCardNode(atlas, keyTexture, ExTextureCardHint.KeepSizeRender2d, ExPivotHint.Center);
+            m_Card.SetAlphaBlending(ExAlphaBlendingMode.Translucent);
+            m_Card.SetRenderState(ExRenderState.CullCounterClockwiseFace, false);
         }
 
         private void LoadInterval(float time)

@@ -37,6 +37,7 @@ namespace GarteRio
 		/// </summary>
 		public static void Main(string[] args)
 		{
+			CheckCommandLineArgument(args);
 			bool steamInitialized = false;
 
 			try

@@ -5,12 +5,9 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Net;
-using Microsoft.Xna.Framework.Storage;
 using ExEngine;
 using ExEngine.SceneGraph;
 using ExEngine.Graphics;
-using ExEngine.Logger;
 
 
 namespace GarteRio
@@ -63,8 +60,8 @@ namespace GarteRio
 
             SetShaderInputs(obj.Effect);
 
-            obj.SetRenderState(ExRenderState.Solid, false);
-            obj.SetAlphaBlending(ExAlphaBlendingMode.AlphaBlend, true);
+            obj.SetRenderState(ExRenderState.DepthBufferWriteEnable, false);
+            obj.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
             // The plane is turned 90 degrees about X so that it faces the camera.
             obj.SetLocalRotate(new Vector3(90, 0, 0));
 
@@ -115,7 +112,7 @@ namespace GarteRio
                 }
             }
 
-            return ExTask.ReturnType.CONTINUE;
+            return ExTask.ReturnType.Continue;
         }
 
         public void SetPosition(Vector3 newPosition)

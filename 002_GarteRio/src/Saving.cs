@@ -30,8 +30,8 @@ namespace GarteRio
         {
             var texture = ExSingleton<ExContent>.Instance.Load<Texture2D>("Images\\UI\\saving");
             m_Card = new ExTextureCardNode(texture);
-            m_Card.SetAlphaBlending(ExAlphaBlendingMode.Alpha, true);
-            m_Card.SetRenderState(ExRenderState.DepthEnable, false);
+            m_Card.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
+            m_Card.SetRenderState(ExRenderState.DepthBufferEnable, false);
             var scale = StateUtil.CalculateScale(texture);
             m_Card.SetLocalScaleX(scale.X);
             m_Card.SetLocalScaleY(scale.Y);
@@ -75,9 +75,9 @@ namespace GarteRio
         {
             // Fades out once, after the fade-in has finished and the save has reported completion,
             // provided the fade-out is not already running.
-            if (m_FadeInInv.GetStatus() == ExInterval.Status.END &&
+            if (m_FadeInInv.GetStatus() == ExInterval.Status.Stop &&
                 ExSingleton<DataMan>.Instance.IsComplete &&
-                m_FadeOutInv.GetStatus() == ExInterval.Status.END)
+                m_FadeOutInv.GetStatus() == ExInterval.Status.Stop)
                 m_FadeOutInv.Play();
         }
 

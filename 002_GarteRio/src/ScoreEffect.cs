@@ -1,5 +1,6 @@
 using ExEngine;
 using ExEngine.SceneGraph;
+using ExEngine.Graphics;
 using Microsoft.Xna.Framework;
 using System.Text;
 
@@ -13,7 +14,7 @@ namespace GarteRio
 	{
 		public override bool IsWaiting()
 		{
-			return ( m_PlayInv.GetStatus() == ExInterval.Status.WAIT );
+			return ( m_PlayInv.GetStatus() == ExInterval.Status.Stop );
 		}
 
 		public ScoreEffect()
@@ -23,16 +24,16 @@ namespace GarteRio
 
 			m_TextScore = new ExTextNode(	"ScoreTextEffect", ExSingleton<ExContent>.Instance.Load<ExSpriteFont>("Fonts\\misoRegular"),
 										"",
-										true, ExTextHint.NO_WRAPPING, ExPivotHint.Left );
-			m_TextScore.SetRenderState( ExRenderState.DEPTH_BUFFER, false );
+										true, ExTextHint.Text3D, ExPivotHint.Left );
+			m_TextScore.SetRenderState( ExRenderState.DepthBufferEnable, false );
             m_TextScore.SetLocalScale(50.0f);
 
 			m_Root.AttachChild( m_TextScore );
 
 			m_TextCombo = new ExTextNode(	"ComboTextEffect", ExSingleton<ExContent>.Instance.Load<ExSpriteFont>("Fonts\\misoRegular"),
 									"",
-										true, ExTextHint.NO_WRAPPING, ExPivotHint.Left );
-			m_TextCombo.SetRenderState( ExRenderState.DEPTH_BUFFER, false );
+										true, ExTextHint.Text3D, ExPivotHint.Left );
+			m_TextCombo.SetRenderState( ExRenderState.DepthBufferEnable, false );
             m_TextCombo.SetLocalScale(55.0f);
 			m_TextCombo.ColorScale = new Vector4( 0.5f, 1f, 0f, 1f );
 

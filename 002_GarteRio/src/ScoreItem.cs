@@ -1,13 +1,8 @@
 using System;
 using Microsoft.Xna.Framework;
 using ExEngine;
-using ExEngine.Math;
-using ExEngine.Fmod;
-using ExEngine.XBoxPad;
 using ExEngine.Graphics;
 using ExEngine.SceneGraph;
-using ExEngine.Message;
-using ExEngine.Physics;
 
 namespace GarteRio
 {
@@ -25,7 +20,7 @@ namespace GarteRio
         /// Shared by every instance; LoadConfig must run before any pickup is built or POOL_COUNT
         /// is read.
         /// </summary>
-        static ScoreItemContent m_Content = null;
+        static ScoreItemContent m_Content;
 
         int m_Score = 0;
         public static int POOL_COUNT { get { return m_Content.POOL_COUNT; } }

@@ -5,7 +5,6 @@ using System.Text;
 using ExEngine;
 using ExEngine.Graphics;
 using ExEngine.SceneGraph;
-using ExEngine.Extensions;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -113,6 +112,7 @@ namespace GarteRio
         private TimeSpan m_TimeDelay;
         private StringBuilder m_StringBuidler;
         protected bool m_fadeOut;
+        protected float m_FlyTime = 0.8f;
         private bool inputEnabled = false;
 
 		/// <summary>
@@ -129,10 +129,10 @@ namespace GarteRio
         {
             ExTextureCardNode node = new ExTextureCardNode(
                 ExContent.Instance.Load<Texture2D>(url),
-                ExTextureCardHint.Card, ExPivotHint.Center);
+                ExTextureCardHint.KeepSizeRenderPx, ExPivotHint.Center);
 
             node.SetLocalScale(0.03f);
-            node.SetAlphaBlending(ExAlphaBlendingMode.Alpha);
+            node.SetAlphaBlending(ExAlphaBlendingMode.Translucent);
             return node;
         }
 
@@ -190,9 +190,9 @@ namespace GarteRio
 
                 ExAtlasCardNode boardBGNode = new ExAtlasCardNode(atlas);
                 boardBGNode.SelectTexture("scoreBoardBG");
-                boardBGNode.SetAlphaBlending(ExAlphaBlendingMode.Alpha);
-                boardBGNode.SetRenderState(ExRenderState.NoDepthTest, false);
-                boardBGNode.SetRenderState(ExRenderState.DepthState, false);
+                boardBGNode.SetAlphaBlending(ExAlphaBlendingMode.Translucent);
+                boardBGNode.SetRenderState(ExRenderState.DepthBufferEnable, false);
+                boardBGNode.SetRenderState(ExRenderState.DepthBufferWriteEnable, false);
                 data = atlas.GetCoord("scoreBoardBG");
                 float boardBGY = 8.0f;
                 // Keeps the background's pixel aspect at a fixed height of 8. For example, an
@@ -206,9 +206,9 @@ namespace GarteRio
                 data = atlas.GetCoord(SCORE_TITLE[i]);
                 ExAtlasCardNode titleNode = new ExAtlasCardNode(atlas);
                 titleNode.SelectTexture(SCORE_TITLE[i]);
-                titleNode.SetAlphaBlending(ExAlphaBlendingMode.Alpha);
-                titleNode.SetRenderState(ExRenderState.NoDepthTest, false);
-                titleNode.SetRenderState(ExRenderState.DepthState, false);
+                titleNode.SetAlphaBlending(ExAlphaBlendingMode.Translucent);
+                titleNode.SetRenderState(ExRenderState.DepthBufferEnable, false);
+                titleNode.SetRenderState(ExRenderState.DepthBufferWriteEnable, false);
                 // The overall-score title is drawn 2 units high and the chapter titles 1.3 units
                 // high. Width follows each region's aspect in the same way.
                 if (i == 0)
@@ -231,9 +231,9 @@ namespace GarteRio
 
             m_leftArrowNode = new ExAtlasCardNode(atlas);
             m_leftArrowNode.SelectTexture("arrowLeft");
-            m_leftArrowNode.SetAlphaBlending(ExAlphaBlendingMode.Alpha);
-            m_leftArrowNode.SetRenderState(ExRenderState.NoDepthTest, false);
-            m_leftArrowNode.SetRenderState(ExRenderState.DepthState, false);
+            m_leftArrowNode.SetAlphaBlending(ExAlphaBlendingMode.Translucent);
+            m_leftArrowNode.SetRenderState(ExRenderState.DepthBufferEnable, false);
+            m_leftArrowNode.SetRenderState(ExRenderState.DepthBufferWriteEnable, false);
             m_leftArrowNode.SetLocalTranslateX(-15);
             // Arrows start fully transparent. The enter sequence fades them to 0.5.
             m_leftArrowNode.ColorScale = new Vector4(1, 1, 1, 0);
@@ -241,9 +241,9 @@ namespace GarteRio
 
             m_rightArrowNode = new ExAtlasCardNode(atlas);
             m_rightArrowNode.SelectTexture("arrowRight");
-            m_rightArrowNode.SetAlphaBlending(ExAlphaBlendingMode.Alpha);
-            m_rightArrowNode.SetRenderState(ExRenderState.NoDepthTest, false);
-            m_rightArrowNode.SetRenderState(ExRenderState.DepthState, false);
+            m_rightArrowNode.SetAlphaBlending(ExAlphaBlendingMode.Translucent);
+            m_rightArrowNode.SetRenderState(ExRenderState.DepthBufferEnable, false);
+            m_rightArrowNode.SetRenderState(ExRenderState.DepthBufferWriteEnable, false);
             m_rightArrowNode.SetLocalTranslateX(15);
             m_rightArrowNode.ColorScale = new Vector4(1, 1, 1, 0);
             m_Root.AttachChild(m_rightArrowNode);
@@ -268,26 +268,26 @@ namespace GarteRio
             {
                 // name card:
                 m_scoreTextCards[i].Name = new ExTextNode(font, "", true,
-                                                ExTextHint.HiDef,
-                                                ExPivotHint.West);
+                                                ExTextHint.Text3D,
+                                                ExPivotHint.Left);
                 m_scoreTextCards[i].Name.SetLocalScaleX(scaleX);
                 m_scoreTextCards[i].Name.SetLocalScaleY(scaleY);
                 m_scoreTextCards[i].Name.SetLocalTranslate(textPos);
-                m_scoreTextCards[i].Name.SetRenderState(ExRenderState.NoDepthTest, false);
-                m_scoreTextCards[i].Name.SetRenderState(ExRenderState.DepthState, false);
+                m_scoreTextCards[i].Name.SetRenderState(ExRenderState.DepthBufferEnable, false);
+                m_scoreTextCards[i].Name.SetRenderState(ExRenderState.DepthBufferWriteEnable, false);
                 m_scoreTextCards[i].Name.ColorScale = blueTone;
                 m_scoreTextCards[i].Name.Spacing += 0.025f;
                 m_TextRoot.AttachChild(m_scoreTextCards[i].Name);
 
                 // score card:
                 m_scoreTextCards[i].Score = new ExTextNode(font, "", true,
-                                                ExTextHint.HiDef,
-                                                ExPivotHint.West);
+                                                ExTextHint.Text3D,
+                                                ExPivotHint.Left);
                 m_scoreTextCards[i].Score.SetLocalScaleX(scaleX);
                 m_scoreTextCards[i].Score.SetLocalScaleY(scaleY);
                 m_scoreTextCards[i].Score.SetLocalTranslate(scorePos);
-                m_scoreTextCards[i].Score.SetRenderState(ExRenderState.NoDepthTest, false);
-                m_scoreTextCards[i].Score.SetRenderState(ExRenderState.DepthState, false);
+                m_scoreTextCards[i].Score.SetRenderState(ExRenderState.DepthBufferEnable, false);
+                m_scoreTextCards[i].Score.SetRenderState(ExRenderState.DepthBufferWriteEnable, false);
                 m_scoreTextCards[i].Score.ColorScale = blueTone;
                 m_scoreTextCards[i].Score.Spacing += 0.025f;
                 m_TextRoot.AttachChild(m_scoreTextCards[i].Score);
@@ -300,10 +300,10 @@ namespace GarteRio
             }
 
             m_myScore = new ExTextNode(font, "", true,
-                                                ExTextHint.HiDef,
-                                                ExPivotHint.East);
-            m_myScore.SetRenderState(ExRenderState.NoDepthTest, false);
-            m_myScore.SetRenderState(ExRenderState.DepthState, false);
+                                                ExTextHint.Text3D,
+                                                ExPivotHint.Right);
+            m_myScore.SetRenderState(ExRenderState.DepthBufferEnable, false);
+            m_myScore.SetRenderState(ExRenderState.DepthBufferWriteEnable, false);
             m_myScore.Spacing += 0.025f;
 
             m_myScore.SetLocalScaleX(scaleX);
@@ -387,7 +387,7 @@ namespace GarteRio
         protected virtual void LoadIntervals()
         {
             m_FlyInv = new ExGenInterval<Vector3>(
-              m_OnFly, 0.8f,
+              m_OnFly, m_FlyTime,
               Vector3.Zero,
               Vector3.Zero);
 
@@ -542,7 +542,7 @@ namespace GarteRio
             }
 
             MouseState state = Mouse.GetState();
-            Point p = new Point(state.X, Mouse.GetState().Y);
+            Microsoft.Xna.Framework.Point p = new Microsoft.Xna.Framework.Point(state.X, Mouse.GetState().Y);
 
             // Rectangle order matters: 0 previous page, 1 next page, 2 back, 3 previous view, 4
             // next view. At least five rectangles are expected.
@@ -566,13 +566,13 @@ namespace GarteRio
 
         protected void EnableKeys()
         {
-            ExInput.Instance.Register(User.Index, Buttons.B, ExInput.HandlerType.OnPress, m_OnBButtonDown);
-            ExInput.Instance.Register(User.Index, Buttons.LeftStick, ExInput.HandlerType.WhileDown, m_HandleLeftThumbstick);
-            ExInput.Instance.Register(User.Index, Buttons.DPadLeft, ExInput.HandlerType.OnPress, m_OnLeftDpad);
-            ExInput.Instance.Register(User.Index, Buttons.DPadRight, ExInput.HandlerType.OnPress, m_OnRightDpad);
+            ExInput.Instance.Register(User.Index, Buttons.B, ExInput.HandlerType.Down, m_OnBButtonDown);
+            ExInput.Instance.Register(User.Index, Buttons.LeftStick, ExInput.HandlerType.Update, m_HandleLeftThumbstick);
+            ExInput.Instance.Register(User.Index, Buttons.DPadLeft, ExInput.HandlerType.Down, m_OnLeftDpad);
+            ExInput.Instance.Register(User.Index, Buttons.DPadRight, ExInput.HandlerType.Down, m_OnRightDpad);
 
-            ExInput.Instance.Register(User.Index, Buttons.LeftShoulder, ExInput.HandlerType.OnPress, m_OnLeftBumper);
-            ExInput.Instance.Register(User.Index, Buttons.RightShoulder, ExInput.HandlerType.OnPress, m_OnRightBumper);
+            ExInput.Instance.Register(User.Index, Buttons.LeftShoulder, ExInput.HandlerType.Down, m_OnLeftBumper);
+            ExInput.Instance.Register(User.Index, Buttons.RightShoulder, ExInput.HandlerType.Down, m_OnRightBumper);
 
             inputEnabled = true;
 
@@ -581,13 +581,13 @@ namespace GarteRio
 
         protected void DisableKeys()
         {
-            ExInput.Instance.UnRegister(User.Index, Buttons.B, ExInput.HandlerType.OnPress, m_OnBButtonDown);
-            ExInput.Instance.UnRegister(User.Index, Buttons.LeftStick, ExInput.HandlerType.WhileDown, m_HandleLeftThumbstick);
-            ExInput.Instance.UnRegister(User.Index, Buttons.DPadLeft, ExInput.HandlerType.OnPress, m_OnLeftDpad);
-            ExInput.Instance.UnRegister(User.Index, Buttons.DPadRight, ExInput.HandlerType.OnPress, m_OnRightDpad);
+            ExInput.Instance.UnRegister(User.Index, Buttons.B, ExInput.HandlerType.Down, m_OnBButtonDown);
+            ExInput.Instance.UnRegister(User.Index, Buttons.LeftStick, ExInput.HandlerType.Update, m_HandleLeftThumbstick);
+            ExInput.Instance.UnRegister(User.Index, Buttons.DPadLeft, ExInput.HandlerType.Down, m_OnLeftDpad);
+            ExInput.Instance.UnRegister(User.Index, Buttons.DPadRight, ExInput.HandlerType.Down, m_OnRightDpad);
 
-            ExInput.Instance.UnRegister(User.Index, Buttons.LeftShoulder, ExInput.HandlerType.OnPress, m_OnLeftBumper);
-            ExInput.Instance.UnRegister(User.Index, Buttons.RightShoulder, ExInput.HandlerType.OnPress, m_OnRightBumper);
+            ExInput.Instance.UnRegister(User.Index, Buttons.LeftShoulder, ExInput.HandlerType.Down, m_OnLeftBumper);
+            ExInput.Instance.UnRegister(User.Index, Buttons.RightShoulder, ExInput.HandlerType.Down, m_OnRightBumper);
 
             inputEnabled = false;
         }
@@ -683,7 +683,7 @@ namespace GarteRio
 
         /// <summary>
         /// Also used by the d-pad and the mouse with unit vectors. The stick is registered as
-        /// WhileDown, so the 600 ms delay limits repeats.
+        /// Update, so the 600 ms delay limits repeats.
         /// </summary>
         private void HandleLeftThumbstick(Vector2 direction)
         {

@@ -35,8 +35,8 @@ namespace GarteRio
 
             // A 2x2 plane shifted by -1 on X and Y, so it spans the whole 2D post-render space;
             // scaled later by ColorScale alpha only.
-            screenPlane = ExProceduralGeometry.CreateAxisPlane(ExProceduralGeometry.Axis.Z, 2, 2);
-            screenPlane.SetAlphaBlending(ExEngine.Graphics.ExAlphaBlendingMode.Normal, true);
+            screenPlane = ExProceduralGeometry.CreateAxisPlane(ExProceduralGeometry.Axis.ZAxis, 2, 2);
+            screenPlane.SetAlphaBlending(ExEngine.Graphics.ExAlphaBlendingMode.Translucent, true);
             screenPlane.SetLocalTranslate(new Vector3(-1f, -1f, 0f));
             screenPlane.Effect.Parameters.GetParameterBySemantic("DIFFUSEMAP0").SetValue(tex);
             ExSingleton<NextGenUtil>.Instance.PostRender2d.AttachChild(screenPlane);

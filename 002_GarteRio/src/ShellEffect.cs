@@ -1,9 +1,6 @@
 using ExEngine;
 using ExEngine.Graphics;
 using ExEngine.Helper;
-using ExEngine.Menu;
-using ExEngine.Physics;
-using ExEngine.Render;
 using ExEngine.SceneGraph;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;

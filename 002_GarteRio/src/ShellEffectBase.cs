@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework.Graphics;
 using ExEngine.Graphics;
 using ExEngine.SceneGraph;
 using ExEngine;
-using ExEngine.Support;
 
 namespace GarteRio
 {
@@ -23,14 +22,14 @@ namespace GarteRio
 		public bool isEnd;
 
 		public ShellEffectBase(string textureKey)
-			: base("ShellNode", PrimitiveType.TriangleList, ExSingleton<ExContent>.Instance.LoadEffect(@"Shaders\RotateSpriteColorDodge"))
+			: base("ShellNode", PrimitiveType.TriangleList, ExSingleton<ExContent>.Instance.LoadEffect(@"Shaders\RotateSpriteColorDodge", false))
 		{
 			m_texKey = textureKey;
 			// Additive blending is set both before and after disabling the depth buffer.
-			SetRenderState(ExRenderState.AlphaTest, true);
-			SetAlphaBlending(ExAlphaBlendingMode.Additive, true);
-			SetRenderState(ExRenderState.DepthBuffer, false);
-			SetAlphaBlending(ExAlphaBlendingMode.Additive, true);		
+			SetRenderState(ExRenderState.AlphaTestEnable, true);
+			SetAlphaBlending(ExAlphaBlendingMode.AdditiveBlending, true);
+			SetRenderState(ExRenderState.DepthBufferEnable, false);
+			SetAlphaBlending(ExAlphaBlendingMode.AdditiveBlending, true);		
 			Hide = true;
 		
 			Initialize();
@@ -59,7 +58,7 @@ namespace GarteRio
 
 		ExTask.ReturnType UpdateData(GameTime gameTime) 
 		{ 
-			return ExTask.ReturnType.Repeat; 
+			return ExTask.ReturnType.Continue; 
 		}
 
 		public void End()

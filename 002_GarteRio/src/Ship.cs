@@ -1,8 +1,5 @@
 using ExEngine;
-using ExEngine.Collision;
-using ExEngine.ExMath;
 using ExEngine.Graphics;
-using ExEngine.Physics;
 using ExEngine.SceneGraph;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -41,7 +38,7 @@ namespace GarteRio
 			void LoadModel()
 			{
 				m_Model = ExSingleton<ExContent>.Instance.Load<ExActorNode>( m_Content.NAME );
-				m_Model.Interpolation = ExInterpolationMode.LINEAR;
+				m_Model.Interpolation = ExInterpolationMode.Linear;
 				m_Model.SetLocalTranslate( m_Content.TRANSLATION );
                 // DIRECTIONS[0] is the starting facing, so ShipContent must supply at least one
                 // direction.
@@ -82,17 +79,17 @@ namespace GarteRio
 			{
 				if ( enable )
 				{
-					m_ColNode.AddFromID( (int) CollisionManager.ColSide.WorldWall, m_TrinoWorldSlider );
-					m_ColNode.AddFromID( (int) CollisionManager.ColSide.Enemy, m_TrinoEnemyCallback );
-					m_ColNode.AddIntoID( (int) CollisionManager.ColSide.Player );
-					m_ColNode.AddIntoID( (int) CollisionManager.ColSide.Item );
+					m_ColNode.AddFromID( (int) Config.COL_ID.WORLD, m_TrinoWorldSlider );
+					m_ColNode.AddFromID( (int) Config.COL_ID.SHIP_ENEMY, m_TrinoEnemyCallback );
+					m_ColNode.AddIntoID( (int) Config.COL_ID.CONVEXPOINT_SHIP );
+					m_ColNode.AddIntoID( (int) Config.COL_ID.ITEM_SHIP );
 				}
 				else
 				{
-					m_ColNode.RemoveFromID( (int) CollisionManager.ColSide.WorldWall );
-					m_ColNode.RemoveFromID( (int) CollisionManager.ColSide.Enemy );
-					m_ColNode.RemoveIntoID( (int) CollisionManager.ColSide.Player );
-					m_ColNode.RemoveIntoID( (int) CollisionManager.ColSide.Item );
+					m_ColNode.RemoveFromID( (int) Config.COL_ID.WORLD );
+					m_ColNode.RemoveFromID( (int) Config.COL_ID.SHIP_ENEMY );
+					m_ColNode.RemoveIntoID( (int) Config.COL_ID.CONVEXPOINT_SHIP );
+					m_ColNode.RemoveIntoID( (int) Config.COL_ID.ITEM_SHIP );
 				}
 			}
 
@@ -140,9 +137,9 @@ namespace GarteRio
             ExSingleton<ExMessenger>.Instance.Register("MSG_MAP_EXTENEDED", m_OnMapExtended);
             ExSingleton<ExMessenger>.Instance.Register("MSG_SHIP_CAPTURED", m_OnShipCaptured);
 
-            m_cursor = new ExTextureCardNode(ExSingleton<ExContent>.Instance.Load<Texture2D>("Images\\UI\\cursor\\trino_cursor_pointer"), ExTextureCardHint.Center, ExPivotHint.Center);
-            m_cursor.SetAlphaBlending(ExAlphaBlendingMode.TRANSPARENT, true);
-            m_cursor.SetRenderState(ExRenderState.DEPTH_BUFFER, false);
+            m_cursor = new ExTextureCardNode(ExSingleton<ExContent>.Instance.Load<Texture2D>("Images\\UI\\cursor\\trino_cursor_pointer"), ExTextureCardHint.KeepSizeRenderPx, ExPivotHint.Center);
+            m_cursor.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
+            m_cursor.SetRenderState(ExRenderState.DepthBufferEnable, false);
             m_cursor.SetLocalTranslate(new Vector3(Config.WINDOW_WIDTH / 2f, Config.WINDOW_HEIGHT / 2f, 0.0f));
             ExSingleton<ExMessenger>.Instance.Register("MSG_UPDATE_CONTROL_OPTION", () =>
             {
@@ -494,7 +491,7 @@ namespace GarteRio
 			effect.Play( ExScene.Render, GetPos() );
 			// Only the enemy handler is removed, so a dying ship does not trigger Die again. Wall
 			// sliding and the into-IDs stay registered.
-			m_Data.ColNode.RemoveFromID( (int) CollisionManager.ColSide.Enemy );
+			m_Data.ColNode.RemoveFromID( (int) Config.COL_ID.SHIP_ENEMY );
 			ExSingleton<ExMessenger>.Instance.Send("MSG_SHIP_DIE");
 		}
 
@@ -521,8 +518,8 @@ namespace GarteRio
 		{
 			move( time );
 
-			// WAIT means the blink sequence has completed its run.
-			if ( m_BlinkEffect.GetStatus() == ExInterval.Status.WAIT )
+			// Stop means the blink sequence has completed its run.
+			if ( m_BlinkEffect.GetStatus() == ExInterval.Status.Stop )
 				m_FSM.SetState( STATE_MOVE );
 		}
 

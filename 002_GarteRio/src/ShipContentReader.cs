@@ -10,20 +10,6 @@ using ExEngine.Graphics;
 
 namespace GarteRio
 {
-    public class ShipContent
-    {
-        public string NAME;
-        public string GLOSSMAP;
-        public Vector3 TRANSLATION;
-        public Vector3 SCALE;
-        public System.Collections.Generic.List<Vector3> DIRECTIONS;
-        public string JOINT;
-        public Vector3 CENTER;
-        public float RADIUS;
-        public float SPEED;
-        public float ANGULAR_SPEED;
-    }
-
     public class ShipContentReader : ContentTypeReader<ShipContent>
     {
         protected override ShipContent Read(ContentReader input, ShipContent existingInstance)

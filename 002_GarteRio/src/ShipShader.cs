@@ -69,7 +69,7 @@ namespace GarteRio
             {
                 customFX.Parameters["EyePosition"].SetValue(ExSingleton<Camera>.Instance.Cam.GetWorldPosition());
             }
-            return ExTask.ReturnType.CONTINUE;
+            return ExTask.ReturnType.Continue;
         }
     }
 }

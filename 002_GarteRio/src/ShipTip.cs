@@ -8,9 +8,6 @@ using Microsoft.Xna.Framework.Input;
 using ExEngine;
 using ExEngine.Helper;
 using ExEngine.SceneGraph;
-using ExEngine.SceneGraph.Font;
-using ExEngine.SceneGraph.Geometry;
-using ExEngine.SceneGraph.Particle;
 
 namespace GarteRio
 {
@@ -170,7 +167,7 @@ namespace GarteRio
                     // onUserBombCount; it is reset first so no reply reads as zero bombs, and the
                     // bomb chapter is skipped.
                     userBombCount = 0; 
-                    ExSingleton<ExMessenger>.Instance.Send<Action<int>>(MSG_REQ_BOMB_COUNT, onUserBombCount);
+                    ExSingleton<ExMessenger>.Instance.Send<Action<int>>(Config.MSG_REQ_BOMB_COUNT, onUserBombCount);
                     if (userBombCount > 0)
                     {
                         ChangeState(0, STATE_TUTORIAL_CHAPTER2);
@@ -186,7 +183,7 @@ namespace GarteRio
         }
         public override void End(bool endImmediately)
         {
-            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.A, ExInput.HandlerType.PRESS, onPressA);
+            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.A, ExInput.HandlerType.Down, onPressA);
             waitAndChangeStateInv.Stop();
             tutFSM.ResetState();
 
@@ -211,7 +208,7 @@ namespace GarteRio
             }
             else
             {
-                ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.LeftStick, ExInput.HandlerType.DIRECTION, onLeftStick);
+                ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.LeftStick, ExInput.HandlerType.Update, onLeftStick);
             }
         }
         void UpdateTutChapter1_LeftThumbstick(GameTime time)
@@ -233,7 +230,7 @@ namespace GarteRio
         }
         void LeaveTutChapter1_LeftThumbstick()
         {
-            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.LeftStick, ExInput.HandlerType.DIRECTION, onLeftStick);
+            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.LeftStick, ExInput.HandlerType.Update, onLeftStick);
         }
 
         void OnLeftStick(Vector2 dir)
@@ -243,7 +240,7 @@ namespace GarteRio
             if (!ExMathHelper.IsZero(dir))
             {
                 leaveTime = LEAVE_TIME_AFTER_LEFTTHUMBSTICK;
-                ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.LeftStick, ExInput.HandlerType.DIRECTION, onLeftStick);
+                ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.LeftStick, ExInput.HandlerType.Update, onLeftStick);
             }
         }
 
@@ -252,7 +249,7 @@ namespace GarteRio
             showNormal.SetTexture(A_TO_DROP_POINTS);
             fsm.SetState(STATE_BEHAVIOR_NORMAL);
             buttonAPressedCount = 0;
-            ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.A, ExInput.HandlerType.PRESS, onPressA);
+            ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.A, ExInput.HandlerType.Down, onPressA);
         }
         void UpdateTutChapter1_PressA(GameTime time)
         {
@@ -293,7 +290,7 @@ namespace GarteRio
         }
         void LeaveTutChapter1_MakeTriangle()
         {
-            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.A, ExInput.HandlerType.PRESS, onPressA);
+            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.A, ExInput.HandlerType.Down, onPressA);
         }
 
         void EnterTutChapter2()
@@ -301,14 +298,14 @@ namespace GarteRio
             leaveTime = 0.0f;
             bombCount = 0;
             showNormal.SetTexture(RT_BOMB);
-            ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.RightTrigger, ExInput.HandlerType.PRESS, onPressRT);
+            ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.RightTrigger, ExInput.HandlerType.Down, onPressRT);
         }
         void UpdateTutChapter2(GameTime time)
         {
             // Refreshes the bomb count each frame; with no bombs in hand or MAX_BOMB_COUNT bombs
             // already used, the hint hides and stays hidden.
             userBombCount = 0;
-            ExSingleton<ExMessenger>.Instance.Send<Action<int>>(MSG_REQ_BOMB_COUNT, onUserBombCount);
+            ExSingleton<ExMessenger>.Instance.Send<Action<int>>(Config.MSG_REQ_BOMB_COUNT, onUserBombCount);
 
             // 如果手上沒炸彈，或是本關炸彈總數量大於某個值，則直接到下一個Tip
             if (userBombCount == 0 || bombCount >= MAX_BOMB_COUNT)
@@ -326,7 +323,7 @@ namespace GarteRio
 
             // 統計身旁敵人數量
             enemyCount = 0;
-            ExSingleton<ExMessenger>.Instance.Send<Vector3, float, Action<int>>(MSG_COUNT_ENEMY, Root.GetWorldPosition(), ENEMY_COUNT_DISTANCE, onCountEnemy);
+            ExSingleton<ExMessenger>.Instance.Send<Vector3, float, Action<int>>(Config.MSG_COUNT_ENEMY, Root.GetWorldPosition(), ENEMY_COUNT_DISTANCE, onCountEnemy);
 
             // 若尚未show出來
             if (string.IsNullOrEmpty(fsm.GetState()))
@@ -353,7 +350,7 @@ namespace GarteRio
         }
         void LeaveTutChapter2()
         {
-            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.RightTrigger, ExInput.HandlerType.PRESS, onPressRT);
+            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.RightTrigger, ExInput.HandlerType.Down, onPressRT);
         }
         void OnCountEnemy(int enemyCount)
         {
@@ -383,7 +380,7 @@ namespace GarteRio
 
             if (shownTraceCount == 0)
             {
-                ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.LeftTrigger, ExInput.HandlerType.PRESS, onPressLT);
+                ExSingleton<ExInput>.Instance.Register(User.Index, Buttons.LeftTrigger, ExInput.HandlerType.Down, onPressLT);
             }
 
             shownTraceCount++;
@@ -399,7 +396,7 @@ namespace GarteRio
                     fsm.ResetState();
                 }
 
-                ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.LeftTrigger, ExInput.HandlerType.PRESS, onPressLT);
+                ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.LeftTrigger, ExInput.HandlerType.Down, onPressLT);
             }
         }
         void EnterTutChapter3()
@@ -407,8 +404,8 @@ namespace GarteRio
             traceCount = 0;
             shownTraceCount = 0;
             showNormal.SetTexture(LT_SHADOW_TRIANGLE);
-            ExSingleton<ExMessenger>.Instance.Register(MSG_TRACE_BEGIN, onTraceBegin);
-            ExSingleton<ExMessenger>.Instance.Register(MSG_TRACE_END, onTraceEnd);
+            ExSingleton<ExMessenger>.Instance.Register(Config.MSG_TRACE_BEGIN, onTraceBegin);
+            ExSingleton<ExMessenger>.Instance.Register(Config.MSG_TRACE_END, onTraceEnd);
         }
         void UpdateTutChapter3(GameTime time)
         {
@@ -416,9 +413,9 @@ namespace GarteRio
         }
         void LeaveTutChapter3()
         {
-            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.LeftTrigger, ExInput.HandlerType.PRESS, onPressLT);
-            ExSingleton<ExMessenger>.Instance.UnRegister(MSG_TRACE_END, onTraceEnd);
-            ExSingleton<ExMessenger>.Instance.UnRegister(MSG_TRACE_BEGIN, onTraceBegin);
+            ExSingleton<ExInput>.Instance.UnRegister(User.Index, Buttons.LeftTrigger, ExInput.HandlerType.Down, onPressLT);
+            ExSingleton<ExMessenger>.Instance.UnRegister(Config.MSG_TRACE_END, onTraceEnd);
+            ExSingleton<ExMessenger>.Instance.UnRegister(Config.MSG_TRACE_BEGIN, onTraceBegin);
         }
         /// <summary>
         /// After MAX_TRACE_COUNT LT presses the hint is hidden and OnTraceBegin no longer shows it.

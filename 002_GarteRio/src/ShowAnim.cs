@@ -18,6 +18,14 @@ namespace GarteRio
         #endregion Variables
 
         #region Methods
+        public ShowAnim(TutorialTip tutorialTip, float frameTime, string[] images)
+            : base(tutorialTip, images[0])
+        {
+            animInv = new TextureAtlasInterval(tutorialTip.Tip, frameTime, images);
+            // The frames start cycling once the tip has opened.
+            enterInv.Add(new ExFuncInterval(animInv.Loop));
+        }
+
         /// <summary>
         /// Changes the textures of its tip.
         /// </summary>

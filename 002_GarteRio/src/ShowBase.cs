@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using ExEngine;
-using ExEngine.ExFSM;
 using ExEngine.Graphics;
 using ExEngine.SceneGraph;
 
@@ -14,7 +13,7 @@ namespace GarteRio
     /// <remarks>
     /// Extend this class when you are making your own tutorial animation manager.
     /// </remarks>
-    public abstract class ShowBase : IState
+    public abstract class ShowBase : ExFSM.IState
     {
         #region Variables
         /// <summary>

@@ -108,7 +108,7 @@ namespace GarteRio
         {
             // Distance is checked only while no change is in progress, which also spaces out the
             // swaps by the wait step.
-            if (changeStateInv.GetStatus() == ExInterval.Status.Stopped)
+            if (changeStateInv.GetStatus() == ExInterval.Status.Stop)
             {
                 Vector3 dir = GetShipPos();
                 Vector3 dirNormal = tutorialTip.Root.GetWorldPosition();

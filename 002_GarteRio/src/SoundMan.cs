@@ -367,7 +367,7 @@ namespace GarteRio
         {
             // Total game time in seconds, the clock the throttled effects are measured against.
             m_CurTime = (float)(time.TotalGameTime.TotalSeconds);
-            return ExTask.ReturnType.CONTINUE;
+            return ExTask.ReturnType.Continue;
         }
 
         // private method

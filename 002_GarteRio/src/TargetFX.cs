@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using ExEngine;
 using ExEngine.Graphics;
-using ExEngine.ExTask;
 using ExEngine.SceneGraph;
  
 namespace GarteRio
@@ -34,7 +33,7 @@ namespace GarteRio
             }
         }
 
-        private TASK m_UpdateData;
+        private ExTask.TASK m_UpdateData;
 
         /// <summary>
         /// The effect is loaded with a second argument of true; the texture atlas is loaded once
@@ -48,11 +47,11 @@ namespace GarteRio
             m_size = size;
             atlas = ExContent.Instance.Load<ExTextureAtlas>("Images\\ParticleImages\\bigTextureAtlas");
 
-            SetAlphaBlending(ExAlphaBlendingMode.Additive);
-            SetPointSprite();
-            SetRenderState(ExRenderState.CullClockWise);
+            SetAlphaBlending(ExAlphaBlendingMode.AdditiveBlending);
+            SetPointSprite(1024, true);
+            SetRenderState(ExRenderState.CullClockwiseFace, true);
             // Depth testing is off so the marker draws over geometry regardless of depth.
-            SetRenderState(ExRenderState.DepthBuffer, false);
+            SetRenderState(ExRenderState.DepthBufferEnable, false);
             // Cached delegate so Register and UnRegister get the same instance.
             m_UpdateData = UpdateData;
 
@@ -87,7 +86,7 @@ namespace GarteRio
 
 
         }
-        private ReturnType UpdateData(Microsoft.Xna.Framework.GameTime gameTime)
+        private ExTask.ReturnType UpdateData(Microsoft.Xna.Framework.GameTime gameTime)
         {
             m_currentTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
             Effect.Parameters["CurrentTime"].SetValue(m_currentTime);
@@ -107,7 +106,7 @@ namespace GarteRio
             {
                 End();
             }
-            return ReturnType.Continue;
+            return ExTask.ReturnType.Continue;
         }
         //hide a 2d targetFX
         public void End()

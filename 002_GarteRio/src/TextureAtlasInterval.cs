@@ -100,19 +100,19 @@ namespace GarteRio
         {
             switch (this.status)
             {
-                case Status.Playing:
+                case Status.Play:
                     CheckStop((float)time.ElapsedGameTime.TotalSeconds);
                     break;
-                case Status.Stopped:
-                case Status.Paused:
-                    return ExTask.ReturnType.None;
+                case Status.Stop:
+                case Status.Pause:
+                    return ExTask.ReturnType.Continue;
                 // Any status other than Playing, Stopped or Paused asks the task runner to remove
                 // this interval.
                 default:
-                    return ExTask.ReturnType.Remove;
+                    return ExTask.ReturnType.Done;
             }
 
-            return ExTask.ReturnType.None;
+            return ExTask.ReturnType.Continue;
         }
     }
 }

@@ -24,8 +24,8 @@ namespace GarteRio
         {
             Texture2D texture = ExSingleton<ExContent>.Instance.Load<Texture2D>("Images\\UI\\titleScreenHD");
             m_Card = new ExTextureCardNode(texture);
-            m_Card.SetAlphaBlending(ExAlphaBlendingMode.Normal, true);
-            m_Card.SetRenderState(ExRenderState.RS_ZWRITE, false);
+            m_Card.SetAlphaBlending(ExAlphaBlendingMode.Translucent, true);
+            m_Card.SetRenderState(ExRenderState.DepthBufferWriteEnable, false);
             Vector2 scale = StateUtil.CalculateScale(texture);
             m_Card.SetLocalScaleX(scale.X);
             m_Card.SetLocalScaleY(scale.Y);
@@ -98,21 +98,21 @@ namespace GarteRio
 
         void EnableKeys()
         {
-            ExSingleton<ExInput>.Instance.Register(PlayerIndex.One, Buttons.A, ExInput.HandlerType.CONTINUAL_PRESSED, m_OnAButtonDown1);
-            ExSingleton<ExInput>.Instance.Register(PlayerIndex.Two, Buttons.A, ExInput.HandlerType.CONTINUAL_PRESSED, m_OnAButtonDown2);
-            ExSingleton<ExInput>.Instance.Register(PlayerIndex.Three, Buttons.A, ExInput.HandlerType.CONTINUAL_PRESSED, m_OnAButtonDown3);
-            ExSingleton<ExInput>.Instance.Register(PlayerIndex.Four, Buttons.A, ExInput.HandlerType.CONTINUAL_PRESSED, m_OnAButtonDown4);
+            ExSingleton<ExInput>.Instance.Register(PlayerIndex.One, Buttons.A, ExInput.HandlerType.Down, m_OnAButtonDown1);
+            ExSingleton<ExInput>.Instance.Register(PlayerIndex.Two, Buttons.A, ExInput.HandlerType.Down, m_OnAButtonDown2);
+            ExSingleton<ExInput>.Instance.Register(PlayerIndex.Three, Buttons.A, ExInput.HandlerType.Down, m_OnAButtonDown3);
+            ExSingleton<ExInput>.Instance.Register(PlayerIndex.Four, Buttons.A, ExInput.HandlerType.Down, m_OnAButtonDown4);
             // Enter is routed through the player one handler.
-            ExSingleton<ExInput>.Instance.Register(Keys.Enter, ExInput.HandlerType.CONTINUAL_PRESSED, m_OnAButtonDown1);
+            ExSingleton<ExInput>.Instance.Register(Keys.Enter, ExInput.HandlerType.Down, m_OnAButtonDown1);
         }
 
         void DisableKeys()
         {
-            ExSingleton<ExInput>.Instance.UnRegister(PlayerIndex.One, Buttons.A, ExInput.HandlerType.CONTINUAL_PRESSED, m_OnAButtonDown1);
-            ExSingleton<ExInput>.Instance.UnRegister(PlayerIndex.Two, Buttons.A, ExInput.HandlerType.CONTINUAL_PRESSED, m_OnAButtonDown2);
-            ExSingleton<ExInput>.Instance.UnRegister(PlayerIndex.Three, Buttons.A, ExInput.HandlerType.CONTINUAL_PRESSED, m_OnAButtonDown3);
-            ExSingleton<ExInput>.Instance.UnRegister(PlayerIndex.Four, Buttons.A, ExInput.HandlerType.CONTINUAL_PRESSED, m_OnAButtonDown4);
-            ExSingleton<ExInput>.Instance.UnRegister(Keys.Enter, ExInput.HandlerType.CONTINUAL_PRESSED, m_OnAButtonDown1);
+            ExSingleton<ExInput>.Instance.UnRegister(PlayerIndex.One, Buttons.A, ExInput.HandlerType.Down, m_OnAButtonDown1);
+            ExSingleton<ExInput>.Instance.UnRegister(PlayerIndex.Two, Buttons.A, ExInput.HandlerType.Down, m_OnAButtonDown2);
+            ExSingleton<ExInput>.Instance.UnRegister(PlayerIndex.Three, Buttons.A, ExInput.HandlerType.Down, m_OnAButtonDown3);
+            ExSingleton<ExInput>.Instance.UnRegister(PlayerIndex.Four, Buttons.A, ExInput.HandlerType.Down, m_OnAButtonDown4);
+            ExSingleton<ExInput>.Instance.UnRegister(Keys.Enter, ExInput.HandlerType.Down, m_OnAButtonDown1);
         }
 
         public void Update(GameTime time)

@@ -4,18 +4,19 @@ using System.Diagnostics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using ExEngine;
-using ExEngine.Audio;
-using ExEngine.Effect;
 using ExEngine.Graphics;
 using ExEngine.Helper;
 using ExEngine.SceneGraph;
-using Point = GarteRio.CPoint;
+using Point = GarteRio.Point;
 
 namespace GarteRio
 {
   public class Triangle : IPoolable
   {
     const float SHRINK_SOUND_INTERVAL = 0.1f;
+    // An eater pulses SHRINK_COUNT times while eating, as long as the eaten shrink (SHRINK_TIME * 3).
+    public const int SHRINK_COUNT = 3;
+    public const float SHRINK_RATIO = 0.8f;
 
     static TriangleContent m_Content;
 
@@ -456,7 +457,7 @@ namespace GarteRio
       UpdateEffect();
       UpdateCollision();
 
-      return ExTask.ReturnType.CONTINUE;
+      return ExTask.ReturnType.Continue;
     }
 
     void UpdateEffect()
@@ -611,9 +612,9 @@ namespace GarteRio
         {
           // Each enable re-adds the IDs and attaches the nodes, then recomputes segments at once
           // so the first frame does not test stale edges.
-          m_ColNode[i].AddIntoID((long)Tag.TRIANGLE);
-          m_ColNode[i].AddFromID((long)Tag.TRI_BROKER, m_BreakerCallback);
-          m_ColNode[i].AddFromID((long)Tag.TRI_EATER, m_EaterCallback);
+          m_ColNode[i].AddIntoID((int)Config.COL_ID.ENEMY_TRIANGLE);
+          m_ColNode[i].AddFromID((int)Config.COL_ID.TRIANGLE_BREAKER, m_BreakerCallback);
+          m_ColNode[i].AddFromID((int)Config.COL_ID.TRIANGLE_EATER, m_EaterCallback);
 
           ExScene.Render.AttachChild(m_ColNode[i]);
           // Called inside the loop, so segments are recomputed once per node; the result is the
@@ -622,9 +623,9 @@ namespace GarteRio
         }
         else
         {
-          m_ColNode[i].RemoveIntoID((long)Tag.TRIANGLE);
-          m_ColNode[i].RemoveFromID((long)Tag.TRI_BROKER);
-          m_ColNode[i].RemoveFromID((long)Tag.TRI_EATER);
+          m_ColNode[i].RemoveIntoID((int)Config.COL_ID.ENEMY_TRIANGLE);
+          m_ColNode[i].RemoveFromID((int)Config.COL_ID.TRIANGLE_BREAKER);
+          m_ColNode[i].RemoveFromID((int)Config.COL_ID.TRIANGLE_EATER);
 
           ExScene.Render.DetachChild(m_ColNode[i]);
         }

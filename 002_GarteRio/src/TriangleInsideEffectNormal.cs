@@ -19,10 +19,10 @@ namespace GarteRio
         public TriangleInsideEffectNormal(Vector3 pointOne, Vector3 pointTwo, Vector3 pointThree) :
             base("TriangleInsideEffectNormal", PrimitiveType.TriangleList, null)
         {
-            this.SetAlphaBlending(ExAlphaBlendingMode.ADDITIVE, true);
-            this.SetRenderState(ExRenderState.CULL_MODE, true);
-            this.SetRenderState(ExRenderState.DEPTH_ENABLE, false);
-            this.SetRenderState(ExRenderState.DEPTH_WRITE, false);
+            this.SetAlphaBlending(ExAlphaBlendingMode.AdditiveBlending, true);
+            this.SetRenderState(ExRenderState.CullCounterClockwiseFace, true);
+            this.SetRenderState(ExRenderState.DepthBufferEnable, false);
+            this.SetRenderState(ExRenderState.DepthBufferWriteEnable, false);
             Initialize(pointOne, pointTwo, pointThree);
         }
 

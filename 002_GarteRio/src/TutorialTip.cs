@@ -132,9 +132,9 @@ namespace GarteRio
             m_Tip = new ExAtlasCardNode(textureAtlas);
             // Starts on the "Empty0" entry and hidden until a behaviour state shows it.
             m_Tip.SelectTexture("Empty0");
-            m_Tip.SetAlphaBlending(ExAlphaBlendingMode.PreMultipliedAlpha, true);
-            m_Tip.SetRenderState(ExRenderState.DEPTH_DISABLE, false);
-            m_Tip.SetRenderState(ExRenderState.DEPTH_WRITE_DISABLE, false);
+            m_Tip.SetAlphaBlending(ExAlphaBlendingMode.PremultipliedAlpha, true);
+            m_Tip.SetRenderState(ExRenderState.DepthBufferEnable, false);
+            m_Tip.SetRenderState(ExRenderState.DepthBufferWriteEnable, false);
             m_Tip.Hide = true;
         }
 
@@ -213,7 +213,7 @@ namespace GarteRio
 
             update(time);
             
-            return ExTask.ReturnType.CONTINUE;
+            return ExTask.ReturnType.Continue;
         }
 
         protected virtual void update(GameTime gameTime)
@@ -253,12 +253,12 @@ namespace GarteRio
             if (register)
             {
                 ExSingleton<ExInput>.Instance.Register(
-                    User.Index, button, ExInput.HandlerType.DOWN, action);
+                    User.Index, button, ExInput.HandlerType.Down, action);
             }
             else
             {
                 ExSingleton<ExInput>.Instance.UnRegister(
-                    User.Index, button, ExInput.HandlerType.DOWN, action);
+                    User.Index, button, ExInput.HandlerType.Down, action);
             }
         }
     }

@@ -1,11 +1,9 @@
 using ExEngine;
-using ExEngine.Math;
 using ExEngine.Graphics;
 using ExEngine.SceneGraph;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using ExEngine.Fmod;
 
 namespace GarteRio
 {
@@ -22,7 +20,7 @@ namespace GarteRio
         /// <summary>
         /// Idle for pooling only while the fly sequence is stopped.
         /// </summary>
-        public override bool IsWaiting() { return m_FlyInv.GetStatus() == ExInterval.Status.STOP; }
+        public override bool IsWaiting() { return m_FlyInv.GetStatus() == ExInterval.Status.Stop; }
 
         public UIEffect_EP()
         {

@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.GamerServices;
 
 using ExEngine;
-using ExEngine.Plane;
 using ExEngine.Helper;
 
 namespace GarteRio
@@ -21,7 +20,7 @@ namespace GarteRio
 	{
 		public static PlayerIndex Index = PlayerIndex.One;
 
-		private static UserContent		m_Content		= null;
+		private static UserContent		m_Content;
 		public static void LoadConfig()
 		{
 			m_Content = ExSingleton<ExContent>.Instance.Load<UserContent>("Config\\User");
@@ -270,10 +269,10 @@ namespace GarteRio
 			m_Ship.EnableInput(enable);
 			if (enable)
 			{
-				ExSingleton<ExInput>.Instance.Register(Index, Buttons.LeftStick, ExInput.HandlerType.HOLD, m_OnLeftStick);
-				ExSingleton<ExInput>.Instance.Register(Index, Buttons.A, ExInput.HandlerType.PRESS, m_OnPressA);
-				ExSingleton<ExInput>.Instance.Register(Index, Buttons.RightTrigger, ExInput.HandlerType.PRESS, m_OnPressRightTrigger);
-				ExSingleton<ExInput>.Instance.Register(Index, Buttons.LeftTrigger, ExInput.HandlerType.PRESS, m_OnPressLeftTrigger);
+				ExSingleton<ExInput>.Instance.Register(Index, Buttons.LeftStick, ExInput.HandlerType.Update, m_OnLeftStick);
+				ExSingleton<ExInput>.Instance.Register(Index, Buttons.A, ExInput.HandlerType.Down, m_OnPressA);
+				ExSingleton<ExInput>.Instance.Register(Index, Buttons.RightTrigger, ExInput.HandlerType.Down, m_OnPressRightTrigger);
+				ExSingleton<ExInput>.Instance.Register(Index, Buttons.LeftTrigger, ExInput.HandlerType.Down, m_OnPressLeftTrigger);
 				
 				ExSingleton<ExMessenger>.Instance.Register<Enemy>("MSG_ENEMY_DIE", m_OnEnemyDie);
 				ExSingleton<ExMessenger>.Instance.Register("MSG_BOMB_EXPLODE", m_OnBombExplodeStart);
@@ -289,10 +288,10 @@ namespace GarteRio
 				
 				// The stick is zeroed first, above, so the ship does not keep drifting with the
 				// last held direction after input is removed.
-				ExSingleton<ExInput>.Instance.UnRegister(Index, Buttons.LeftStick, ExInput.HandlerType.HOLD, m_OnLeftStick);
-				ExSingleton<ExInput>.Instance.UnRegister(Index, Buttons.A, ExInput.HandlerType.PRESS, m_OnPressA);
-				ExSingleton<ExInput>.Instance.UnRegister(Index, Buttons.RightTrigger, ExInput.HandlerType.PRESS, m_OnPressRightTrigger);
-				ExSingleton<ExInput>.Instance.UnRegister(Index, Buttons.LeftTrigger, ExInput.HandlerType.PRESS, m_OnPressLeftTrigger);
+				ExSingleton<ExInput>.Instance.UnRegister(Index, Buttons.LeftStick, ExInput.HandlerType.Update, m_OnLeftStick);
+				ExSingleton<ExInput>.Instance.UnRegister(Index, Buttons.A, ExInput.HandlerType.Down, m_OnPressA);
+				ExSingleton<ExInput>.Instance.UnRegister(Index, Buttons.RightTrigger, ExInput.HandlerType.Down, m_OnPressRightTrigger);
+				ExSingleton<ExInput>.Instance.UnRegister(Index, Buttons.LeftTrigger, ExInput.HandlerType.Down, m_OnPressLeftTrigger);
 
 				ExSingleton<ExMessenger>.Instance.UnRegister<Enemy>("MSG_ENEMY_DIE", OnEnemyDie);
 				ExSingleton<ExMessenger>.Instance.UnRegister("MSG_BOMB_EXPLODE", m_OnBombExplodeStart);
@@ -451,7 +450,7 @@ namespace GarteRio
 
 			m_Ship.LevelEnd();
 
-			ExSingleton<ExInput>.Instance.UnRegister(Index, Buttons.A, ExInput.HandlerType.PRESS, m_OnPressA);
+			ExSingleton<ExInput>.Instance.UnRegister(Index, Buttons.A, ExInput.HandlerType.Down, m_OnPressA);
 		}
 
 		/* local functions */
@@ -1201,7 +1200,7 @@ namespace GarteRio
 		{
 			m_GuideLine.Update(m_Ship.GetPos());
 
-			return ExTask.ReturnType.CONTINUE;
+			return ExTask.ReturnType.Continue;
 		}
 	}
 }

@@ -10,20 +10,6 @@ using ExEngine.Graphics;
 
 namespace GarteRio
 {
-    public class UserContent
-    {
-        public int LIFE;
-        public int MAX_LEVEL;
-        public int MAX_BOMB;
-        public int MAX_SHADOW;
-        public float SPAWN_DELAY;
-        public float LINE_VIBRATION;
-        public float POINT_LESS_VIBRATION;
-        public float POINT_LESS_DURATION;
-        public float POINT_MORE_VIBRATION;
-        public float POINT_MORE_DURATION;
-    }
-
     public class UserContentReader : ContentTypeReader<UserContent>
     {
         /// <summary>

@@ -35,10 +35,10 @@ namespace GarteRio
 		private void LoadTexture()
 		{
 			ExTextureAtlas atlas = ExSingleton<ExContent>.Instance.Load<ExTextureAtlas>( "Images\\Evolution\\evolutionAtlas" );
-			m_Warning = new ExAtlasCardNode( atlas, "warning" );
-			m_Warning.SetAlphaBlending( ExAlphaBlendingMode.NORMAL );
-			m_Warning.SetRenderState( ExRenderState.BLEND_ENABLE, true );
-			m_Warning.SetRenderState( ExRenderState.DEPTH_ENABLE, false );
+			m_Warning = new ExAtlasCardNode( atlas, "warning", ExTextureCardHint.KeepSizeRender2d, ExPivotHint.Center );
+			m_Warning.SetAlphaBlending( ExAlphaBlendingMode.Translucent );
+			m_Warning.SetRenderState( ExRenderState.AlphaBlendEnable, true );
+			m_Warning.SetRenderState( ExRenderState.DepthBufferEnable, false );
 			m_Warning.SetLocalTranslate( CARD_POS );
 			m_Warning.Hide = true;
 		}
@@ -81,7 +81,7 @@ namespace GarteRio
 		public bool IsStop()
 		{
 			// This reports the blink loop's status, not the 4 s timer.
-			return m_PlayInv.GetStatus() == ExInterval.Status.NONE;
+			return m_PlayInv.GetStatus() == ExInterval.Status.Stop;
 		}
 	}
 }

@@ -7,14 +7,13 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using ExEngine;
-using ExEngine.ExFSM;
 using ExEngine.Graphics;
 using ExEngine.SceneGraph;
 
 
 namespace GarteRio
 {
-    public class Win : IState
+    public class Win : ExFSM.IState
     {
         // constants
         private const float SMALL_SCALE = 0.5f;
@@ -100,8 +99,8 @@ namespace GarteRio
 
         private ExTextNode LoadText(float scale, Vector3 pos)
         {
-            ExTextNode text = new ExTextNode("WinScore", ExSingleton<ExContent>.Instance.Load<ExSpriteFont>("Fonts\\misoRegular"), "");
-            text.SetRenderState(ExRenderState.DEPTH, false);
+            ExTextNode text = new ExTextNode("WinScore", ExSingleton<ExContent>.Instance.Load<ExSpriteFont>("Fonts\\misoRegular"), "", false, ExTextHint.Text3D, ExPivotHint.Center);
+            text.SetRenderState(ExRenderState.DepthBufferEnable, false);
             text.SetLocalScale(scale);
             text.SetLocalTranslate(pos);
             return text;
@@ -143,8 +142,8 @@ namespace GarteRio
             {
                 Texture2D texture = ExSingleton<ExContent>.Instance.Load<Texture2D>("Images\\UI\\winScreenHD");
                 m_Card = new ExTextureCardNode(texture);
-                m_Card.SetAlphaBlending(ExAlphaBlendingMode.MODULATE, true);
-                m_Card.SetRenderState(ExRenderState.DEPTH, false);
+                m_Card.SetAlphaBlending(ExAlphaBlendingMode.Multiply, true);
+                m_Card.SetRenderState(ExRenderState.DepthBufferEnable, false);
 
 
                 Vector2 scale = StateUtil.CalculateScale(texture);
@@ -185,11 +184,11 @@ namespace GarteRio
         {
             // on mouse click
 
-            Point mousePoint;
+            Microsoft.Xna.Framework.Point mousePoint;
             Rectangle[] mouseRects;
 
             MouseState currentState = Mouse.GetState();
-            mousePoint = new Point(currentState.X, Mouse.GetState().Y);
+            mousePoint = new Microsoft.Xna.Framework.Point(currentState.X, Mouse.GetState().Y);
             mouseRects = Config.GetMouseRect(typeof(Win));
 
             // Only the first rectangle configured for this state counts as the continue button; a
@@ -268,7 +267,7 @@ namespace GarteRio
             ExSingleton<ExInput>.Instance.Register(
                 User.Index,
                 Buttons.A,
-                ExInput.HandlerType.PRESSED,
+                ExInput.HandlerType.Down,
                 m_OnAButtonDown
             );
         }
@@ -278,7 +277,7 @@ namespace GarteRio
             ExSingleton<ExInput>.Instance.UnRegister(
                 User.Index,
                 Buttons.A,
-                ExInput.HandlerType.PRESSED,
+                ExInput.HandlerType.Down,
                 m_OnAButtonDown
             );
         }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using ExEngine.SceneGraph;
-using ExEngine.Renderable;
 using SteamWrapper;
 #endregion
 
@@ -802,8 +801,9 @@ namespace ExEngine.Graphics
 
 			// CullMode
 			enabled = renderNode.TestRenderState(ExRenderState.DoubleSided);
-			// Cull mode is derived from two bits. DoubleSided forces None; otherwise the
-			// counter-clockwise bit chooses between counter-clockwise and clockwise culling.
+			// Cull mode is derived from three bits. DoubleSided forces None; otherwise the
+			// clockwise bit, then the counter-clockwise bit, chooses the culled face, and with
+			// neither set nothing is culled.
 			bool enabled1 = TestCurrentRenderState(ExRenderState.DoubleSided);
 			if(enabled1 != enabled)
 			{
@@ -816,34 +816,31 @@ namespace ExEngine.Graphics
 				{
 					// When leaving double-sided mode the device holds None, so the cull mode is
 					// always rewritten here, whatever the cache says.
-					enabled = renderNode.TestRenderState(ExRenderState.CullCounterClockwiseFace);
-					SetCurrentRenderState(ExRenderState.CullCounterClockwiseFace, enabled);
-					if(enabled)
-					{
-						renderState.CullMode = CullMode.CullCounterClockwiseFace;
-					}
-					else
-					{
-						renderState.CullMode = CullMode.CullClockwiseFace;
-					}
+					SetCurrentRenderState(ExRenderState.CullCounterClockwiseFace, renderNode.TestRenderState(ExRenderState.CullCounterClockwiseFace));
+					SetCurrentRenderState(ExRenderState.CullClockwiseFace, renderNode.TestRenderState(ExRenderState.CullClockwiseFace));
+					renderState.CullMode = GetCullMode(renderNode);
 				}
 			}
 			else if(!enabled)
 			{
 				enabled = renderNode.TestRenderState(ExRenderState.CullCounterClockwiseFace);
-				if(TestCurrentRenderState(ExRenderState.CullCounterClockwiseFace) != enabled)
+				bool clockwise = renderNode.TestRenderState(ExRenderState.CullClockwiseFace);
+				if(TestCurrentRenderState(ExRenderState.CullCounterClockwiseFace) != enabled || TestCurrentRenderState(ExRenderState.CullClockwiseFace) != clockwise)
 				{
 					SetCurrentRenderState(ExRenderState.CullCounterClockwiseFace, enabled);
-					if(enabled)
-					{
-						renderState.CullMode = CullMode.CullCounterClockwiseFace;
-					}
-					else
-					{
-						renderState.CullMode = CullMode.CullClockwiseFace;
-					}
+					SetCurrentRenderState(ExRenderState.CullClockwiseFace, clockwise);
+					renderState.CullMode = GetCullMode(renderNode);
 				}
 			}
+		}
+
+		private static CullMode GetCullMode(ExRenderNode renderNode)
+		{
+			if(renderNode.TestRenderState(ExRenderState.CullClockwiseFace))
+				return CullMode.CullClockwiseFace;
+			if(renderNode.TestRenderState(ExRenderState.CullCounterClockwiseFace))
+				return CullMode.CullCounterClockwiseFace;
+			return CullMode.None;
 		}
 
 		/// <summary>

@@ -3,7 +3,6 @@ using System;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using ExEngine.Media;
 using ExEngine.Graphics;
 using Microsoft.Xna.Framework.Content;
 #endregion

@@ -3,19 +3,8 @@ using System.ComponentModel.Design;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using ExEngine.Animation;
-using ExEngine.Collision;
-using ExEngine.Controller;
-using ExEngine.Effect;
-using ExEngine.Effect.Graph;
 using ExEngine.Graphics;
-using ExEngine.Reflection;
-using ExEngine.Script;
-using ExEngine.TypeConverters;
-using ExEngine.Helper.Serialization;
 using ExEngine.Helper;
-using ExEngine.Actor;
-using ExEngine.Actor.Action;
-using ExEngine.Animation.Controller;
 
 namespace ExEngine.SceneGraph
 {

@@ -152,7 +152,7 @@ namespace ExEngine.SceneGraph
         /// Example: Translucent with alpha 0.25 gives 0.25*src + 0.75*dst. Disabling or an unknown
         /// mode leaves the stored factors unchanged.
         /// </summary>
-        public void SetAlphaBlending(ExAlphaBlendingMode mode, bool enable)
+        public void SetAlphaBlending(ExAlphaBlendingMode mode, bool enable = true)
         {
             this.SetRenderState(ExRenderState.AlphaBlendEnable, enable);
             if (enable)
@@ -214,6 +214,13 @@ namespace ExEngine.SceneGraph
                         {
                             this.SourceBlend = Blend.InverseDestinationColor;
                             this.DestinationBlend = Blend.One;
+                            this.BlendFunction = BlendFunction.Add;
+                            break;
+                        }
+                    case (ExAlphaBlendingMode.PremultipliedAlpha):
+                        {
+                            this.SourceBlend = Blend.One;
+                            this.DestinationBlend = Blend.InverseSourceAlpha;
                             this.BlendFunction = BlendFunction.Add;
                             break;
                         }

@@ -303,6 +303,13 @@ namespace ExEngine.SceneGraph {
 					x = -textWidth;
 					y = -h;
 					break;
+				case ExPivotHint.Left:
+					y = -h / 2.0f;
+					break;
+				case ExPivotHint.Right:
+					x = -textWidth;
+					y = -h / 2.0f;
+					break;
 				default:
 					break;
 			}
@@ -432,6 +439,13 @@ namespace ExEngine.SceneGraph {
 				case ExPivotHint.TopRight:
 					x = -textWidth;
 					y = -h;
+					break;
+				case ExPivotHint.Left:
+					y = -h / 2.0f;
+					break;
+				case ExPivotHint.Right:
+					x = -textWidth;
+					y = -h / 2.0f;
 					break;
 				default:
 					break;

@@ -255,8 +255,8 @@ namespace ExEngine.SceneGraph
         }
 
         /// <summary>
-        /// Shifts the rectangle so the chosen corner or center sits at the origin; BottomLeft and
-        /// unknown pivots fall to default and leave it unchanged.
+        /// Shifts the rectangle so the chosen corner, side middle or center sits at the origin;
+        /// BottomLeft and unknown pivots fall to default and leave it unchanged.
         /// </summary>
         private void AdjustTextureCard(ExPivotHint pivot, float width, float height, ref Vector2 minCoord, ref Vector2 maxCoord)
         {
@@ -289,6 +289,18 @@ namespace ExEngine.SceneGraph
                     maxCoord.X -= width;
                     minCoord.Y -= height;
                     maxCoord.Y -= height;
+                    break;
+
+                case ExPivotHint.Left:
+                    minCoord.Y -= height / 2f;
+                    maxCoord.Y -= height / 2f;
+                    break;
+
+                case ExPivotHint.Right:
+                    minCoord.X -= width;
+                    maxCoord.X -= width;
+                    minCoord.Y -= height / 2f;
+                    maxCoord.Y -= height / 2f;
                     break;
             }
         }

@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using ExEngine.SceneGraph;
 using ExEngine.Graphics;
 using ExEngine.Animation;
-using ExEngine.Structure.Animation;
 
 namespace ExEngine.UI
 {

@@ -2,7 +2,6 @@ using ExEngine;
 using ExEngine.SceneGraph;
 using ExEngine.Graphics;
 using Microsoft.Xna.Framework.Graphics;
-using ExEngine.Media;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;

@@ -109,7 +109,7 @@ namespace ExEngine.UI
             element.SetTexture(this.controlsTexture, rectangle, new Color(255, 255, 255, 0));
             element.TextureColor.States[(int)ExUIControlState.MouseOver] = new Color(255, 255, 255, 160);
             element.TextureColor.States[(int)ExUIControlState.Pressed] = new Color(0, 0, 0, 60);
-            element.TextureColor.States[(int)ExUIControlState.Focused] = new Color(255, 255, 255, 30);
+            element.TextureColor.States[(int)ExUIControlState.Focus] = new Color(255, 255, 255, 30);
             this.AddElement(ExUIControlType.Button, 1, element);
 
             #endregion
@@ -121,7 +121,7 @@ namespace ExEngine.UI
             element.SetFont(this.font, Color.White);
             element.FontColor.States[(int)ExUIControlState.Disabled] = new Color(200, 200, 200, 200);
             element.TextureColor.States[(int)ExUIControlState.Normal] = new Color(255, 255, 255, 150);
-            element.TextureColor.States[(int)ExUIControlState.Focused] = new Color(255, 255, 255, 200);
+            element.TextureColor.States[(int)ExUIControlState.Focus] = new Color(255, 255, 255, 200);
             element.TextureColor.States[(int)ExUIControlState.Pressed] = Color.White;
             this.AddElement(ExUIControlType.CheckBox, 0, element);
 
@@ -140,7 +140,7 @@ namespace ExEngine.UI
             element.SetFont(this.font, Color.White);
             element.FontColor.States[(int)ExUIControlState.Disabled] = new Color(200, 200, 200, 200);
             element.TextureColor.States[(int)ExUIControlState.Normal] = new Color(255, 255, 255, 150);
-            element.TextureColor.States[(int)ExUIControlState.Focused] = new Color(255, 255, 255, 200);
+            element.TextureColor.States[(int)ExUIControlState.Focus] = new Color(255, 255, 255, 200);
             element.TextureColor.States[(int)ExUIControlState.Pressed] = Color.White;
             this.AddElement(ExUIControlType.RadioButton, 0, element);
 
@@ -156,7 +156,7 @@ namespace ExEngine.UI
             element.SetTexture(this.controlsTexture, rectangle);
             element.SetFont(this.font);
             element.TextureColor.States[(int)ExUIControlState.Normal] = new Color(200, 200, 200, 150);
-            element.TextureColor.States[(int)ExUIControlState.Focused] = new Color(230, 230, 230, 170);
+            element.TextureColor.States[(int)ExUIControlState.Focus] = new Color(230, 230, 230, 170);
             element.TextureColor.States[(int)ExUIControlState.Disabled] = new Color(200, 200, 200, 70);
             element.FontColor.States[(int)ExUIControlState.MouseOver] = new Color(0, 0, 0, 255);
             element.FontColor.States[(int)ExUIControlState.Pressed] = new Color(0, 0, 0, 255);
@@ -169,7 +169,7 @@ namespace ExEngine.UI
             element.SetTexture(this.controlsTexture, rectangle);
             element.TextureColor.States[(int)ExUIControlState.Normal] = new Color(255, 255, 255, 150);
             element.TextureColor.States[(int)ExUIControlState.Pressed] = new Color(150, 150, 150, 255);
-            element.TextureColor.States[(int)ExUIControlState.Focused] = new Color(255, 255, 255, 200);
+            element.TextureColor.States[(int)ExUIControlState.Focus] = new Color(255, 255, 255, 200);
             element.TextureColor.States[(int)ExUIControlState.Disabled] = new Color(255, 255, 255, 70);
             this.AddElement(ExUIControlType.ComboBox, 1, element);
 
@@ -190,7 +190,7 @@ namespace ExEngine.UI
             SetRect(out rectangle, 1, 187, 93, 228);
             element.SetTexture(this.controlsTexture, rectangle);
             element.TextureColor.States[(int)ExUIControlState.Normal] = new Color(255, 255, 255, 150);
-            element.TextureColor.States[(int)ExUIControlState.Focused] = new Color(255, 255, 255, 200);
+            element.TextureColor.States[(int)ExUIControlState.Focus] = new Color(255, 255, 255, 200);
             element.TextureColor.States[(int)ExUIControlState.Disabled] = new Color(255, 255, 255, 70);
             this.AddElement(ExUIControlType.Slider, 0, element);
 

@@ -1,0 +1,115 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization;
+using ExEngine;
+using ExEngine.SceneGraph;
+using Microsoft.Xna.Framework;
+using SteamWrapper;
+using Xunit;
+
+namespace GarteRio.Tests
+{
+    // The game classes that were missing, reached through the game code that uses them.
+    [Collection("ExContent")]
+    public class GameTypesTests
+    {
+        private const BindingFlags Hidden = BindingFlags.NonPublic | BindingFlags.Instance;
+
+        private static void Set(object o, System.Type type, string field, object value)
+        {
+            type.GetField(field, Hidden).SetValue(o, value);
+        }
+
+        // A triangle leaving its shrink wait, as its shrink sequence runs CheckCombo.
+        private static void Shrink(bool firstInSet, bool enemyTrapped)
+        {
+            Triangle triangle = (Triangle)FormatterServices.GetUninitializedObject(typeof(Triangle));
+            Set(triangle, typeof(Triangle), "m_FirstInSet", firstInSet);
+            triangle.EnemyTrapped = enemyTrapped;
+            typeof(Triangle).GetMethod("CheckCombo", Hidden).Invoke(triangle, null);
+        }
+
+        // With the game's own content (Config\Game, the combo cards, the score font) and Steam
+        // started, as Program.Main does: the combo card unlocks achievements.
+        [Fact]
+        public void TrianglesInARowRaiseTheEnemyScoreByTheCombo()
+        {
+            ExGame game = new ExGame();
+            game.Create("GameTypesTests", 640, 480, false, false);
+            game.Content.RootDirectory = Path.Combine(Path.GetDirectoryName(typeof(Game).Assembly.Location), "Content");
+            Game.LoadConfig();
+            bool appIdMade = !File.Exists("steam_appid.txt");
+            if (appIdMade)
+                File.WriteAllText("steam_appid.txt", "1");
+            Assert.True(TrinoSteamWrapper.Initialize());
+            if (appIdMade)
+                File.Delete("steam_appid.txt");
+            var pools = (Dictionary<GameEffect.Type, Pool<GameEffect>>)typeof(EffectMan).GetField("m_PoolMap", Hidden).GetValue(EffectMan.Instance);
+            pools[GameEffect.Type.COMBO].AddObject(new ComboEffect());
+            pools[GameEffect.Type.SCORE].AddObject(new ScoreEffect());
+
+            Enemy_1 enemy = new Enemy_1();
+            Set(enemy, typeof(Enemy), "m_Content", new EnemyContent { SCORE = 100 });
+            Set(enemy, typeof(Enemy), "m_Root", new ExNode("enemy"));
+            MethodInfo sendScore = typeof(Enemy).GetMethod("SendScore", Hidden);
+            List<int> scores = new List<int>();
+            ExMessenger.Instance.Register<int>("MSG_SCORE_UPDATE", scores.Add);
+
+            Shrink(true, true);
+            sendScore.Invoke(enemy, null);
+            Shrink(false, true);
+            sendScore.Invoke(enemy, null);
+            Shrink(false, true);
+            sendScore.Invoke(enemy, null);
+            // A player triangle that traps nothing ends the combo.
+            Shrink(false, false);
+            sendScore.Invoke(enemy, null);
+
+            ExMessenger.Instance.UnRegister<int>("MSG_SCORE_UPDATE", scores.Add);
+            Assert.Equal(new[] { 100, 200, 300, 100 }, scores);
+        }
+
+        [Fact]
+        public void Enemy13FindsItsPartsByJointAndByIndex()
+        {
+            Enemy_13 boss = new Enemy_13();
+            Enemy_13_Part[] parts = { new Enemy_13_Head(), new Enemy_13_Body(), new Enemy_13_Body(), new Enemy_13_Body(),
+                                      new Enemy_13_Body(), new Enemy_13_Body(), new Enemy_13_Tail() };
+            for (int i = 0; i < parts.Length; i++)
+            {
+                ExNode root = new ExNode("part");
+                root.SetLocalTranslate(new Vector3(10 * i, 0, 0));
+                Set(parts[i], typeof(Enemy), "m_Root", root);
+                boss.AddEnemy("joint" + i, parts[i]);
+            }
+
+            Assert.Equal(7, boss.PartsCount);
+            Assert.Same(parts[3], boss.GetEnemy("joint3"));
+            Assert.Same(boss.GetEnemy(3), boss.GetEnemy("joint3"));
+            Assert.Null(boss.GetEnemy("joint7"));
+            // The boss reports part 3 as its position and measures its body part to part by index.
+            Assert.Equal(new Vector3(30, 0, 0), boss.GetPos());
+            Assert.Equal(60f, boss.CalculateBodyLength(), 3);
+        }
+
+        [Fact]
+        public void PartIsPulledAfterItsParentOnlyBeyondTheLinkDistance()
+        {
+            Enemy_13_Part head = new Enemy_13_Head(), body = new Enemy_13_Body();
+            ExNode headRoot = new ExNode("head"), bodyRoot = new ExNode("body");
+            Set(head, typeof(Enemy), "m_Root", headRoot);
+            Set(body, typeof(Enemy), "m_Root", bodyRoot);
+            body.LinkTo(head, 10);
+
+            headRoot.SetLocalTranslate(new Vector3(25, 0, 0));
+            body.UpdatePosition();
+            Assert.Equal(15f, body.GetPos().X, 3);
+
+            // Closer than the link distance: the body stays where it is.
+            headRoot.SetLocalTranslate(new Vector3(20, 0, 0));
+            body.UpdatePosition();
+            Assert.Equal(15f, body.GetPos().X, 3);
+        }
+    }
+}

@@ -1,0 +1,76 @@
+using System;
+using System.Reflection;
+using ExEngine;
+using ExEngine.SceneGraph;
+using Microsoft.Xna.Framework;
+using Xunit;
+
+namespace GarteRio.Tests
+{
+    // The placeholder models and particle settings in Content/, played and pooled as the game does.
+    [Collection("ExContent")]
+    public class ModelTests
+    {
+        public ModelTests()
+        {
+            new ExGame().Create("ModelTests", 1280, 720, false, false);
+            Config.LoadConfig();
+            Game.LoadConfig();
+            User.LoadConfig();
+            Point.LoadConfig();
+            Triangle.LoadConfig();
+            EvolutionItem.LoadConfig();
+            ScoreItem.LoadConfig();
+            CPItem.LoadConfig();
+            BombItem.LoadConfig();
+            LifeItem.LoadConfig();
+        }
+
+        private static GameTime Frame(double seconds)
+        {
+            GameTime time = new GameTime();
+            typeof(GameTime).GetProperty("ElapsedGameTime").SetValue(time, TimeSpan.FromSeconds(seconds));
+            return time;
+        }
+
+        [Fact]
+        public void EnemyModelAnimatesItsMoveClipAndSwitchesToDeathWhenTrapped()
+        {
+            Enemy_0 enemy = new Enemy_0();
+            enemy.Init("Enemy_0", false);
+            enemy.Begin(Vector3.Zero);
+
+            enemy.SetState("STATE_MOVE");
+            enemy.Model.Update(Frame(0.25));
+            Assert.Equal("spin", enemy.Model.CurrentAnimationClip.Name);
+            Assert.NotEqual(Quaternion.Identity, enemy.Model.LocalBonePoses[0].Rotation);
+
+            enemy.SetState("STATE_TRAPPED");
+            Assert.Equal("death", enemy.Model.CurrentAnimationClip.Name);
+            Assert.True(enemy.Model.IsPlaying);
+        }
+
+        [Fact]
+        public void EffectManBuildsEveryPoolAndABurstReturnsToItsPoolWhenItEnds()
+        {
+            EffectMan effects = new EffectMan();
+            try
+            {
+                typeof(EffectMan).GetMethod("LoadEffects", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(effects, null);
+            }
+            finally
+            {
+                LevelMan.Instance.StopLoading();
+            }
+
+            ParticleEffect smoke = (ParticleEffect)effects.GetEffect(GameEffect.Type.EXPLOSION_SMOKE);
+            smoke.Play(ExScene.Render, Vector3.Zero);
+            ExNode sprite = ExScene.Render.GetChild(0);
+            sprite.Update(Frame(0.5));
+            Assert.False(smoke.IsWaiting());
+
+            sprite.Update(Frame(1.5));
+            Assert.True(smoke.IsWaiting());
+        }
+    }
+}

@@ -38,7 +38,7 @@ namespace Microsoft.Xna.Framework.Content
                 Color[] pixels = new Color[argb.Length];
                 for (int i = 0; i < argb.Length; i++)
                     pixels[i] = new Color((byte)(argb[i] >> 16), (byte)(argb[i] >> 8), (byte)argb[i], (byte)(argb[i] >> 24));
-                Texture2D texture = new Texture2D(device, width, height);
+                Texture2D texture = new Texture2D(device, width, height, 0, TextureUsage.None, SurfaceFormat.Color);
                 texture.SetData(pixels);
                 return texture;
             }

@@ -2,7 +2,7 @@
 //
 // CONTENT TEXT FORMAT (the one place it is written down; content data follows it)
 // - An asset `A\B\c` is the file `<RootDirectory>/A/B/c.txt` (`\` becomes `/`; a relative RootDirectory is taken from the
-//   program's folder). For ResourceContentManager the asset is the resource named `c` (byte[] holding UTF-8 text, or a string).
+//   program's folder). For ResourceContentManager the asset is the resource named like the asset (byte[] holding UTF-8 text, or a string).
 // - Lines that are empty, only spaces, or whose first non-space character is `#` are skipped everywhere.
 // - The first line is the full type name of the asset's ContentTypeReader (e.g. `GarteRio.ConfigContentReader`,
 //   `ExEngine.ContentReaders.ExTextureAtlasReader`; `Name, Assembly` also works). Then one value per line, in the order the

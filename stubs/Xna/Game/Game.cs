@@ -73,6 +73,7 @@ namespace Microsoft.Xna.Framework
 			TimeSpan totalGameTime = TimeSpan.Zero;
 			TimeSpan lag = TimeSpan.Zero;
 			GameTime gameTime = new GameTime();
+			GameForm.FramePolling = true;
 			while (!exitRequested && !window.Form.IsClosed)
 			{
 				Application.DoEvents();
@@ -94,6 +95,7 @@ namespace Microsoft.Xna.Framework
 						totalGameTime += TargetElapsedTime;
 						gameTime = NewGameTime(elapsedRealTime, totalGameTime, TargetElapsedTime);
 						Update(gameTime);
+						GameForm.EndFrame();
 					}
 					if (lag >= TargetElapsedTime)
 					{
@@ -105,6 +107,7 @@ namespace Microsoft.Xna.Framework
 					totalGameTime += elapsedRealTime;
 					gameTime = NewGameTime(elapsedRealTime, totalGameTime, elapsedRealTime);
 					Update(gameTime);
+					GameForm.EndFrame();
 				}
 				if (exitRequested || window.Form.IsClosed)
 				{
@@ -119,12 +122,14 @@ namespace Microsoft.Xna.Framework
 					}
 				}
 			}
+			GameForm.FramePolling = false;
 			UnloadContent();
 		}
 
 		private static GameTime NewGameTime(TimeSpan elapsedRealTime, TimeSpan totalGameTime, TimeSpan elapsedGameTime)
 		{
 			GameTime gameTime = new GameTime();
+			GameForm.FramePolling = true;
 			gameTime.ElapsedRealTime = elapsedRealTime;
 			gameTime.TotalGameTime = totalGameTime;
 			gameTime.ElapsedGameTime = elapsedGameTime;

@@ -16,10 +16,9 @@ namespace Microsoft.Xna.Framework.Input
 				return new MouseState();
 			}
 			System.Drawing.Point position = form.PointToClient(Control.MousePosition);
-			MouseButtons buttons = Control.MouseButtons;
 			return new MouseState(position.X, position.Y,
-				(buttons & MouseButtons.Left) != 0 ? ButtonState.Pressed : ButtonState.Released,
-				(buttons & MouseButtons.Right) != 0 ? ButtonState.Pressed : ButtonState.Released);
+				GameForm.KeysDown[GameForm.VK_LBUTTON] ? ButtonState.Pressed : ButtonState.Released,
+				GameForm.KeysDown[GameForm.VK_RBUTTON] ? ButtonState.Pressed : ButtonState.Released);
 		}
 	}
 }

@@ -11,15 +11,24 @@ namespace GarteRio.Tests
 {
     // Assets in the content text form, loaded by name through ExContent and the project's own readers.
     [Collection("ExContent")]
-    public class ContentTests
+    public class ContentTests : IDisposable
     {
         private readonly string root = Path.Combine(Path.GetTempPath(), "GarteRioContent" + Guid.NewGuid().ToString("N"));
+        private readonly ExGame game = new ExGame();
 
         public ContentTests()
         {
-            ExGame game = new ExGame();
             ExContent.Instance.Initialize(game);
             game.Content.RootDirectory = root;
+        }
+
+        // The assets read from the temporary folder leave the caches, and ExContent reads the shipped Content again.
+        public void Dispose()
+        {
+            ExContent.Instance.Unload();
+            game.Content.RootDirectory = "Content";
+            if (Directory.Exists(root))
+                Directory.Delete(root, true);
         }
 
         private void Write(string asset, params string[] lines)

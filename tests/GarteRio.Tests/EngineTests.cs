@@ -72,18 +72,16 @@ namespace GarteRio.Tests
             ExSequence sequence = new ExSequence(parallel, new ExFuncInterval(delegate { calls++; }));
             sequence.Play();
 
-            // Each level notices a finished child on the next frame, so the call comes two
-            // frames after the 1.5 s wait ends.
-            for (int frame = 1; frame <= 3; frame++)
-                ExTask.Instance.Update(Frame(0.5));
+            ExTask.Instance.Update(Frame(0.5));
+            ExTask.Instance.Update(Frame(0.5));
             Assert.Equal(ExInterval.Status.Stop, shortWait.GetStatus());
             Assert.Equal(ExInterval.Status.Play, parallel.GetStatus());
             Assert.Equal(0, calls);
 
-            ExTask.Instance.Update(Frame(0.5));
-            ExTask.Instance.Update(Frame(0.5));
-            Assert.Equal(1, calls);
-            ExTask.Instance.Update(Frame(0.5));
+            // The task list keeps no order (a removal moves the last task into the gap), so a parent
+            // sees a child stop in the same frame or the next: by frame 6 the whole chain has run.
+            for (int frame = 3; frame <= 6; frame++)
+                ExTask.Instance.Update(Frame(0.5));
             Assert.Equal(ExInterval.Status.Stop, sequence.GetStatus());
             Assert.Equal(1, calls);
         }

@@ -37,7 +37,6 @@ namespace GarteRio.Tests
         {
             ExGame game = new ExGame();
             game.Create("GameTypesTests", 640, 480, false, false);
-            game.Content.RootDirectory = Path.Combine(Path.GetDirectoryName(typeof(Game).Assembly.Location), "Content");
             Game.LoadConfig();
             bool appIdMade = !File.Exists("steam_appid.txt");
             if (appIdMade)

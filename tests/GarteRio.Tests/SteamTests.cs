@@ -16,7 +16,6 @@ namespace GarteRio.Tests
         // SteamAPI_Init looks for it in the working directory.
         const string APP_ID_FILE = "steam_appid.txt";
         private readonly bool appIdMade = !File.Exists(APP_ID_FILE);
-        private readonly string root = Path.Combine(Path.GetTempPath(), "GarteRioSteam" + Guid.NewGuid().ToString("N"));
 
         public SteamTests()
         {
@@ -27,11 +26,7 @@ namespace GarteRio.Tests
                 Directory.Delete(data, true);
 
             // ScoreData sizes its lists by Game.MAX_CHAPTER, read from Config\Game.
-            ExGame game = new ExGame();
-            ExContent.Instance.Initialize(game);
-            game.Content.RootDirectory = root;
-            Directory.CreateDirectory(Path.Combine(root, "Config"));
-            File.WriteAllLines(Path.Combine(root, "Config/Game.txt"), new[] { "GarteRio.GameContentReader", "3", "16", "2.5", "100000" });
+            ExContent.Instance.Initialize(new ExGame());
             Game.LoadConfig();
             Assert.True(TrinoSteamWrapper.Initialize());
         }
@@ -40,7 +35,6 @@ namespace GarteRio.Tests
         {
             if (appIdMade)
                 File.Delete(APP_ID_FILE);
-            Directory.Delete(root, true);
         }
 
         // The Loading state: level key, then the four boards on a worker thread.

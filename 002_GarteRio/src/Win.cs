@@ -99,7 +99,7 @@ namespace GarteRio
 
         private ExTextNode LoadText(float scale, Vector3 pos)
         {
-            ExTextNode text = new ExTextNode("WinScore", ExSingleton<ExContent>.Instance.Load<ExSpriteFont>("Fonts\\misoRegular"), "", false, ExTextHint.Text3D, ExPivotHint.Center);
+            ExTextNode text = new ExTextNode("WinScore", ExSingleton<ExContent>.Instance.Load<ExSpriteFont>("Fonts\\misoRegular"), "", true, ExTextHint.Text3D, ExPivotHint.Center);
             text.SetRenderState(ExRenderState.DepthBufferEnable, false);
             text.SetLocalScale(scale);
             text.SetLocalTranslate(pos);

@@ -54,14 +54,7 @@ namespace GarteRio.Tests
         public void EffectManBuildsEveryPoolAndABurstReturnsToItsPoolWhenItEnds()
         {
             EffectMan effects = new EffectMan();
-            try
-            {
-                typeof(EffectMan).GetMethod("LoadEffects", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(effects, null);
-            }
-            finally
-            {
-                LevelMan.Instance.StopLoading();
-            }
+            typeof(EffectMan).GetMethod("LoadEffects", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(effects, null);
 
             ParticleEffect smoke = (ParticleEffect)effects.GetEffect(GameEffect.Type.EXPLOSION_SMOKE);
             smoke.Play(ExScene.Render, Vector3.Zero);

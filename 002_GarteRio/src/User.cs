@@ -706,7 +706,7 @@ namespace GarteRio
 			{
 				for (int i = 0; i != m_listConvexPoint.Count; ++i)
 				{
-					if (m_listConvexPoint[i].GetState().Equals("STATE_PLAYER"))
+					if (m_listConvexPoint[i].GetState() == "STATE_PLAYER")
 					{
 						m_ConvexPoint = m_listConvexPoint[i];
 						return;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
@@ -67,6 +68,43 @@ namespace GarteRio.Tests
 
             ExMessenger.Instance.UnRegister<int>("MSG_SCORE_UPDATE", scores.Add);
             Assert.Equal(new[] { 100, 200, 300, 100 }, scores);
+        }
+
+        // A boss map's convex points are ended (their state reset) while the user's list still holds them.
+        [Fact]
+        public void APressPlacesAPointWhenAConvexPointInTheListWasEnded()
+        {
+            new ExGame().Create("GameTypesTests", 1280, 720, false, false);
+            Config.LoadConfig();
+            Game.LoadConfig();
+            User.LoadConfig();
+            Point.LoadConfig();
+            Triangle.LoadConfig();
+            ConvexPoint.LoadConfig();
+            // The placed point's effect, from the pool that EffectMan's loader fills.
+            typeof(EffectMan).GetMethod("AddEffect", Hidden).Invoke(EffectMan.Instance, new object[] { GameEffect.Type.TRIANGLE_POINT, 1 });
+            ConvexPoint ended = new ConvexPoint(new ExNode("map"), new Vector3(50, 0, 0), Vector3.Zero);
+            ended.Begin();
+            ended.End();
+            Action<Action<List<ConvexPoint>>> answer = reply => reply(new List<ConvexPoint> { ended });
+            ExMessenger.Instance.Register("MSG_REQ_CONVEX_POINT_LIST", answer);
+            User user = new User();
+            user.LoadContent();
+            user.GameStart();
+            user.EnableInput(true);
+
+            try
+            {
+                // A left click in mouse control, as Game.Update sends it.
+                ExMessenger.Instance.Send("PAD_INPUT_One_Down_False_False_A");
+                Assert.Single(user.PointList);
+            }
+            finally
+            {
+                user.EnableInput(false);
+                user.GameEnd();
+                ExMessenger.Instance.UnRegister("MSG_REQ_CONVEX_POINT_LIST", answer);
+            }
         }
 
         [Fact]

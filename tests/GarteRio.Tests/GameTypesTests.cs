@@ -130,6 +130,23 @@ namespace GarteRio.Tests
             Assert.Equal(60f, boss.CalculateBodyLength(), 3);
         }
 
+        // As Level builds the boss: its parts' pools first, then Enemy_13 from its content, lying straight.
+        [Fact]
+        public void Enemy13LyingStraightFindsAFreeLineToAShipBesideItsHead()
+        {
+            new ExGame().Create("GameTypesTests", 1280, 720, false, false);
+            Config.LoadConfig();
+            ConvexPoint.LoadConfig();
+            EnemyPoolMan.Instance.AddEnemy("GarteRio.Enemy_13_Head", 1);
+            EnemyPoolMan.Instance.AddEnemy("GarteRio.Enemy_13_Body", 5);
+            EnemyPoolMan.Instance.AddEnemy("GarteRio.Enemy_13_Tail", 1);
+            Enemy_13 boss = new Enemy_13();
+            boss.Init("Enemy_13", false);
+            Enemy head = boss.GetEnemy(0);
+
+            Assert.False(boss.HasObstacle(head.GetPos(), Vector3.UnitX, head.GetRadius()));
+        }
+
         [Fact]
         public void PartIsPulledAfterItsParentOnlyBeyondTheLinkDistance()
         {

@@ -75,12 +75,7 @@ namespace GarteRio.Tests
         public void APressPlacesAPointWhenAConvexPointInTheListWasEnded()
         {
             new ExGame().Create("GameTypesTests", 1280, 720, false, false);
-            Config.LoadConfig();
-            Game.LoadConfig();
-            User.LoadConfig();
-            Point.LoadConfig();
-            Triangle.LoadConfig();
-            ConvexPoint.LoadConfig();
+            GameConfig.Load();
             // The placed point's effect, from the pool that EffectMan's loader fills.
             typeof(EffectMan).GetMethod("AddEffect", Hidden).Invoke(EffectMan.Instance, new object[] { GameEffect.Type.TRIANGLE_POINT, 1 });
             ConvexPoint ended = new ConvexPoint(new ExNode("map"), new Vector3(50, 0, 0), Vector3.Zero);
@@ -135,8 +130,7 @@ namespace GarteRio.Tests
         public void Enemy13LyingStraightFindsAFreeLineToAShipBesideItsHead()
         {
             new ExGame().Create("GameTypesTests", 1280, 720, false, false);
-            Config.LoadConfig();
-            ConvexPoint.LoadConfig();
+            GameConfig.Load();
             EnemyPoolMan.Instance.AddEnemy("GarteRio.Enemy_13_Head", 1);
             EnemyPoolMan.Instance.AddEnemy("GarteRio.Enemy_13_Body", 5);
             EnemyPoolMan.Instance.AddEnemy("GarteRio.Enemy_13_Tail", 1);

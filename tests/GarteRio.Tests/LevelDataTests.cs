@@ -14,12 +14,7 @@ namespace GarteRio.Tests
         public void LevelBuildsItsMapAndEnemyPoolsFromTheData()
         {
             new ExGame().Create("LevelDataTests", 1280, 720, false, false);
-            Config.LoadConfig();
-            Game.LoadConfig();
-            User.LoadConfig();
-            Point.LoadConfig();
-            Triangle.LoadConfig();
-            ConvexPoint.LoadConfig();
+            GameConfig.Load();
 
             // What LevelMan's loader thread builds for the first level of the game.
             Level level = new Level(0, 0);

@@ -14,16 +14,7 @@ namespace GarteRio.Tests
         public ModelTests()
         {
             new ExGame().Create("ModelTests", 1280, 720, false, false);
-            Config.LoadConfig();
-            Game.LoadConfig();
-            User.LoadConfig();
-            Point.LoadConfig();
-            Triangle.LoadConfig();
-            EvolutionItem.LoadConfig();
-            ScoreItem.LoadConfig();
-            CPItem.LoadConfig();
-            BombItem.LoadConfig();
-            LifeItem.LoadConfig();
+            GameConfig.Load();
         }
 
         private static GameTime Frame(double seconds)

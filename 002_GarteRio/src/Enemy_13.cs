@@ -542,7 +542,7 @@ namespace GarteRio
         void EnterStationaryCheck()
         {
             // select next inv based on prob
-            float prob = ExMathHelper.Random(0, 1);
+            float prob = ExMathHelper.Random(0f, 1f);
             // The thresholds are cumulative on one roll in [0,1]: up to 0.2 circular (20%), up to
             // 0.4 expand (20%), up to 0.7 fast seek (30%), else slow seek (30%).
             if (prob <= PROB_INVISION_CIRCULAR_ATTACK)

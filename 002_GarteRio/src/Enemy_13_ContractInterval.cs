@@ -119,7 +119,7 @@ namespace GarteRio
                     {
                         // Every part from i to the tail is moved toward its neighbour in the same
                         // frame, so the chain behind i follows along.
-                        for (int j = i; j < boss.PartsCount; j++)
+                        for (int j = i; j < (started_backward ? boss.PartsCount : boss.PartsCount - 1); j++)
                         {
                             Enemy_13_Part disturber = boss.GetEnemy(j) as Enemy_13_Part;
                             Enemy_13_Part disturbee = started_backward ? boss.GetEnemy(j - 1) : boss.GetEnemy(j + 1) as Enemy_13_Part;

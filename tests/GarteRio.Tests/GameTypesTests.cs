@@ -129,6 +129,15 @@ namespace GarteRio.Tests
         [Fact]
         public void Enemy13LyingStraightFindsAFreeLineToAShipBesideItsHead()
         {
+            Enemy_13 boss = Enemy13();
+            Enemy head = boss.GetEnemy(0);
+
+            Assert.False(boss.HasObstacle(head.GetPos(), Vector3.UnitX, head.GetRadius()));
+        }
+
+        // Enemy_13 built from its content, with its part pools filled as a level does.
+        private static Enemy_13 Enemy13()
+        {
             new ExGame().Create("GameTypesTests", 1280, 720, false, false);
             GameConfig.Load();
             EnemyPoolMan.Instance.AddEnemy("GarteRio.Enemy_13_Head", 1);
@@ -136,9 +145,27 @@ namespace GarteRio.Tests
             EnemyPoolMan.Instance.AddEnemy("GarteRio.Enemy_13_Tail", 1);
             Enemy_13 boss = new Enemy_13();
             boss.Init("Enemy_13", false);
-            Enemy head = boss.GetEnemy(0);
+            return boss;
+        }
 
-            Assert.False(boss.HasObstacle(head.GetPos(), Vector3.UnitX, head.GetRadius()));
+        // Part 3 lies within the contraction distance of part 2 while parts 1 and 2 are far
+        // apart, so part 3 settles first and part 2 is then pulled forward toward it.
+        [Fact]
+        public void Enemy13ContractionPullsAPartForwardWithoutReadingPastTheTail()
+        {
+            Enemy_13 boss = Enemy13();
+            float[] x = { 0, 100, 200, 210, 220, 230, 240 };
+            for (int i = 0; i < boss.PartsCount; i++)
+            {
+                boss.GetEnemy(i).Root.SetLocalTranslate(new Vector3(x[i], 0, 0));
+            }
+            Enemy_13_ContractInterval contract = new Enemy_13_ContractInterval(boss, 0, 2, 32, 40);
+
+            contract.Play();
+            contract.Update(ModelTests.Frame(0.016));
+
+            // Part 1 is still far from the head, so the contraction goes on.
+            Assert.Equal(ExInterval.Status.Play, contract.GetStatus());
         }
 
         [Fact]

@@ -17,7 +17,7 @@ namespace GarteRio.Tests
             GameConfig.Load();
         }
 
-        private static GameTime Frame(double seconds)
+        internal static GameTime Frame(double seconds)
         {
             GameTime time = new GameTime();
             typeof(GameTime).GetProperty("ElapsedGameTime").SetValue(time, TimeSpan.FromSeconds(seconds));

@@ -125,7 +125,6 @@ namespace GarteRio.Tests
             Assert.Equal(60f, boss.CalculateBodyLength(), 3);
         }
 
-        // As Level builds the boss: its parts' pools first, then Enemy_13 from its content, lying straight.
         [Fact]
         public void Enemy13LyingStraightFindsAFreeLineToAShipBesideItsHead()
         {
@@ -135,7 +134,7 @@ namespace GarteRio.Tests
             Assert.False(boss.HasObstacle(head.GetPos(), Vector3.UnitX, head.GetRadius()));
         }
 
-        // Enemy_13 built from its content, with its part pools filled as a level does.
+        // As Level builds the boss: its parts' pools first, then Enemy_13 from its content, lying straight.
         private static Enemy_13 Enemy13()
         {
             new ExGame().Create("GameTypesTests", 1280, 720, false, false);

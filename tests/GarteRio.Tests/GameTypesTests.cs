@@ -158,7 +158,8 @@ namespace GarteRio.Tests
             {
                 boss.GetEnemy(i).Root.SetLocalTranslate(new Vector3(x[i], 0, 0));
             }
-            Enemy_13_ContractInterval contract = new Enemy_13_ContractInterval(boss, 0, 2, 32, 40);
+            // The boss's own contraction, which pulls parts to within 0.8 of their 40 spacing (32).
+            Enemy_13_ContractInterval contract = (Enemy_13_ContractInterval)typeof(Enemy_13).GetField("contractInv", Hidden).GetValue(boss);
 
             contract.Play();
             contract.Update(ModelTests.Frame(0.016));

@@ -57,8 +57,7 @@ namespace GarteRio.Tests
             // Frames of 0.1 s through Main.Update, as Game.Run calls it, until the condition holds (at most `seconds`).
             public bool RunUntil(Func<bool> done, double seconds)
             {
-                GameTime time = new GameTime();
-                typeof(GameTime).GetProperty("ElapsedGameTime").SetValue(time, TimeSpan.FromSeconds(0.1));
+                GameTime time = ModelTests.Frame(0.1);
                 MethodInfo update = typeof(Main).GetMethod("Update", Hidden);
                 for (double t = 0; t < seconds && !done(); t += 0.1)
                 {

@@ -30,7 +30,7 @@ namespace ExEngine
             // velocity gives a zero length here.
             Vector3 velBegin = info.FromSolid.GetVelocity();
             float lengthBegin = velBegin.Length();
-            velBegin /= lengthBegin;
+            if (lengthBegin > 0f) velBegin /= lengthBegin;
 
             // Moves the solid back to an earlier position for this interval before the new
             // direction is applied.
@@ -39,7 +39,7 @@ namespace ExEngine
             // The incoming direction is mirrored about the contact normal. The result is
             // normalized again to remove rounding drift.
             Vector3 velNext = Vector3.Reflect(velBegin, info.Normal);
-            velNext.Normalize();
+            if (lengthBegin > 0f) velNext.Normalize();
 
             // The last velocity step is undone, and the node then moves along the reflected
             // direction at the original speed.

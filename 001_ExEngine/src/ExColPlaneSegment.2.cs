@@ -217,14 +217,14 @@ namespace ExEngine
         #endregion
 
         /// <summary>
-        /// This is the sum of the three vertex displacements, three times the centroid
-        /// displacement. For example, each vertex moving by (1,0,0) gives (3,0,0).
+        /// This is the mean of the three vertex displacements, the centroid displacement. For
+        /// example, each vertex moving by (1,0,0) gives (1,0,0).
         /// </summary>
         public override Microsoft.Xna.Framework.Vector3 GetVelocity()
         {
-            return (this.TransformedVertex0 + this.TransformedVertex1 +
+            return ((this.TransformedVertex0 + this.TransformedVertex1 +
                 this.TransformedVertex2) - (this.PrevVertexList0.Value + this.PrevVertexList1.Value
-                + this.PrevVertexList2.Value);
+                + this.PrevVertexList2.Value)) / 3f;
         }
 
         /// <summary>

@@ -87,7 +87,19 @@ namespace ExEngine
           for (int k = 0; k < jointNode.ChildCount; k++)
           {
             childNode = jointNode.GetChild(k);
-            if (null != childNode) { Evaluate(gameTime, childNode); }
+            if (null != childNode)
+            {
+              if (node.Hide && !childNode.Hide)
+              {
+                childNode.Hide = true;
+                Evaluate(gameTime, childNode);
+                childNode.Hide = false;
+              }
+              else
+              {
+                Evaluate(gameTime, childNode);
+              }
+            }
           }
         }
       }

@@ -108,6 +108,10 @@ namespace ExEngine
             // check if update scene texture and begins to draw
             bool updateSceneTexture = ExPostProcessManager.Instance.IsEnabled &&
                 (ExPostProcessManager.Instance.UpdateSceneTexture || ExMessenger.Instance.GetRegistrantCount("PPUpdateMsg_BackBuffer") > 0);
+            if (updateSceneTexture)
+            {
+                lastRenderTarget = null;
+            }
             ExRenderTexture outRT = null;
             for (int i = 0; i < drawPasses.Count; i++)
             {

@@ -64,6 +64,10 @@ namespace ExEngine
         {
             ExSingleton<UI.ExUI>.Instance.Update(gameTime);
             ExSingleton<ExInput>.Instance.Update();
+            if (oobeEnable)
+            {
+                UpdateKey(gameTime);
+            }
             ExSingleton<ExTask>.Instance.Update(gameTime);
             ExSingleton<ExTraverser>.Instance.Update(gameTime);
             ExSingleton<ExGraphics>.Instance.Update(gameTime);

@@ -45,7 +45,7 @@ namespace ExEngine {
 				}
 			}
 			// Reuse a wrapper already created for an equal delegate on any message, so the cache
-			// grows only per distinct delegate. Cached wrappers are never removed from the cache.
+			// grows only per distinct delegate. A cached wrapper is dropped once no message holds it.
 			CAction cAction = GetHandlerFromCache(action) as CAction;
 			if (cAction == null) {
 				cAction = new CAction();
@@ -134,7 +134,9 @@ namespace ExEngine {
 				for (int i = 0; i != listHandler.Count; ++i) {
 					if (listHandler[i] != null &&
 						listHandler[i].EqualAction(action)) {
+						CHandler handler = listHandler[i];
 						listHandler[i] = null;
+						ReleaseFromCache(handler);
 						return;
 					}
 				}
@@ -146,7 +148,9 @@ namespace ExEngine {
 				for (int i = 0; i != listHandler.Count; ++i) {
 					if (listHandler[i] != null &&
 						listHandler[i].EqualAction(action)) {
+						CHandler handler = listHandler[i];
 						listHandler[i] = null;
+						ReleaseFromCache(handler);
 						return;
 					}
 				}
@@ -158,7 +162,9 @@ namespace ExEngine {
 				for (int i = 0; i != listHandler.Count; ++i) {
 					if (listHandler[i] != null &&
 						listHandler[i].EqualAction(action)) {
+						CHandler handler = listHandler[i];
 						listHandler[i] = null;
+						ReleaseFromCache(handler);
 						return;
 					}
 				}
@@ -170,7 +176,9 @@ namespace ExEngine {
 				for (int i = 0; i != listHandler.Count; ++i) {
 					if (listHandler[i] != null &&
 						listHandler[i].EqualAction(action)) {
+						CHandler handler = listHandler[i];
 						listHandler[i] = null;
+						ReleaseFromCache(handler);
 						return;
 					}
 				}
@@ -182,7 +190,9 @@ namespace ExEngine {
 				for (int i = 0; i != listHandler.Count; ++i) {
 					if (listHandler[i] != null &&
 						listHandler[i].EqualAction(action)) {
+						CHandler handler = listHandler[i];
 						listHandler[i] = null;
+						ReleaseFromCache(handler);
 						return;
 					}
 				}
@@ -381,6 +391,16 @@ namespace ExEngine {
 				m_mapMSG.Add(msg, listHandler);
 			}
 			ExSingleton<ExLogger>.Instance.Log("ExMessenger::AddHandler() {0}, {1}", msg, listHandler.Count);
+		}
+		private void ReleaseFromCache(CHandler handler) {
+			foreach (KeyValuePair<string, ExArray<CHandler>> pair in m_mapMSG) {
+				for (int i = 0; i != pair.Value.Count; ++i) {
+					if (pair.Value[i] == handler) {
+						return;
+					}
+				}
+			}
+			m_cacheHandler.Remove(handler);
 		}
 		private CHandler GetHandlerFromCache(Action action) {
 			for (int i = 0; i != m_cacheHandler.Count; ++i) {

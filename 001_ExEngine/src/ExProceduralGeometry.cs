@@ -119,12 +119,13 @@ namespace ExEngine
             }
 
             var vertices = new Microsoft.Xna.Framework.Graphics.VertexPositionNormalTexture[4];
+            var planeNormal = Microsoft.Xna.Framework.Vector3.Cross(axisX, axisY);
             // V runs from 1 at the -axisY edge to 0 at the +axisY edge, so the top row of the
             // texture lands on the +axisY side.
-            vertices[0] = new Microsoft.Xna.Framework.Graphics.VertexPositionNormalTexture(-width * axisX - height * axisY, Microsoft.Xna.Framework.Vector3.UnitX, new Microsoft.Xna.Framework.Vector2(0, 1));
-            vertices[1] = new Microsoft.Xna.Framework.Graphics.VertexPositionNormalTexture(-width * axisX + height * axisY, Microsoft.Xna.Framework.Vector3.UnitX, new Microsoft.Xna.Framework.Vector2(0, 0));
-            vertices[2] = new Microsoft.Xna.Framework.Graphics.VertexPositionNormalTexture(width * axisX + height * axisY, Microsoft.Xna.Framework.Vector3.UnitX, new Microsoft.Xna.Framework.Vector2(1, 0));
-            vertices[3] = new Microsoft.Xna.Framework.Graphics.VertexPositionNormalTexture(width * axisX - height * axisY, Microsoft.Xna.Framework.Vector3.UnitX, new Microsoft.Xna.Framework.Vector2(1, 1));
+            vertices[0] = new Microsoft.Xna.Framework.Graphics.VertexPositionNormalTexture(-width * axisX - height * axisY, planeNormal, new Microsoft.Xna.Framework.Vector2(0, 1));
+            vertices[1] = new Microsoft.Xna.Framework.Graphics.VertexPositionNormalTexture(-width * axisX + height * axisY, planeNormal, new Microsoft.Xna.Framework.Vector2(0, 0));
+            vertices[2] = new Microsoft.Xna.Framework.Graphics.VertexPositionNormalTexture(width * axisX + height * axisY, planeNormal, new Microsoft.Xna.Framework.Vector2(1, 0));
+            vertices[3] = new Microsoft.Xna.Framework.Graphics.VertexPositionNormalTexture(width * axisX - height * axisY, planeNormal, new Microsoft.Xna.Framework.Vector2(1, 1));
 
             // Two triangles share the 0-2 diagonal. The winding is the same in both, so they face
             // the same way.
@@ -205,12 +206,12 @@ namespace ExEngine
                         var vIdx = (ushort)((subdivAxis + 1) * h + axis);
                         // First triangle
                         indices[indicesIdx++] = (ushort)(vIdx + (subdivAxis + 1));
-                        indices[indicesIdx++] = vIdx;
                         indices[indicesIdx++] = (ushort)(vIdx + 1);
+                        indices[indicesIdx++] = vIdx;
                         // Second triangle
                         indices[indicesIdx++] = (ushort)(vIdx + subdivAxis + 2);
-                        indices[indicesIdx++] = (ushort)(vIdx + subdivAxis + 1);
                         indices[indicesIdx++] = (ushort)(vIdx + 1);
+                        indices[indicesIdx++] = (ushort)(vIdx + subdivAxis + 1);
                     }
                 }
             }

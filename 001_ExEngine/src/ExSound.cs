@@ -74,8 +74,8 @@ namespace ExEngine
 
     private void SetVolume(float vol)
     {
-      // Always writes VolumeVar, on the cue from the most recent FadingVariable call.
-      m_SoundFading.sound.SetVariable("VolumeVar", vol);
+      // Writes the variable named in the most recent FadingVariable call, on that call's cue.
+      m_SoundFading.sound.SetVariable(m_SoundFading.variableName, vol);
     }
 
     /// <summary>

@@ -480,7 +480,7 @@ namespace ExEngine.Graphics
 		{
 			// This is an index into the slot list with holes, not into the sorted list, so it
 			// matches GetRenderTarget(int).
-			return renderTargets.FindIndex(delegate(ExRenderTarget renderTarget){ return renderTarget.Name == renderTargetName; });
+			return renderTargets.FindIndex(delegate(ExRenderTarget renderTarget){ return renderTarget != null && renderTarget.Name == renderTargetName; });
 		}
 
 		/// <summary>
@@ -491,7 +491,7 @@ namespace ExEngine.Graphics
 		internal string GetRenderTargetName(int renderTargetIndex)
 		{
 			// Out-of-range indices give null instead of throwing.
-			if( 0 <= renderTargetIndex && renderTargetIndex < renderTargets.Count )
+			if( 0 <= renderTargetIndex && renderTargetIndex < renderTargets.Count && renderTargets[renderTargetIndex] != null )
 				return renderTargets[renderTargetIndex].Name;
 			return null;
 		}
@@ -637,6 +637,8 @@ namespace ExEngine.Graphics
 			// leaves the depth buffer as it was.
 			graphicsDevice.RenderState.DepthBufferEnable = false;
 			graphicsDevice.RenderState.DepthBufferWriteEnable = false;
+			SetCurrentRenderState(ExRenderState.DepthBufferEnable, false);
+			SetCurrentRenderState(ExRenderState.DepthBufferWriteEnable, false);
 			clearFX.Parameters["ClearValue"].SetValue(clearValue);
 			clearFX.Begin();
 			clearFX.CurrentTechnique.Passes[0].Begin();
@@ -678,7 +680,11 @@ namespace ExEngine.Graphics
 			Viewport currentViewport = graphicsDevice.Viewport;
 			// 如果发生改变，设置图形设备的视口
 			if(currentViewport.Width != viewport.Width
-				|| graphicsDevice.Viewport.Height != viewport.Height)
+				|| graphicsDevice.Viewport.Height != viewport.Height
+				|| currentViewport.X != viewport.X
+				|| currentViewport.Y != viewport.Y
+				|| currentViewport.MinDepth != viewport.MinDepth
+				|| currentViewport.MaxDepth != viewport.MaxDepth)
 				graphicsDevice.Viewport = viewport;
 		}
 		#endregion // 设置当前渲染机
@@ -864,6 +870,8 @@ namespace ExEngine.Graphics
 			renderState.BlendFunction = currentBlendFunction;
 			renderState.SourceBlend = currentSourceBlend;
 			renderState.DestinationBlend = currentDestinationBlend;
+			renderState.AlphaFunction = currentAlphaFunction;
+			renderState.ReferenceAlpha = currentReferenceAlpha;
 			graphicsDevice.SamplerStates[0].AddressU = TextureAddressMode.Wrap;
 			graphicsDevice.SamplerStates[0].AddressV = TextureAddressMode.Wrap;
 		}

@@ -391,14 +391,14 @@ namespace ExEngine.Graphics
 		public virtual float GetParametricValue(float startT, float distance)
 		{
 			// 采样步骤
-			int steps = (int)(1 - startT) * controlVertices.Count + 1;
+			int steps = (int)((1 - startT) * controlVertices.Count) + 1;
 
 			// 设置起始值
 			float lastT = startT;
 			// The walk runs from startT toward 1, one sampled step at a time.
 			Vector3 lastPos = GetPoint(lastT);
 
-			// This holds the chord lengths of the steps already passed, so each step searches for
+			// This holds the curve lengths of the steps already passed, so each step searches for
 			// the distance that remains.
 			float length = 0;
 			// If no step contains the distance, the loop ends and the end of the curve, 1, is
@@ -423,7 +423,7 @@ namespace ExEngine.Graphics
 					return t;
 
 				// 再次取值
-				length += step;
+				length += ComputeLength(t1, lastT, p1, lastPos, step);
 			}
 
 			// 如果发生意料之外的情况，可能会返回相同的T 推荐检查派生类的GetPoint方法

@@ -40,8 +40,10 @@ namespace ExEngine.Helper
 			if (cosTheta == 1.0f)
 				return from;
 
-			float theta = (float)Math.Acos(cosTheta);
+			float theta = (float)Math.Acos(MathHelper.Clamp(cosTheta, -1f, 1f));
 			float sinTheta = (float)Math.Sin(theta);
+			if (Math.Abs(sinTheta) < Epsilon)
+				return Vector3.Lerp(from, to, amount);
 			return (
 				(float)Math.Sin((1f - amount) * theta) / sinTheta * from +
 				(float)Math.Sin(amount * theta) / sinTheta * to);
@@ -253,32 +255,32 @@ namespace ExEngine.Helper
 
         public static bool IsNaN(Vector2 v)
         {
-            return float.IsNaN(v.X) && float.IsNaN(v.Y);
+            return float.IsNaN(v.X) || float.IsNaN(v.Y);
         }
 
         public static bool IsNaN(ref Vector2 v)
         {
-            return float.IsNaN(v.X) && float.IsNaN(v.Y);
+            return float.IsNaN(v.X) || float.IsNaN(v.Y);
         }
 
         public static bool IsNaN(Vector3 v)
         {
-            return float.IsNaN(v.X) && float.IsNaN(v.Y) && float.IsNaN(v.Z);
+            return float.IsNaN(v.X) || float.IsNaN(v.Y) || float.IsNaN(v.Z);
         }
 
         public static bool IsNaN(ref Vector3 v)
         {
-            return float.IsNaN(v.X) && float.IsNaN(v.Y) && float.IsNaN(v.Z);
+            return float.IsNaN(v.X) || float.IsNaN(v.Y) || float.IsNaN(v.Z);
         }
 
         public static bool IsNaN(Vector4 v)
         {
-            return float.IsNaN(v.X) && float.IsNaN(v.Y) && float.IsNaN(v.Z) && float.IsNaN(v.W);
+            return float.IsNaN(v.X) || float.IsNaN(v.Y) || float.IsNaN(v.Z) || float.IsNaN(v.W);
         }
 
         public static bool IsNaN(ref Vector4 v)
         {
-            return float.IsNaN(v.X) && float.IsNaN(v.Y) && float.IsNaN(v.Z) && float.IsNaN(v.W);
+            return float.IsNaN(v.X) || float.IsNaN(v.Y) || float.IsNaN(v.Z) || float.IsNaN(v.W);
         }
 
         public static bool IsZero(float a)
@@ -658,7 +660,7 @@ namespace ExEngine.Helper
         private static float ArcTanAngle(float X, float Y)
         {
             if (X == 0)
-                if (Y == 1f)
+                if (Y > 0)
                     return (float)Math.PI / 2f;
                 else
                     return -(float)Math.PI / 2f;

@@ -345,7 +345,7 @@ namespace ExEngine.PostProcessor
                 ExGraphics.Instance.SetRenderTarget(0, renderTarget);
                 // The target is unbound right after the draw, so its texture can be read by the
                 // next step.
-                DrawFullscreenQuad(texture, renderTarget.Width, renderTarget.Height, effect, Color.White);
+                DrawFullscreenQuad(texture, renderTarget.Width, renderTarget.Height, effect, color);
                 ExGraphics.Instance.SetRenderTarget(0, null);
                 ValidateState(texture, renderTarget);
 

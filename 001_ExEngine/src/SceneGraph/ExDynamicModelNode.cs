@@ -146,12 +146,11 @@ namespace ExEngine.SceneGraph
         public void CreateDynamicVertexBuffer(BufferUsage usage, VertexElement[] elements, int vertexCount, int vertexStride)
         {
             // Byte size is vertexCount times vertexStride, e.g. 100 vertices of ExMeshSpriteVertex
-            // (40 bytes) give 4000 bytes. The usage argument is not passed on; this overload
-            // always creates a write-only buffer.
+            // (40 bytes) give 4000 bytes. The usage argument is passed on to the buffer as given.
             int sizeInBytes = vertexCount * vertexStride;
 
             // create a vertex buffer
-            vertexBuffer = new DynamicVertexBuffer(ExSingleton<ExGraphics>.Instance.GraphicsDevice, sizeInBytes, BufferUsage.WriteOnly);
+            vertexBuffer = new DynamicVertexBuffer(ExSingleton<ExGraphics>.Instance.GraphicsDevice, sizeInBytes, usage);
 
             // create a vertex declaration
             vertexDeclaration = new VertexDeclaration(ExSingleton<ExGraphics>.Instance.GraphicsDevice, elements);

@@ -13,6 +13,7 @@ namespace ExEngine.SceneGraph
         static VertexDeclaration vertexDeclaration;
         private DynamicVertexBuffer vertexBuffer;
         private DynamicIndexBuffer indexBuffer;
+        private int[] indices;
         /// <summary>
         /// The four ring indices split the vertex array into active, new, free and retired runs;
         /// each advances only forward and wraps to zero at userSetMaxParticles.
@@ -217,7 +218,7 @@ namespace ExEngine.SceneGraph
                 BufferUsage.WriteOnly | BufferUsage.Points);
 
             //make index array;
-            int[] indices = new int[this.maxParticles * 6];
+            indices = new int[this.maxParticles * 6];
 
             for (int i = 0; i < this.maxParticles; i++)
             {
@@ -391,6 +392,11 @@ namespace ExEngine.SceneGraph
             if (vertexBuffer.IsContentLost)
             {
                 vertexBuffer.SetData(particles);
+            }
+
+            if (indexBuffer.IsContentLost)
+            {
+                indexBuffer.SetData(indices);
             }
 
             // If there are any particles waiting in the newly added queue,

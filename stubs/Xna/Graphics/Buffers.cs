@@ -157,6 +157,14 @@ namespace Microsoft.Xna.Framework.Graphics
             : base(graphicsDevice, indexType, elementCount, usage)
         {
         }
+
+        /// <summary>
+        /// Nothing here lives in device memory, so the content is never lost.
+        /// </summary>
+        public bool IsContentLost
+        {
+            get { return false; }
+        }
     }
 
     public class VertexDeclaration : GraphicsResource

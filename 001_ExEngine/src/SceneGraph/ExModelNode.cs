@@ -284,7 +284,7 @@ namespace ExEngine.SceneGraph
             device.Indices = indexBuffer;
             // Base vertex 0, minimum vertex index 0, vertexCount vertices, start index 0 and
             // primitiveCount primitives.
-            device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, vertexCount, 0, primitiveCount);
+            device.DrawIndexedPrimitives(primitiveType, 0, 0, vertexCount, 0, primitiveCount);
         }
     }
 }

@@ -37,6 +37,9 @@ namespace ExEngine.SceneGraph
         internal ExNode(ExNode node)
             : base(node)
         {
+            this.local = node.local;
+            this.hide = node.hide;
+            this.tag = node.tag;
             this.child.Clear();
             this.child.Capacity = node.ChildCapacity;
             for (int i = 0; i < node.ChildCount; i++)
@@ -108,6 +111,10 @@ namespace ExEngine.SceneGraph
                 node.TransformLocal(node.Parent.GetWorldTransform() *
                     Matrix.Invert(GetWorldTransform()));
                 node.Parent.DetachChild(node);
+            }
+            else
+            {
+                node.TransformLocal(Matrix.Invert(GetWorldTransform()));
             }
             return AttachChild(node);
         }
@@ -522,21 +529,21 @@ namespace ExEngine.SceneGraph
         /// </summary>
         public void AddLocalRotateX(float rotateX)
         {
-            this.local.AddRotate(Quaternion.CreateFromAxisAngle(GetLocalTransform().Right, 
+            this.local.AddRotate(Quaternion.CreateFromAxisAngle(Vector3.Normalize(GetLocalTransform().Right), 
                 MathHelper.ToRadians(rotateX)));
             InvalidateWorldUpdate();
         }
 
         public void AddLocalRotateY(float rotateY)
         {
-            this.local.AddRotate(Quaternion.CreateFromAxisAngle(GetLocalTransform().Up, 
+            this.local.AddRotate(Quaternion.CreateFromAxisAngle(Vector3.Normalize(GetLocalTransform().Up), 
                 MathHelper.ToRadians(rotateY)));
             InvalidateWorldUpdate();
         }
 
         public void AddLocalRotateZ(float rotateZ)
         {
-            this.local.AddRotate(Quaternion.CreateFromAxisAngle(GetLocalTransform().Backward, 
+            this.local.AddRotate(Quaternion.CreateFromAxisAngle(Vector3.Normalize(GetLocalTransform().Backward), 
                 MathHelper.ToRadians(rotateZ)));
             this.InvalidateWorldUpdate();
         }

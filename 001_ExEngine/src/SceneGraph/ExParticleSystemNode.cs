@@ -32,6 +32,7 @@ namespace ExEngine.SceneGraph
         private float fadeOutElapsedTime;
         private PlaybackState playbackState = PlaybackState.Stopped;
         private PlaybackState prevPlaybackState = PlaybackState.Stopped;
+        private PlaybackState prevPlaybackStateBeforePause = PlaybackState.Stopped;
         private Vector3 currPosition;
         private Vector3 prevPosition;
         private ExParticleEmitterShape emitter;
@@ -236,6 +237,7 @@ namespace ExEngine.SceneGraph
         {
             if (IsPlaying || IsFadingIn || IsFadingOut)
             {
+                prevPlaybackStateBeforePause = prevPlaybackState;
                 SetPlaybackState(PlaybackState.Paused);
             }
         }
@@ -246,6 +248,7 @@ namespace ExEngine.SceneGraph
             {
                 // Returns to the state held before the pause, which SetPlaybackState recorded.
                 SetPlaybackState(prevPlaybackState);
+                prevPlaybackState = prevPlaybackStateBeforePause;
             }
         }
 

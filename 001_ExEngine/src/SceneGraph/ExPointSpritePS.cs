@@ -534,6 +534,14 @@ namespace ExEngine.SceneGraph
       userSetMaxParticles = num;
       if (userSetMaxParticles > particles.Length)
         userSetMaxParticles = particles.Length;
+      if (firstActiveParticle >= userSetMaxParticles || firstNewParticle >= userSetMaxParticles ||
+          firstFreeParticle >= userSetMaxParticles || firstRetiredParticle >= userSetMaxParticles)
+      {
+        firstActiveParticle = 0;
+        firstNewParticle = 0;
+        firstFreeParticle = 0;
+        firstRetiredParticle = 0;
+      }
     }
 
   }}

@@ -73,8 +73,14 @@ namespace ExEngine.Structure
                 return false;
             }
 
-            // A pass that was never added has Index -1, which would fail inside Remove(int).
-            Remove(functionPass.Index);
+            // A pass that was never added, or whose Index points at another pass, is refused.
+            int index = functionPass.Index;
+            if (index < 0 || index >= list.Count || !ReferenceEquals(list[index], functionPass))
+            {
+                return false;
+            }
+
+            Remove(index);
             return true;
         }
 

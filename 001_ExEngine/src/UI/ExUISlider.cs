@@ -186,6 +186,7 @@ namespace ExEngine.UI
       this.max = max;
 
       SetValueInternal(this.sliderValue, false);
+      UpdateRectsAndNodes();
     }
 
     /// <summary>

@@ -207,6 +207,7 @@ namespace GarteRio
             RegisterMessages(false);
             
             // Resets the shared clear pass, which otherwise would keep the last faded colour.
+            colorFadeInv.Stop();
             backgroundClearFunc.ClearColor = Color.Black;
         }
 

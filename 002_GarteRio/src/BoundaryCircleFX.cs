@@ -89,7 +89,7 @@ namespace GarteRio
         /// attached node.</summary>
         /// <remarks>Effect will stop regardless of last node or
         /// any specific node.</remarks>
-        public void Stop()
+        public override void Stop()
         {
             if (m_Root != null)
             {

@@ -56,5 +56,22 @@ namespace GarteRio.Tests
             sprite.Update(Frame(1.5));
             Assert.True(smoke.IsWaiting());
         }
+
+        // The game's end stops every effect through EffectMan.Stop, so the boundary circle must leave
+        // the node it plays on and be free for its pool again.
+        [Fact]
+        public void StoppingAllEffectsTakesTheBoundaryCircleOffItsNode()
+        {
+            EffectMan effects = new EffectMan();
+            typeof(EffectMan).GetMethod("LoadEffects", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(effects, null);
+            BoundaryCircleFX circle = (BoundaryCircleFX)effects.GetEffect(GameEffect.Type.BOUNDARY_CIRCLE);
+            ExNode map = new ExNode("map");
+            circle.Play(map);
+
+            effects.Stop();
+
+            Assert.Null(map.GetChild(0));
+            Assert.True(circle.IsWaiting());
+        }
     }
 }

@@ -258,7 +258,7 @@ namespace GarteRio
 
         public void SetVerticesPosition(List<Vector3> listPoints)
         {
-            m_boundaryPoints.Clear();
+            m_boundaryPoints = new List<Vector3>(listPoints.Count);
             for (int k = 0; k != listPoints.Count; k++)
             {
                 m_boundaryPoints.Add(listPoints[k]);

@@ -567,7 +567,10 @@ namespace GarteRio
             }
         }
         void UpdateStationaryCheck(GameTime gameTime) { }
-        void LeaveStationaryCheck() { }
+        void LeaveStationaryCheck()
+        {
+            contractAndChangeStateInv.Stop();
+        }
 
         void EnterSelectAttack() { }
         void UpdateSelectAttack(GameTime time) { }

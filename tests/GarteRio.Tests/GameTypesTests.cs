@@ -168,6 +168,25 @@ namespace GarteRio.Tests
             Assert.Equal(ExInterval.Status.Play, contract.GetStatus());
         }
 
+        // A bomb hit while the stationary check's contraction is pending flips the boss; the pending
+        // switch to an attack must not cut the flip short.
+        [Fact]
+        public void Enemy13BombDuringTheStationaryCheckDropsItsPendingAttack()
+        {
+            Enemy_13 boss = Enemy13();
+            ExFSM fsm = (ExFSM)typeof(Enemy).GetField("m_FSM", Hidden).GetValue(boss);
+            ExInterval pending = (ExInterval)typeof(Enemy_13).GetField("contractAndChangeStateInv", Hidden).GetValue(boss);
+            do
+            {
+                fsm.SetState(Enemy_13.STATE_STATIONARY_CHECK);
+            }
+            while (pending.GetStatus() != ExInterval.Status.Play);
+
+            fsm.SetState(Enemy_13.STATE_FLIP);
+
+            Assert.Equal(ExInterval.Status.Stop, pending.GetStatus());
+        }
+
         [Fact]
         public void PartIsPulledAfterItsParentOnlyBeyondTheLinkDistance()
         {

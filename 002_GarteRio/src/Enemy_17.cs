@@ -548,6 +548,9 @@ class Enemy_17 : PhysicsEnemy
 	{
 		if (this.groupId == groupId)
 		{
+			if (memberId == 0 && m_FSM.GetState() == STATE_GROUP_MOVE)
+				EnableGroupMoveCollision(false);
+			
 			LeaveGroup(groupId);
 			
 			string state = m_FSM.GetState();

@@ -24,7 +24,7 @@ namespace GarteRio
         private string m_texName;
         private ExTextureAtlas atlas;
 
-        private bool dataChanged;
+        private bool dataChanged = true;
 
         public GuideLineEffect(Vector3 start, Vector3 end, float width, float frameRate, string texName)
             : base("GuideLineEffect", PrimitiveType.TriangleFan, null)
@@ -97,7 +97,7 @@ namespace GarteRio
         public override void Update(GameTime gameTime)
         {
             // Geometry is rebuilt only on the next update after a change, so the constructor's end
-            // points show nothing until a setter runs.
+            // points are applied on the first update.
             if (dataChanged)
             {
                 SetPointPosition();

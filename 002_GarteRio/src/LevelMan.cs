@@ -136,10 +136,11 @@ namespace GarteRio
             }
             else
             {
-                // Past the last chapter nothing is preloaded and the cursor wraps to the first
-                // level, which is already pooled.
+                // Past the last chapter the cursor wraps to the first level, which is loaded
+                // here if it is not already pooled.
                 m_nChapter = 0;
                 m_nLevel = 0;
+                StartLoading();
             }
 
             return m_CurrentLevel;

@@ -119,10 +119,12 @@ namespace GarteRio
         /// </summary>
         private void OnRequestPointInMap(Action<Vector3> action)
         {
-            // The bool result of GetRandomPointInWall is discarded, so the point handed on is only
-            // inside the wall's bounding box and may lie outside the wall polygon.
+            // Samples are drawn again until GetRandomPointInWall reports a point inside the wall
+            // polygon.
             Vector3 point;
-            GetRandomPointInWall(out point);
+            while (!GetRandomPointInWall(out point))
+            {
+            }
             action(point);
         }
 

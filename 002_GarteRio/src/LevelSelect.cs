@@ -632,6 +632,9 @@ namespace GarteRio
             // Unregister from message
             ExSingleton<ExMessenger>.Instance.UnRegister("MSG_GAME_TRIALMODE_CHANGE", m_OnTrialModeChanged);
 
+            // Stop the enter sequence so it cannot enable the keys again
+            m_MenuSliceEnterInv.Stop();
+
             // Disable key
             EnableKey(false);
 

@@ -81,10 +81,10 @@ namespace GarteRio {
       return Vector3.Normalize( Vector3.Transform( forward, Matrix.CreateRotationZ( (float)( Math.PI * 0.5f ) ) ) );
     }
 
-    bool dataChanged = false;
+    bool dataChanged = true;
     public override void Update( GameTime gameTime ) {
-      // Vertex positions are rebuilt only on the update after a setter has run, which batches
-      // several setter calls into one rebuild.
+      // Vertex positions are rebuilt on the first update and on the update after a setter has
+      // run, which batches several setter calls into one rebuild.
       if ( dataChanged ){
         SetPointPosition();
         dataChanged = false;

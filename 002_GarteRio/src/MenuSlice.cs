@@ -281,9 +281,13 @@ namespace GarteRio
                 {
                     ExNode parent = (ExNode)menuItems[i].Node.Parent;
                     parent.DetachChild(menuItems[i].Node);
-                    // currentMenuItem is not adjusted, so it may point to another item or past the
-                    // end of the list.
+                    // currentMenuItem is shifted so it keeps pointing at the same item, or at the
+                    // new last item when the selected last item is removed.
                     menuItems.RemoveAt(i);
+                    if (i < currentMenuItem || (currentMenuItem >= menuItems.Count && currentMenuItem > 0))
+                    {
+                        --currentMenuItem;
+                    }
                     break;
                 }
             }

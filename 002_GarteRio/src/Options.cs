@@ -478,8 +478,7 @@ namespace GarteRio
         }
         /// <summary>
         /// Applies the row under the highlight. A does nothing on the volume bars. Fullscreen here
-        /// is not checked against display support, but Update resets it when fullscreen is
-        /// unavailable.
+        /// is applied only when the display supports it.
         /// </summary>
         protected virtual void OnAButtonDown()
         {
@@ -502,6 +501,10 @@ namespace GarteRio
                     }
                 case Options.BarOption.FULL_SCREEN:
                     {
+                        if (!TrinoSteamWrapper.IsFullScreenAvailable(Config.WINDOW_WIDTH, Config.WINDOW_HEIGHT))
+                        {
+                            return;
+                        }
                         ExSingleton<DataMan>.Instance.IsFullScreen = true;
                         ExSingleton<ExGraphics>.Instance.UpdateGraphicsBuffer(Config.WINDOW_WIDTH, Config.WINDOW_HEIGHT, ExSingleton<DataMan>.Instance.IsFullScreen);
                         return;

@@ -104,12 +104,13 @@ namespace GarteRio
 
         /// <summary>
         /// Only one leaderboard request runs at a time. This is cleared in RequestScoreBoard and
-        /// set again at the end of the background getScoreBoard. Page, view and mouse bumper input
-        /// are ignored while it is false.
+        /// set again on the main thread once the background getScoreBoard has finished. Page, view
+        /// and mouse bumper input are ignored while it is false.
         /// </summary>
         private bool requestFinished = true; 
 
         private TimeSpan m_TimeDelay;
+        private volatile bool scoreBoardReady = false;
         private StringBuilder m_StringBuidler;
         protected bool m_fadeOut;
         protected float m_FlyTime = 0.8f;
@@ -508,6 +509,7 @@ namespace GarteRio
 
             // Registered here and unregistered in Leave with the same cached delegate.
             ExMessenger.Instance.Register("MSG_UPDATE_SCOREBOARD", m_OnUpdateScoreBoard);
+            ApplyScoreBoard();
             RequestScoreBoard();
 
             m_EnterInv.Play();
@@ -534,6 +536,7 @@ namespace GarteRio
         /// </summary>
         public void Update(GameTime time)
         {
+            ApplyScoreBoard();
             // The delay is only decremented while it is non-negative, so it settles just below
             // zero instead of running down without limit.
             if (m_TimeDelay >= TimeSpan.Zero)
@@ -754,7 +757,7 @@ namespace GarteRio
 
         /// <summary>
         /// Runs on a worker thread. It blocks on the leaderboard fetch, stores each entry for the
-        /// page's score type, refreshes the rows and then releases the request flag.
+        /// page's score type and then marks the result ready for the main thread.
         /// </summary>
         private void getScoreBoard()
         {
@@ -764,6 +767,16 @@ namespace GarteRio
             {
                 ExSingleton<ScoreData>.Instance.SetGlobalHiScore(GetScoreType(m_currentPage), entry.name, entry.score, entry.globalRank);
             }
+            scoreBoardReady = true;
+        }
+
+        /// <summary>
+        /// Main thread: refreshes the rows and releases the request flag once a fetch has finished.
+        /// </summary>
+        private void ApplyScoreBoard()
+        {
+            if (!scoreBoardReady) return;
+            scoreBoardReady = false;
             OnUpdateScoreBoard();
             OnFadeText(0.5f);
             requestFinished = true;

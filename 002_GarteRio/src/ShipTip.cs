@@ -281,7 +281,7 @@ namespace GarteRio
             {
                 // Moves on after a multiple of three presses, the point count of a triangle, and
                 // clears the tutorial state after 0.5 s.
-                if (buttonAPressedCount % 3 == 0)
+                if (buttonAPressedCount % 3 == 0 && !string.IsNullOrEmpty(fsm.GetState()))
                 {
                     fsm.ResetState();
                     ChangeState(0.5f, "");

@@ -382,9 +382,9 @@ namespace GarteRio
         // premium method
         private void PlayBGM(ref Cue snd, string name)
         {
-            // A null slot, or a cue that is no longer created, gets a new cue from the sound bank;
-            // an existing cue is only restarted if not already playing.
-            if (snd == null || !snd.IsCreated)
+            // A null slot, or a cue that is stopping, stopped or disposed, gets a new cue from the
+            // sound bank; an existing cue is only restarted if not already playing.
+            if (snd == null || snd.IsDisposed || snd.IsStopped || snd.IsStopping)
             {
                 snd = ExSingleton<ExSound>.Instance.GetCue(name);
                 snd.Play();

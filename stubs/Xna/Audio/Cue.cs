@@ -13,15 +13,29 @@ namespace Microsoft.Xna.Framework.Audio
 		private readonly Dictionary<string, float> variables = new Dictionary<string, float>();
 		private bool isPlaying;
 		private bool isPaused;
+		private bool isStopped;
 		private bool isDisposed;
 
 		internal Cue()
 		{
 		}
 
-		public bool IsCreated
+		public bool IsDisposed
 		{
-			get { return !isDisposed; }
+			get { return isDisposed; }
+		}
+
+		/// <summary>
+		/// Stopping is immediate here, so a cue is never seen stopping.
+		/// </summary>
+		public bool IsStopped
+		{
+			get { return isStopped; }
+		}
+
+		public bool IsStopping
+		{
+			get { return false; }
 		}
 
 		public bool IsPaused
@@ -69,6 +83,7 @@ namespace Microsoft.Xna.Framework.Audio
 		{
 			isPlaying = false;
 			isPaused = false;
+			isStopped = true;
 		}
 
 		public void Dispose()

@@ -28,7 +28,7 @@ namespace GarteRio {
     System.Action<Enemy> onEnemyDie;
     #region Move Action
     void OnReqItemTutState( System.Action<TutorialMan.TutState> action, Item.Type itemType ) {
-      // The tutorial is shown for an item type until it has been eaten three times after
+      // The tutorial is shown for an item type until its tutorial has ended after
       // ShowItem(true).
       action.Invoke( itemTutCount[ (int)itemType ] < ITEM_TUT_SHOWCOUNT ? TutState.Show : TutState.Hide );
     }
@@ -38,6 +38,7 @@ namespace GarteRio {
         itemTutCount[ (int)itemType ]++;
         // CP ends its tutorial on the first eating; other types end on the third.
         if ( itemTutCount[ (int)itemType ] == ITEM_TUT_SHOWCOUNT || itemType == Item.Type.CP ) {
+          itemTutCount[ (int)itemType ] = ITEM_TUT_SHOWCOUNT;
           ExSingleton<ExMessenger>.Instance.Send( "MSG_TUT_ITEM_END", itemType );
         }
       }

@@ -35,9 +35,10 @@ namespace GarteRio
             float res;
             Vector2 scale = StateUtil.CalculateScale(Config.WINDOW_WIDTH, Config.WINDOW_HEIGHT, out res);
 
-            // Only X of the start and Y of the target are scaled by the window scale; the other
-            // axes are used unscaled.
+            // Both X and Y of the start and of the target are scaled by the window scale.
             pos2D.X = pos2D.X * scale.X;
+            pos2D.Y = pos2D.Y * scale.Y;
+            ended.X = ended.X * scale.X;
             ended.Y = ended.Y * scale.Y;
 
             m_FlyInterpolateInv.Start = pos2D;

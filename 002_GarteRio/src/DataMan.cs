@@ -192,11 +192,11 @@ namespace GarteRio
                         {
                             if (xmlReader.Name == OPTIONS_SOUND_BG)
                             {
-                                m_volumeBG = (float)xmlReader.ReadElementContentAsFloat();
+                                m_volumeBG = xmlReader.ReadElementContentAsFloat();
                             }
                             else if (xmlReader.Name == OPTIONS_SOUND_FX)
                             {
-                                m_volumeFX = (float)xmlReader.ReadElementContentAsFloat();
+                                m_volumeFX = xmlReader.ReadElementContentAsFloat();
                             }
                             else if (xmlReader.Name == OPTIONS_FULL_SCREEN)
                             {

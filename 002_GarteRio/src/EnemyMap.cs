@@ -192,7 +192,7 @@ namespace GarteRio
             }
 
             // Fewer than Point.MAX captured points form no closed outline, so nothing is drawn.
-            if (m_OutlineIndex.Count < (int)Point.MAX)
+            if (m_OutlineIndex.Count < Point.MAX)
             {
                 return;
             }
@@ -221,7 +221,7 @@ namespace GarteRio
                 m_listTriangleEffect[i].Hide = true;
             }
 
-            if (m_OutlineIndex.Count < (int)Point.MAX)
+            if (m_OutlineIndex.Count < Point.MAX)
             {
                 return;
             }
@@ -307,7 +307,7 @@ namespace GarteRio
 
             // Triggers once the triangle count equals the convex point count minus (Point.MAX -
             // 1), i.e. every region is filled, and only while the map is activated.
-            if (m_Activated && m_listTriangle.Count == (m_listConvexPoint.Count - ((int)Point.MAX - 1)))
+            if (m_Activated && m_listTriangle.Count == (m_listConvexPoint.Count - (Point.MAX - 1)))
             {
                 foreach (Triangle triangle in m_listTriangle)
                 {

@@ -70,7 +70,7 @@ namespace GarteRio
             customFX.Parameters["Light2Shininess"].SetValue(16f);
                         
             // The four components are passed to the shader as is.
-            customFX.Parameters["Light2Modifier"].SetValue(new Vector4((float)2, (float)60, 100, 1));
+            customFX.Parameters["Light2Modifier"].SetValue(new Vector4(2, 60, 100, 1));
 
             // Must come after all parameters are set so the actor never draws with a
             // half-configured effect.

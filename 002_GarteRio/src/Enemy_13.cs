@@ -432,7 +432,7 @@ namespace GarteRio
                 if (curPart != null)
                 {
                     Vector3 v = m_Model.CalculateLocalBoneTransform(p).Translation;
-                    curPart.Root.SetLocalTranslate(Vector3.Transform(v, ((ExNode)m_Model).GetWorldTransform()));
+                    curPart.Root.SetLocalTranslate(Vector3.Transform(v, m_Model.GetWorldTransform()));
                 }
             }
 
@@ -486,7 +486,7 @@ namespace GarteRio
                 if (curPart != null)
                 {
                     Vector3 v = m_Model.CalculateLocalBoneTransform(i).Translation;
-                    curPart.Root.SetLocalTranslate(Vector3.Transform(v, ((ExNode)m_Model).GetWorldTransform()));
+                    curPart.Root.SetLocalTranslate(Vector3.Transform(v, m_Model.GetWorldTransform()));
                 }
             }
             // At each Begin the head faces +Y. Body parts then derive their directions from the
@@ -750,8 +750,8 @@ namespace GarteRio
             // The model is drawn additive at half alpha while trapped. LeaveTrapped restores
             // opaque drawing and stops the death animation.
             ExSingleton<ExMessenger>.Instance.UnRegister<List<Plane>>("MSG_TRIANGLE_GUIDE", OnTriangleGuide);
-            ((ExRenderNode)m_Model).SetAlphaBlending(ExAlphaBlendingMode.AdditiveBlending, true);
-            ((ExModelNode)m_Model).ColorScale = new Vector4(1, 1, 1, 0.5f);
+            m_Model.SetAlphaBlending(ExAlphaBlendingMode.AdditiveBlending, true);
+            m_Model.ColorScale = new Vector4(1, 1, 1, 0.5f);
             PlayAnim("death", true);
             m_Tip.End(false);
         }
@@ -763,8 +763,8 @@ namespace GarteRio
 
         protected override void LeaveTrapped() 
         {
-            ((ExRenderNode)m_Model).SetAlphaBlending(ExAlphaBlendingMode.AdditiveBlending, false);
-            ((ExModelNode)m_Model).ColorScale = new Vector4(1, 1, 1, 1);
+            m_Model.SetAlphaBlending(ExAlphaBlendingMode.AdditiveBlending, false);
+            m_Model.ColorScale = new Vector4(1, 1, 1, 1);
             StopAnim();
         }
 

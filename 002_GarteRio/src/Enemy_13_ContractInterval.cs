@@ -121,8 +121,8 @@ namespace GarteRio
                         // frame, so the chain behind i follows along.
                         for (int j = i; j < (started_backward ? boss.PartsCount : boss.PartsCount - 1); j++)
                         {
-                            Enemy_13_Part disturber = boss.GetEnemy(j) as Enemy_13_Part;
-                            Enemy_13_Part disturbee = started_backward ? boss.GetEnemy(j - 1) : boss.GetEnemy(j + 1) as Enemy_13_Part;
+                            Enemy_13_Part disturber = boss.GetEnemy(j);
+                            Enemy_13_Part disturbee = started_backward ? boss.GetEnemy(j - 1) : boss.GetEnemy(j + 1);
 
                             if (Vector3.Distance(disturbee.GetPos(), disturber.GetPos()) > partDistance)
                             {

@@ -93,8 +93,8 @@ namespace GarteRio
 		{
 			base.End();
 
-			((ExInterval)m_EatInv).Stop();
-			((ExInterval)m_ChaseStateInv).Stop();
+			m_EatInv.Stop();
+			m_ChaseStateInv.Stop();
 
 			if(m_Effect!=null)
 			{
@@ -269,7 +269,7 @@ namespace GarteRio
 		void EnterAvoidTriangle()
 		{
 			m_Model.Play("wiggle", true);
-			((ExInterval)m_ChaseStateInv).Play();			
+			m_ChaseStateInv.Play();			
 			// Slider collision is removed while bouncing; chasing the ship adds it back.
 			m_OuterColNode.RemoveFromID((int)Config.COL_ID.ENEMY_TRIANGLE);
 
@@ -301,7 +301,7 @@ namespace GarteRio
 		{			
 			m_Model.Play("wiggle", true);
 
-			((ExInterval)m_EatInv).Play();
+			m_EatInv.Play();
 			// Not in the enemy collision group while eating; chasing the ship adds it back.
 			m_OuterColNode.RemoveIntoID((int)Config.COL_ID.TRIANGLE_EATER);
 
@@ -316,7 +316,7 @@ namespace GarteRio
 		void LeaveEatTriangle()
 		{
 			m_Model.Stop();
-			((ExInterval)m_EatInv).Stop();
+			m_EatInv.Stop();
 			m_Root.SetLocalScale(1);
 		}
 		
@@ -329,8 +329,8 @@ namespace GarteRio
 		protected override void EnterTrapped()
 		{
 			base.EnterTrapped();
-			((ExInterval)m_ChaseStateInv).Stop();			
-			((ExInterval)m_EatInv).Stop();
+			m_ChaseStateInv.Stop();			
+			m_EatInv.Stop();
 		}
 	}
 }

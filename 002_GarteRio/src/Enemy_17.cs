@@ -350,8 +350,8 @@ class Enemy_17 : PhysicsEnemy
 	{
 		// One lightning effect per triangle edge. BeginTriangleEffect indexes 0 to 2, so Point.MAX
 		// must be at least 3.
-		m_listLightningEffect = new List<LightningEffect>((int)Point.MAX);
-		for (int i = 0; i != (int)Point.MAX; i++)
+		m_listLightningEffect = new List<LightningEffect>(Point.MAX);
+		for (int i = 0; i != Point.MAX; i++)
 		{
 			LightningEffect Lightning = new LightningEffect(Vector3.Zero, Vector3.Zero, 10, 10, "L_red_");
 			m_listLightningEffect.Add(Lightning);

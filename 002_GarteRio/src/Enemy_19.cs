@@ -93,8 +93,8 @@ namespace GarteRio
             m_Body = new Body();
             // One leg per slot: User.MAX_LEVEL + Point.MAX - 1 legs. Body.AttachLeg binds leg i to
             // the joint "leg{i}", so the model must have a joint for every index in this range.
-            m_listLeg = new List<Leg>(User.MAX_LEVEL + (int) Point.MAX - 1);
-            for (int i = 0; i != User.MAX_LEVEL + (int) Point.MAX - 1; ++i)
+            m_listLeg = new List<Leg>(User.MAX_LEVEL + Point.MAX - 1);
+            for (int i = 0; i != User.MAX_LEVEL + Point.MAX - 1; ++i)
             {
                 m_listLeg.Add(new Leg());
             }

@@ -149,7 +149,7 @@ namespace GarteRio {
             m_Model.ColorScale = new Vector4(1, 1, 1, 0.5f);
             // Cast to int is needed for the switch; values other than 0, 1 or 2 play no stun
             // animation.
-            switch ((int)m_NumShells) {
+            switch (m_NumShells) {
                 case 2:
                     m_Model.Play("stunTwoShell", true);
                     break;
@@ -267,7 +267,7 @@ namespace GarteRio {
             // Child 0 of the direction sequence is its wait, so this sets how often
             // UpdateDirection runs.
             var waitInv = m_DirectionInv.Children[0] as ExWaitInterval;
-            switch ((int)m_NumShells) {
+            switch (m_NumShells) {
                 case 2:
                     m_UdpateProb = PROB_UPDATE_DIR_2;
                     waitInv.WaitTime = INV_UPDATE_DIR_2;

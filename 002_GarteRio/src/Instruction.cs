@@ -244,9 +244,9 @@ namespace GarteRio
             // fade-in, so it keeps its zero alpha.
             if (fadeOut ^ check)
             {
-                Vector4 color = ((ExTextureCardNode)leftArrowNode).ColorScale;
+                Vector4 color = leftArrowNode.ColorScale;
                 color.W = t;
-                ((ExTextureCardNode)leftArrowNode).ColorScale = color;
+                leftArrowNode.ColorScale = color;
             }
         }
 
@@ -262,9 +262,9 @@ namespace GarteRio
 
             if (fadeOut ^ check)
             {
-                Vector4 color = ((ExTextureCardNode)rightArrowNode).ColorScale;
+                Vector4 color = rightArrowNode.ColorScale;
                 color.W = t;
-                ((ExTextureCardNode)rightArrowNode).ColorScale = color;
+                rightArrowNode.ColorScale = color;
             }
         }
         #endregion
@@ -362,23 +362,23 @@ namespace GarteRio
             m_LerpLeftArrowInv.Time = 0.2f;
             // Fades start from the arrow's current alpha, so a fade that is cut short picks up
             // smoothly instead of jumping.
-            m_LerpLeftArrowInv.Start = ((ExTextureCardNode)leftArrowNode).ColorScale.W;
+            m_LerpLeftArrowInv.Start = leftArrowNode.ColorScale.W;
             m_LerpLeftArrowInv.End = 0f;
 
             m_LerpRightArrowInv.Time = 0.2f;
-            m_LerpRightArrowInv.Start = ((ExTextureCardNode)rightArrowNode).ColorScale.W;
+            m_LerpRightArrowInv.Start = rightArrowNode.ColorScale.W;
             m_LerpRightArrowInv.End = 0f;
         }
 
         protected void InitFadeIn()
         {
             m_LerpLeftArrowInv.Time = 0.2f;
-            m_LerpLeftArrowInv.Start = ((ExTextureCardNode)leftArrowNode).ColorScale.W;
+            m_LerpLeftArrowInv.Start = leftArrowNode.ColorScale.W;
             // Arrows fade in to half opacity, not full.
             m_LerpLeftArrowInv.End = 0.5f;
 
             m_LerpRightArrowInv.Time = 0.2f;
-            m_LerpRightArrowInv.Start = ((ExTextureCardNode)rightArrowNode).ColorScale.W;
+            m_LerpRightArrowInv.Start = rightArrowNode.ColorScale.W;
             m_LerpRightArrowInv.End = 0.5f;
         }
 

@@ -1011,14 +1011,14 @@ namespace GarteRio
                 // The arrows are attached only if they have no parent, because displayUI runs
                 // every frame and would otherwise attach them again.
                 if (m_prevmenu.Parent == null)
-                    ExScene.RenderPx.AttachChild(m_prevmenu as ExRenderNode);
+                    ExScene.RenderPx.AttachChild(m_prevmenu);
                 if (m_nextmenu.Parent == null)
-                    ExScene.RenderPx.AttachChild(m_nextmenu as ExRenderNode);
+                    ExScene.RenderPx.AttachChild(m_nextmenu);
             }
             else
             {
-                ExScene.RenderPx.DetachChild(m_prevmenu as ExRenderNode);
-                ExScene.RenderPx.DetachChild(m_nextmenu as ExRenderNode);
+                ExScene.RenderPx.DetachChild(m_prevmenu);
+                ExScene.RenderPx.DetachChild(m_nextmenu);
             }
         }
 

@@ -279,7 +279,7 @@ namespace GarteRio
             {
                 if (menuItems[i].Name == name)
                 {
-                    ExNode parent = (ExNode)menuItems[i].Node.Parent;
+                    ExNode parent = menuItems[i].Node.Parent;
                     parent.DetachChild(menuItems[i].Node);
                     // currentMenuItem is shifted so it keeps pointing at the same item, or at the
                     // new last item when the selected last item is removed.

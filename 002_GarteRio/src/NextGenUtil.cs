@@ -111,8 +111,8 @@ namespace GarteRio
                 new ExRenderTexture(
                     "boundaryParticleTexture",
                     1,
-                    (int)(vp.Width),
-                    (int)(vp.Height),
+                    vp.Width,
+                    vp.Height,
                     1,
                     SurfaceFormat.Color);
 
@@ -120,8 +120,8 @@ namespace GarteRio
                 new ExRenderTexture(
                     "distortionRenderTarget",
                     2,
-                    (int)(vp.Width),
-                    (int)(vp.Height),
+                    vp.Width,
+                    vp.Height,
                     1,
                     SurfaceFormat.Color);
 

@@ -84,15 +84,15 @@ namespace GarteRio
 		protected override void OnBButtonDown()
 		{			
 			base.OnBButtonDown();
-			((ExInterval)m_EnterInv).Stop();
-			((ExInterval)m_FlyInv).Stop();
+			m_EnterInv.Stop();
+			m_FlyInv.Stop();
 			m_FlyInv.Start = m_BoardRoot.GetLocalTranslate();
 			// The board flies 20 units down from wherever it currently sits, so an interrupted
 			// entry still leaves smoothly.
 			m_FlyInv.End = m_FlyInv.Start + new Vector3(0, -20, 0);
 			m_fadeOut = true;
 			m_ChangePageInv.Stop();
-			((ExInterval)m_LeaveInv).Play();
+			m_LeaveInv.Play();
 		}
 
 		/// <summary>

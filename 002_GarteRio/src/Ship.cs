@@ -429,8 +429,8 @@ namespace GarteRio
                     // The mouse offset is clamped per axis to ±1, saturating at 50 px. For
                     // example, 25 px to the right gives +0.5. Screen y points down, so it is
                     // negated.
-                    m_Direction.X += (float)Math.Max(Math.Min(1.0f, dir.X / 50.0f), -1.0f);
-                    m_Direction.Y += (float)Math.Max(Math.Min(1.0f, -dir.Y / 50.0f), -1.0f);
+                    m_Direction.X += Math.Max(Math.Min(1.0f, dir.X / 50.0f), -1.0f);
+                    m_Direction.Y += Math.Max(Math.Min(1.0f, -dir.Y / 50.0f), -1.0f);
 
                     // Clamps the input to length 1, since diagonals could otherwise reach √2.
                     if (m_Direction.Length() > 1.0f)

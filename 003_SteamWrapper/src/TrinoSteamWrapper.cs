@@ -161,7 +161,7 @@ namespace SteamWrapper
                     fullscreenChecked = true;
                     fullScreenAvailable = false;
                     _devicemodeA* mode = ( _devicemodeA* ) Module1.malloc( 156 );
-                    mode->dmSize = ( ushort ) 156;
+                    mode->dmSize = 156;
                     mode->dmDriverExtra = 0;
                     int i = 0;
                     // EnumDisplaySettingsA returns zero when the mode index is past the last mode,

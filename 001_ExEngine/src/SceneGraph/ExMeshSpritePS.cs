@@ -92,7 +92,7 @@ namespace ExEngine.SceneGraph
             set
             {
                 EffectParameter texParam = ExUtility.GetParamBySemantic(Effect, "DIFFUSEMAP0");
-                texParam.SetValue((Texture)value);
+                texParam.SetValue(value);
             }
         }
 

@@ -72,6 +72,7 @@ namespace Microsoft.Xna.Framework.Audio
 		{
 			isPlaying = true;
 			isPaused = false;
+			isStopped = false;
 		}
 
 		public void Resume()

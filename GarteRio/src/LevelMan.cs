@@ -130,18 +130,14 @@ namespace GarteRio
                 m_nChapter++;
             }
 
-            if (m_nChapter < Game.MAX_CHAPTER)
+            // Past the last chapter the cursor wraps to the first level, which is loaded like
+            // any other if it is not already pooled.
+            if (m_nChapter >= Game.MAX_CHAPTER)
             {
-                StartLoading();
-            }
-            else
-            {
-                // Past the last chapter the cursor wraps to the first level, which is loaded
-                // here if it is not already pooled.
                 m_nChapter = 0;
                 m_nLevel = 0;
-                StartLoading();
             }
+            StartLoading();
 
             return m_CurrentLevel;
         }

@@ -204,6 +204,34 @@ namespace GarteRio.Tests
             Assert.False(blur.WasFinal);
             Assert.True(composite.WasFinal);
         }
+
+        // An effect that leaves the scene as it is, after the final one that draws to the screen,
+        // reads the scene, as the chain's first effect does.
+        [Fact]
+        public void AnEffectAfterTheFinalOneReadsTheScene()
+        {
+            new ExGame().Create("EngineTests", 640, 480, false, false);
+            List<string> log = new List<string>();
+            RecordingComponent composite = new RecordingComponent("composite", log);
+            composite.UpdateSceneTexture = true;
+            RecordingComponent depth = new RecordingComponent("depth", log);
+            ExPostProcessEffect bloom = new ExPostProcessEffect("testBloom");
+            bloom.AddComponent(composite);
+            ExPostProcessEffect focus = new ExPostProcessEffect("testFocus");
+            focus.AddComponent(depth);
+            ExPostProcessManager.Instance.AddPostProcessEffect(bloom);
+            ExPostProcessManager.Instance.AddPostProcessEffect(focus);
+
+            ExPostProcessManager.Instance.PostDraw(Frame(0.1));
+            ExPostProcessManager.Instance.RemovePostProcessEffect(bloom);
+            ExPostProcessManager.Instance.RemovePostProcessEffect(focus);
+            composite.UpdateSceneTexture = false;
+
+            Assert.Equal(new[] { "composite", "depth" }, log);
+            Assert.True(composite.WasFinal);
+            Assert.NotNull(depth.Input);
+            Assert.Same(composite.Input, depth.Input);
+        }
     }
 
     // The engine's embedded resources, loaded by name as ExGame's start loads them.

@@ -364,10 +364,15 @@ namespace ExEngine.PostProcessor
 
           postProcessEffects[effectIndex].Draw(gameTime);
 
-          // The final effect's output is not carried forward, since nothing follows it.
+          // The final effect's output is not carried forward: it goes to the screen, so an
+          // effect that follows it reads the scene again, as the chain's start does.
           if (postProcessEffects[effectIndex].IsFinal == false)
           {
             inputRT = postProcessEffects[effectIndex].OutputTexture;
+          }
+          else
+          {
+            useBackBuffer = true;
           }
         }
       }

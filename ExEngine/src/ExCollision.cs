@@ -130,13 +130,14 @@ namespace ExEngine
             else
             {
                 // Rebuilds the full-frame velocity from the part left after Time. Example: Time
-                // 0.5 with 2 units still to go gives a velocity of 4. Time equal to 1 divides by
-                // zero.
+                // 0.5 with 2 units still to go gives a velocity of 4. Only sphere1, which the
+                // traverser tests while its Time is below 1, can be divided this way.
                 Vector3 vSphere1 = (sphere1Pos - sphere1PrevPos) / (1.0f - sphere1T);
                 // Position extrapolated back to t = 0, so both spheres share one timeline.
                 Vector3 initSphere1 = sphere1PrevPos - vSphere1 * sphere1T;
 
-                Vector3 vSphere2 = (sphere2Pos - sphere2PrevPos) / (1.0f - sphere2T);
+                // A sphere2 that has finished its frame stands still at its previous position.
+                Vector3 vSphere2 = sphere2T >= 1.0f ? Vector3.Zero : (sphere2Pos - sphere2PrevPos) / (1.0f - sphere2T);
                 Vector3 initSphere2 = sphere2PrevPos - vSphere2 * sphere2T;
 
                 Vector3 vSphere1subSphere2 = vSphere1 - vSphere2;
@@ -400,14 +401,15 @@ namespace ExEngine
                             isIntersected = true;
                         }
 
+                        // Still outside the radius: the contact comes later; inside: earlier.
                         if (distance >= radius)
                         {
                             // The 0.0001 steps make the bounds cross, so the loop always ends.
-                            upperT = midT - 0.0001f;
+                            lowerT = midT + 0.0001f;
                         }
                         else
                         {
-                            lowerT = midT + 0.0001f;
+                            upperT = midT - 0.0001f;
                         }
                     }
 
@@ -573,7 +575,7 @@ namespace ExEngine
 
                 if (distance < r - 0.0001f)
                 {
-                    normal = Vector3.Cross(Vector3.Cross(SHA, s0 - ps1), SHA);
+                    normal = Vector3.Cross(Vector3.Cross(SHA, s0 - ps2), SHA);
                     normal.Normalize();
 
                     // Since we might be checking points from

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using ExEngine;
 using ExEngine.Graphics;
 using ExEngine.Helper;
@@ -44,6 +45,38 @@ namespace GarteRio.Tests
             AssertNear(-Vector3.UnitX, info.Normal);
         }
 
+        // A still sphere past the wall's far end overlaps that end, and is pushed straight away from it.
+        [Fact]
+        public void SphereOverlappingPastTheWallsEndIsPushedAwayFromThatEnd()
+        {
+            ExColSphere sphere = new ExColSphere("ball", new Vector3(2.5f, 1.5f, 0f), 1f);
+            Node(sphere).AddFromID(1, null);
+            ExColPlaneSegment wall = new ExColPlaneSegment("wall", new Vector3(3f, -1f, 0f), new Vector3(3f, 1f, 0f), -Vector3.UnitX);
+            Node(wall);
+
+            ExColInfo info = new ExColInfo();
+            Assert.True(ExCollision.Intersect(sphere, wall, ref info));
+            AssertNear(Vector3.Normalize(new Vector3(-1f, 1f, 0f)), info.Normal);
+        }
+
+        [Fact]
+        public void MovingWallMeetsAStillSphereAtFirstContact()
+        {
+            ExColSphere sphere = new ExColSphere("ball", Vector3.Zero, 1f);
+            Node(sphere);
+            ExColPlaneSegment wall = new ExColPlaneSegment("wall", new Vector3(3f, -1f, 0f), new Vector3(3f, 1f, 0f), -Vector3.UnitX);
+            ExColNode node = Node(wall);
+            // Reading the previous ends keeps them at the start before the node moves.
+            Vector3 start = wall.PrevOriginInWorld + wall.PrevDestinationInWorld;
+            node.SetLocalTranslate(new Vector3(-3f, 0f, 0f));
+
+            ExColInfo info = new ExColInfo();
+            Assert.True(ExCollision.Intersect(sphere, wall, ref info));
+            // The wall, from x = 3 to x = 0, is 1 from the centre two thirds of the way.
+            Assert.Equal(0.6667f, info.Interval, 3);
+            AssertNear(-Vector3.UnitX, info.Normal);
+        }
+
         [Fact]
         public void SweptSphereHitsStaticSphereAtFirstContact()
         {
@@ -60,6 +93,12 @@ namespace GarteRio.Tests
             // Centres 2 apart when the mover reaches x = 1, a quarter of its move.
             Assert.Equal(0.25f, info.Interval, 4);
             AssertNear(-Vector3.UnitX, info.Normal);
+
+            // A sphere that has finished its frame (the traverser sets its Time to 1) stands still.
+            typeof(ExColSolid).GetField("Time", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(still, 1f);
+            info = new ExColInfo();
+            Assert.True(ExCollision.Intersect(mover, still, ref info));
+            Assert.Equal(0.25f, info.Interval, 4);
         }
 
         [Fact]

@@ -70,18 +70,17 @@ namespace GarteRio {
             if (Vector3.Distance(Enemy.GetPos(), targetNode.GetWorldPosition()) < stopDistance) {
                 IntervalComplete();
             } else {
-                // Steering and moving both happen only when the period has run out, so with a
-                // period above zero the enemy stands still between steps.
+                // Steering happens only when the period has run out; the enemy moves every update.
                 if (remainUpdateDirTime > 0) {
                     remainUpdateDirTime -= (float)time.ElapsedGameTime.TotalSeconds;
                 } else {
                     //更新方向
                     Enemy.SetDirection(time, targetNode.GetWorldPosition() - Enemy.GetPos(), Enemy.GetCurrentAngularSpeed());
-                    //更新位置
-                    Enemy.Move(time, Enemy.GetCurrentSpeed());
                     //重新变为最大时间
                     remainUpdateDirTime = updateDirPeriod;
                 }
+                //更新位置
+                Enemy.Move(time, Enemy.GetCurrentSpeed());
             }
         }
     }

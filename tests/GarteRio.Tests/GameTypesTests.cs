@@ -187,6 +187,25 @@ namespace GarteRio.Tests
             Assert.Equal(ExInterval.Status.Stop, pending.GetStatus());
         }
 
+        // A chase that steers twice a second still moves the enemy on every update in between.
+        [Fact]
+        public void ChasingEnemyMovesOnEveryUpdateBetweenItsTurns()
+        {
+            new ExGame().Create("GameTypesTests", 1280, 720, false, false);
+            GameConfig.Load();
+            Enemy_17 enemy = new Enemy_17();
+            enemy.Init("Enemy_17", false);
+            enemy.SetCurrentSpeed(10);
+            ExNode target = new ExNode("target");
+            target.SetLocalTranslate(new Vector3(100, 0, 0));
+            EnemyChaseInterval chase = new EnemyChaseInterval(enemy, float.PositiveInfinity, target, 1, 0.5f);
+
+            chase.Play();
+            chase.Update(ModelTests.Frame(0.1));
+
+            Assert.True(enemy.GetPos().X > 0);
+        }
+
         [Fact]
         public void PartIsPulledAfterItsParentOnlyBeyondTheLinkDistance()
         {

@@ -98,6 +98,8 @@ namespace GarteRio
         {
             // Detect lightning bolts
             ExMessenger.Instance.Register("MSG_ENEMY_UPDATELIGHTING", m_UpdateLightningLight); 
+            // Keeps the eye position on the camera while the enemy plays.
+            ExTask.Instance.Register(m_UpdateShaderData);
 
             ResetLightningLight();
             UpdateLightningLight();
@@ -110,6 +112,7 @@ namespace GarteRio
         {
             // Stop detecting lightning bolts
             ExMessenger.Instance.UnRegister("MSG_ENEMY_UPDATELIGHTING", m_UpdateLightningLight); 
+            ExTask.Instance.UnRegister(m_UpdateShaderData);
                         
             ResetLightningLight();           
         }

@@ -41,6 +41,21 @@ namespace GarteRio.Tests
             Assert.True(enemy.Model.IsPlaying);
         }
 
+        // While an enemy plays, its shader follows the camera's eye.
+        [Fact]
+        public void EnemyShaderTakesTheCameraPositionWhileTheEnemyPlays()
+        {
+            Enemy_0 enemy = new Enemy_0();
+            enemy.Init("Enemy_0", false);
+            enemy.Begin(Vector3.Zero);
+            Camera.Instance.Cam.SetLocalTranslate(new Vector3(0, -40, 90));
+
+            ExTask.Instance.Update(Frame(0.016));
+
+            Assert.Equal(new Vector3(0, -40, 90), enemy.Model.Effect.Parameters["EyePosition"].GetValueVector3());
+            enemy.End();
+        }
+
         [Fact]
         public void EffectManBuildsEveryPoolAndABurstReturnsToItsPoolWhenItEnds()
         {

@@ -91,6 +91,11 @@ namespace Microsoft.Xna.Framework.Graphics
             get { return m_Value; }
         }
 
+        public Vector3 GetValueVector3()
+        {
+            return m_Value == null ? new Vector3() : (Vector3)m_Value;
+        }
+
         public Vector4 GetValueVector4()
         {
             return m_Value == null ? new Vector4() : (Vector4)m_Value;

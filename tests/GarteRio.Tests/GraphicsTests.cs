@@ -55,6 +55,7 @@ namespace GarteRio.Tests
             Assert.Equal(1, target.Width);
             Assert.Equal(16, target.Height);
             Assert.Equal(7, target.Texture.LevelCount);
+            Assert.True(first.IsDisposed);
         }
     }
 }

@@ -103,7 +103,8 @@ namespace ExEngine.Graphics
           if (w <= 0) { w = 1; }
           if (h <= 0) { h = 1; }
 
-          // Callers still holding the previous RenderTarget2D keep the old-sized surface.
+          // The previous surface is released, so callers read RenderTarget again after a resize.
+          RenderTarget2D previous = renderTarget;
           renderTarget = new RenderTarget2D(
             renderTarget.GraphicsDevice,
             w,
@@ -113,7 +114,7 @@ namespace ExEngine.Graphics
             renderTarget.MultiSampleType,
             renderTarget.MultiSampleQuality,
             renderTarget.RenderTargetUsage);
-
+          previous.Dispose();
         }
         #endregion
     }

@@ -28,8 +28,11 @@ namespace Microsoft.Xna.Framework.Graphics
             get { return m_GraphicsDevice; }
         }
 
+        public bool IsDisposed { get; private set; }
+
         public void Dispose()
         {
+            IsDisposed = true;
         }
     }
 

@@ -174,6 +174,16 @@ namespace GarteRio.Tests
             }
         }
 
+        // One frame of post-processing through the manager, with only these effects registered.
+        private static void PostDraw(params ExPostProcessEffect[] effects)
+        {
+            foreach (ExPostProcessEffect effect in effects)
+                ExPostProcessManager.Instance.AddPostProcessEffect(effect);
+            ExPostProcessManager.Instance.PostDraw(Frame(0.1));
+            foreach (ExPostProcessEffect effect in effects)
+                ExPostProcessManager.Instance.RemovePostProcessEffect(effect);
+        }
+
         [Fact]
         public void PostProcessManagerRunsEachEffectsComponentsInOrderFeedingEachOutputOnward()
         {
@@ -189,12 +199,8 @@ namespace GarteRio.Tests
             bloom.AddComponent(composite);
             RenderTarget2D scene = new RenderTarget2D(null, 8, 8, 1, SurfaceFormat.Color);
             glow.InputRT = scene;
-            ExPostProcessManager.Instance.AddPostProcessEffect(glow);
-            ExPostProcessManager.Instance.AddPostProcessEffect(bloom);
 
-            ExPostProcessManager.Instance.PostDraw(Frame(0.1));
-            ExPostProcessManager.Instance.RemovePostProcessEffect(glow);
-            ExPostProcessManager.Instance.RemovePostProcessEffect(bloom);
+            PostDraw(glow, bloom);
             composite.UpdateSceneTexture = false;
 
             Assert.Equal(new[] { "bright", "blur", "composite" }, log);
@@ -219,12 +225,8 @@ namespace GarteRio.Tests
             bloom.AddComponent(composite);
             ExPostProcessEffect focus = new ExPostProcessEffect("testFocus");
             focus.AddComponent(depth);
-            ExPostProcessManager.Instance.AddPostProcessEffect(bloom);
-            ExPostProcessManager.Instance.AddPostProcessEffect(focus);
 
-            ExPostProcessManager.Instance.PostDraw(Frame(0.1));
-            ExPostProcessManager.Instance.RemovePostProcessEffect(bloom);
-            ExPostProcessManager.Instance.RemovePostProcessEffect(focus);
+            PostDraw(bloom, focus);
             composite.UpdateSceneTexture = false;
 
             Assert.Equal(new[] { "composite", "depth" }, log);
